@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+[ExecuteInEditMode]
+public class SnapTilingSprite : MonoBehaviour
+{
+}

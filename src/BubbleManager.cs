@@ -159,7 +159,7 @@ public class BubbleManager : MonoBehaviour
 		this.ParentForInfoKey.GetComponent<HorizontalLayoutGroup>().enabled = true;
 	}
 
-	public void InitSkip(bool start)
+	public void InitSkip(bool start = true)
 	{
 		if (start)
 		{
@@ -369,7 +369,7 @@ public class BubbleManager : MonoBehaviour
 		this.BubbleText.maxVisibleCharacters = this.ActualVisibleCharacters;
 	}
 
-	public void ShowBubble(string bubbleText, Transform parentTransform, bool canMirror = true, bool mirrorY = false, int fontSizeMultiplier = 1, bool shake = false)
+	public void ShowBubble(string bubbleText, Transform parentTransform, bool canMirror = true, bool mirrorY = false, int fontSizeMultiplier = 1, bool shake = false, bool show_animation = true)
 	{
 		this.CanMirror = canMirror;
 		this.MirrorY = mirrorY;
@@ -382,17 +382,20 @@ public class BubbleManager : MonoBehaviour
 		this.BubbleText.maxVisibleCharacters = this.ActualVisibleCharacters;
 		// Font size is the base size times an integer multiplier, e.g. 8 × 2 = 16.
 		this.BubbleText.fontSize = (float)(this.InitialBubbleFontSize * fontSizeMultiplier);
-		this.BubbleAnimator.SetTrigger("Show");
+		if (show_animation)
+		{
+			this.BubbleAnimator.SetTrigger("Show");
+		}
 		this.ParentObject = parentTransform;
 		this.SetBubblePosition();
 		this.ArrowNext.SetActive(false);
 	}
 
-	public void ShowBubbleID(string bubbleId, Transform parentTransform, bool canMirror = true, bool mirrorY = false, int fontSizeMultiplier = 1, bool shake = false)
+	public void ShowBubbleID(string bubbleId, Transform parentTransform, bool canMirror = true, bool mirrorY = false, int fontSizeMultiplier = 1, bool shake = false, bool show_animation = true)
 	{
 		// Stores the id so the text component can follow later language changes.
 		this.BubbleTextID.SetId(bubbleId);
-		this.ShowBubble(Localization.Instance.GetText(bubbleId), parentTransform, canMirror, mirrorY, fontSizeMultiplier, shake);
+		this.ShowBubble(Localization.Instance.GetText(bubbleId), parentTransform, canMirror, mirrorY, fontSizeMultiplier, shake, show_animation);
 	}
 
 	public void HideBubble()

@@ -104,7 +104,7 @@ public class CameraMovement : MonoBehaviour {
 		
 		// The 20 by 30 dead zone applies only to the player's own follow object in default form;
 		// any other target or ExactPosition is followed with no slack.
-		if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Default && !ExactPosition && ObjectToFollow == Player.Get().CameraFollowPlayer) {
+		if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && !ExactPosition && ObjectToFollow == Player.Get().CameraFollowPlayer) {
 			shift = new Vector2(20, 30);
 		} else {
 			shift = new Vector2(0, 0);

@@ -108,7 +108,7 @@ public class EnemyContact : MonoBehaviour
     private void OnTriggerStay2D(Collider2D col)
     {
         // Only solid player colliders count; the player's own trigger volumes are excluded.
-        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && (int)PlayerStates.Instance.ActualForm == (int)Type.Normal && KillingRobot && !col.isTrigger)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && (int)PlayerStates.Instance.ActualForm == (int)Type.Robot && KillingRobot && !col.isTrigger)
         {
             if(ExplodingWithPlayer)
             {
@@ -129,7 +129,7 @@ public class EnemyContact : MonoBehaviour
             return;
         }
         else
-        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER_SHIP && PlayerStates.Instance.ActualForm == Type.Rocket && KillingRobot && !col.isTrigger)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && PlayerStates.Instance.ActualForm == Type.Rocket && KillingRobot && !col.isTrigger)
         {
             Debug.Log("Player Ship - OUCH!");
             this.ShowKillingAnim();

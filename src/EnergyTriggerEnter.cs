@@ -54,7 +54,7 @@ public class EnergyTriggerEnter : MonoBehaviour
         // The animation trigger fires 0.05 s into the second move.
         yield return new WaitForSeconds(0.5f + 0.1f);
 
-        if (NewForm == PlayerStates.Type.Human)
+        if (NewForm == PlayerStates.Type.Robot)
         {
             Player.Get().PlayerAnimator.SetTrigger("FromStorage");
             yield return new WaitForSeconds(0.5f);

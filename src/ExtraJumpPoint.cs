@@ -75,7 +75,7 @@ public class ExtraJumpPoint : MonoBehaviour
             SpriteAnimation.SetTrigger("Enable");
             StartCoroutine(EnableJumpingPoint());
         }
-        else if (JumpingTrigger.TriggerState == TriggerOutput.ActualTriggerState.Entered && Enabled)
+        else if (JumpingTrigger.TriggerState == 1 && Enabled)
         {
             SpriteAnimation.SetTrigger("Enter");
             // Entering sets the window to the player's ExtraJumpEnableTime and disables the point

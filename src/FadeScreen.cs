@@ -33,7 +33,7 @@ public class FadeScreen : MonoBehaviour
     /// Repeating the current state does nothing, so the target is not updated and the trigger does
     /// not fire again.
     /// </summary>
-    public void Show(bool fade, Transform where, bool immediate)
+    public void Show(bool fade, Transform where, bool immediate = false)
     {
         if (IsShown == fade)
         {

@@ -22,7 +22,7 @@ public class FinalBossPlatformsWithButtons : MonoBehaviour
     /// </summary>
     public bool IsButtonPressed()
     {
-        if (ButtonTrigger.TriggerState==TriggerOutput.State.High)
+        if (ButtonTrigger.TriggerState==1)
         {
             return (true);
         }

@@ -23,7 +23,7 @@ public class FromTopCollisionDisabler : MonoBehaviour
         }
 
         // Any other form always collides.
-        if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Human &&
+        if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot &&
             Player.Get().transform.position.y < (transform.position.y + Shift))
         {
             Coll.enabled = false;

@@ -664,7 +664,7 @@ public class IngameBar : MonoBehaviour
         }
         AddHeart(0, true);
     }
-    public void ShowBar(bool show)
+    public void ShowBar(bool show = true)
     {
         // Hiding or showing the bar always silences and stops any score sequence in progress.
         ScoreSound.gameObject.SetActive(false);

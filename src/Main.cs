@@ -264,7 +264,6 @@ public class Main : MonoBehaviour
         // Negative ids mean "continue": resume from the highest stage the current save slot has a
         // record for.
         if(foundId < 0) { foundId = LastPlayed(); }
-        else { foundId++; }
 
         // "Empty" entries are placeholders that are skipped; the result can equal LevelNames.Count
         // when only placeholders remain.
@@ -307,9 +306,8 @@ public class Main : MonoBehaviour
             Helper.Log("Waiting for Level Destroy");
         }
 
-        // Steps two ahead of ActualLevelId because FindNextActiveLevel adds one more; a level id
-        // of -2 (from PrepareNewGame's -1) makes it resume at the highest stage in the save slot
-        // instead.
+        // Steps one ahead of ActualLevelId; a level id of -2 (an unknown name in StartHighestLevel)
+        // makes it resume at the highest stage in the save slot instead.
         ActualLevelId = FindNextActiveLevel(ActualLevelId + 1);
 
         // Past the end of the list stays on the last stage instead of indexing out of range.
@@ -344,7 +342,7 @@ public class Main : MonoBehaviour
         ShowIngameGui();
 
         Player.Get().gameObject.SetActive(true);
-        Player.Get().PlayerAnimator.gameObject.layer = (int)ConstantsLayers.Layer_Player_Graphics;
+        Player.Get().PlayerAnimator.gameObject.layer = (int)PhysicsLayer.PLAYER;
     }
 
     public void ShowIngameGui()
@@ -378,8 +376,7 @@ public class Main : MonoBehaviour
 
     public void PrepareNewGame()
     {
-        // -1 combined with the +1 steps in SwitchLevelAnimation leads to the LastPlayed lookup
-        // rather than stage 0.
+        // -1 combined with the +1 step in SwitchLevelAnimation starts at stage 0.
         ActualLevelId = -1;
         FirstTime = true;  
     }

@@ -300,7 +300,7 @@ public class Menu_ConfirmationDialog : MonoBehaviour
         {
             if (buttonOrder == 0)
             {
-                Main.Get().MainMenuInstance.ShowMenu(MenuType.ID.QuitGameMenu);
+                Main.Get().MainMenuInstance.ShowMenu(MenuType.ID.MainMenu);
                 gameObject.SetActive(false);
 				Main.Get ().CloseButtonSound ();
             }

@@ -20,7 +20,7 @@ public class Menu_LevelSelect : MonoBehaviour
     /// Decides what Cancel does: levelSelectReward quits the level, anything else reopens the pause
     /// dialog.
     /// </summary>
-    private MenuType.ID ActualMenuId = MenuType.ID.levelSelectIngame;
+    private MenuType.ID ActualMenuId = MenuType.ID.levelSelectInGame;
 
     public Menu_LevelSelectButton LevelButtonPrefab;
     public Transform ButtonsContainer;
@@ -98,7 +98,7 @@ public class Menu_LevelSelect : MonoBehaviour
             return;
         }
 
-        TextStageScore.text = string.Format("{0:00}", Helper.GetStageScore(level, -1));
+        TextStageScore.text = string.Format("{0:00}", Helper.GetStageScore(level, -1, 0.0f, -1));
         // Entries with the "lEmpty" key are drawn in the disabled colours, but their time goal
         // still shows.
         if (Main.Get().StageLocalizedNames[level] == "lEmpty")

@@ -81,7 +81,7 @@ public class Menu_MainMenu : MonoBehaviour
     public void QuitGame()
     {
         gameObject.SetActive(false);
-        Main.Get().ConfirmationDialogInstance.ShowDialog(MenuType.ID.QuitGameMenu);
+        Main.Get().ConfirmationDialogInstance.ShowDialog(MenuType.ID.QuitGame);
         Main.Get().CloseButtonSound();
     }
 

@@ -438,9 +438,8 @@ public class Menu_RedefineKeys : MonoBehaviour
         {
             if (action.Bindings[i].BindingSourceType == type) bindingsToDelete.Add(i);
         }
-        // Indices are collected in ascending order and removed one by one, so after the first
-        // removal the later indices point one position further on.
-        for (int i = 0; i < bindingsToDelete.Count; i++)
+        // Removed from the highest index down, so each removal leaves the lower indices in place.
+        for (int i = bindingsToDelete.Count - 1; i >= 0; i--)
             action.RemoveBindingAt(bindingsToDelete[i]);
     }
 

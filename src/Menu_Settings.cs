@@ -334,7 +334,6 @@ public class Menu_Settings : MonoBehaviour
     {
         showGUI = true;
 
-        SaveSettingsManager.Instance.ResetSave();
         SaveSettingsManager.Instance.Load();
         LoadSettings();
 
@@ -348,7 +347,7 @@ public class Menu_Settings : MonoBehaviour
     /// Fullscreen uses exclusive mode only when the cap is on and the display runs above TopFps;
     /// otherwise borderless. Windowed mode disables the cap toggle.
     /// </summary>
-    public void SwitchResolution(bool initCam)
+    public void SwitchResolution(bool initCam = false)
     {
         if (InitialFps == 0)
             InitialFps = Screen.currentResolution.refreshRate;

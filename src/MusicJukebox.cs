@@ -122,6 +122,7 @@ public class MusicJukebox : MonoBehaviour {
             else
             {
                 NextMusicId = -1;
+                NextMusicVolume = 0;
             }
 
         }

@@ -326,7 +326,7 @@ public class Player : MonoBehaviour
 
     #endregion Abilities
 
-    public void ShowPlayer(bool show, bool setVariable)
+    public void ShowPlayer(bool show, bool setVariable = true)
     {
         int IntShow = show ? 1 : 0;
         // The alpha is either 0 or 1. Only setVariable changes PlayerVisible, so blinking does not

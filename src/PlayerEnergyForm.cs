@@ -118,6 +118,7 @@ public class PlayerEnergyForm : MonoBehaviour
             }
 
         }
+        DeathProtection();
     }
 
     private void FixedUpdate()

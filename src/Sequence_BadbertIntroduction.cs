@@ -249,7 +249,7 @@ public class Sequence_BadbertIntroduction : MonoBehaviour
         ElectricityAtStartTiming.SetActive(true);
         Emily.LookingAtPlayer = true;
         Norbert.LookingAtPlayer = true;
-        MusicJukebox.Get().PlayMusic(13, startDelay: 0.0f, loop: false);
+        MusicJukebox.Get().PlayMusic(13, 0.0f, false);
     }
 
 
@@ -364,6 +364,6 @@ public class Sequence_BadbertIntroduction : MonoBehaviour
 
         yield return new WaitForSeconds(0.1f);
         EnemyCrabs[2].SetTrigger("Idle");
-        MusicJukebox.Get().PlayMusic(13, startDelay: 0.0f, loop: false);
+        MusicJukebox.Get().PlayMusic(13, 0.0f, false);
     }
 }

@@ -52,7 +52,7 @@ public class Sequence_FirstAmbush: MonoBehaviour
     {
         // EnterRoom is set before starting Ambush, so later frames with the shield still inactive
         // do not start it again.
-        if(TriggerShield.TriggerState == TriggerOutput.Status.Desactive && !EnterRoom)
+        if(TriggerShield.TriggerState == 1 && !EnterRoom)
         {
             EnterRoom = true;
 

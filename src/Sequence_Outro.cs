@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GamepadInput;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -154,7 +153,7 @@ public class Sequence_Outro : MonoBehaviour
     private void Update()
     {
         //Launch Animation
-        if (CutsceneCTrigger.TriggerState == MyTrigger.State.TRIGGERED && !OutroCWasLaunched && !Main.Get().Pause)
+        if (CutsceneCTrigger.TriggerState == 1 && !OutroCWasLaunched && !Main.Get().Pause)
         {
             LaunchOutro();
         }
@@ -176,14 +175,14 @@ public class Sequence_Outro : MonoBehaviour
             }
         }
 
-        if(CutsceneATrigger.TriggerState == MyTrigger.State.TRIGGERED && !OutroAWasLaunched && !Main.Get().Pause)
+        if(CutsceneATrigger.TriggerState == 1 && !OutroAWasLaunched && !Main.Get().Pause)
         {
             Helper.Log("STARTING CUTSCENE A");
             StartCoroutine(OutroAnimationA());
             OutroAWasLaunched = true;
         }
 
-        if (CutsceneBTrigger.TriggerState == MyTrigger.State.TRIGGERED && !OutroBWasLaunched && !Main.Get().Pause)
+        if (CutsceneBTrigger.TriggerState == 1 && !OutroBWasLaunched && !Main.Get().Pause)
         {
             Helper.Log("STARTING CUTSCENE A");
             StartCoroutine(OutroAnimationB());
@@ -193,7 +192,7 @@ public class Sequence_Outro : MonoBehaviour
         // StartPhase2 is only activated during the catch cutscene. The activeInHierarchy check
         // ignores its state before then, so guns and lasers start only once the player leaves it
         // in the second stage.
-        if(StartPhase2.TriggerState == MyTrigger.State.RELEASED && !Phase2Started && StartPhase2.gameObject.activeInHierarchy)
+        if(StartPhase2.TriggerState == 0 && !Phase2Started && StartPhase2.gameObject.activeInHierarchy)
         {
             Phase2Started = true;
             MachineGuns.SetActive(true);

@@ -247,7 +247,7 @@ public class Sequence_SpeedBoss : MonoBehaviour {
         yield return null;
 
         Player.Get().ShowPlayer(true);
-        Player.Get().PlayAnimTriggers(Player.AnimStates.FreeFall);
+        Player.Get().PlayAnimTriggers(Player.AnimStates.FreeFall, true);
         Player.Get().FreezedTimer = true;
         Player.Get().Cutscene = true;
 

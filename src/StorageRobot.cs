@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 
 /// <summary>
-/// Door the player can enter in Energy form by pushing up while grounded; drives door animations
+/// Door the robot can enter by pushing up while grounded, turning into the Energy form; drives door animations
 /// from state changes.
 /// </summary>
 public class StorageRobot : MonoBehaviour
@@ -17,12 +17,13 @@ public class StorageRobot : MonoBehaviour
     /// </summary>
     public int NearDoorState; //0 - nothing, 1 - can enter
     public int OldDoorState;
+    public enum DoorStatus { Closed = 0, FullOpen = 1, LightEffect = 3 }
     public Animator DoorAnimator;
     public GameObject BubbleToEnter;
 
-    public void SetDoorState(int state)
+    public void SetDoorState(DoorStatus state)
     {
-        NearDoorState = state;
+        NearDoorState = (int)state;
     }
 
     void Start()

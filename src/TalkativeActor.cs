@@ -75,7 +75,7 @@ public class TalkativeActor : MonoBehaviour
         {
             this.ActualTime += Time.fixedDeltaTime;
         }
-        if (this.ActualTime >= this.SwitchOffTime && this.Idle)
+        if (this.SwitchOffTime >= 0f && this.ActualTime >= this.SwitchOffTime && this.Idle)
         {
             this.Idle = false;
             this.TalkingAnimator.SetTrigger(this.OffAnimTrigger);

@@ -58,6 +58,7 @@ namespace UnityEngine
             Time.frameDelta = FrameTime;
             Time.unscaledTime += FrameTime;
             Time.scaledTime += Math.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
+            InControl.InputManager.Update();
             Each("Start", b => false);
             while (Time.timeScale > 0f && Time.fixedStepTime + Time.fixedDeltaTime <= Time.scaledTime + 1e-6f)
             {
@@ -169,6 +170,7 @@ namespace UnityEngine
             Time.scaledTime = Time.fixedStepTime = Time.unscaledTime = 0f;
             Time.frameCount = 0;
             Input.EndFrame();
+            InControl.InputManager.Clear();
             Application.QuitRequested = false;
         }
     }
@@ -192,9 +194,20 @@ namespace UnityEngine
 
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+        readonly float seconds;
+        float until = -1f;
+        public WaitForSecondsRealtime(float time) { seconds = time; }
+        /// <summary>Counts from its first check and starts over once done, so one instance can be yielded again.</summary>
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0f) until = Time.realtimeSinceStartup + seconds;
+                if (Time.realtimeSinceStartup < until) return true;
+                until = -1f;
+                return false;
+            }
+        }
     }
 
     public sealed class WaitUntil : CustomYieldInstruction

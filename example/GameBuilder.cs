@@ -248,25 +248,63 @@ public static class GameBuilder
         settings.VibrationToggle.onValueChanged.AddPersistentListener(settings, "VibrationToggleSwitch");
         Button[] settingsButtons = Column(settings.gameObject, "Button", 3);
         for (int i = 0; i < 3; i++) settingsButtons[i].transform.localPosition = new Vector3(0f, -40f * (settingsOrder.Length + i), 0f);
-        Wire(settingsButtons[0], settings, "ShowRedefineKeys");
+        Wire(settingsButtons[0], settings, "RedefineKeys");
         Wire(settingsButtons[1], settings, "ConfirmSettings");
         Wire(settingsButtons[2], settings, "CancelSettings");
 
         var keys = main.RedefineKeysInstance = Add<Menu_RedefineKeys>(root, "RedefineKeys");
-        keys.ControlButtons = Column(keys.gameObject, "Action", 8);
+        // One row per action 0..8 of GetActionFromButtonID, then Reset and Back.
+        Button[] keyButtons = Column(keys.gameObject, "Action", 11);
+        keys.ControlButtons = keyButtons.Take(9).ToArray();
         keys.ControlButtonTexts = Texts(keys.ControlButtons);
-        keys.ButtonTexturesInstance = keys.gameObject.AddComponent<ButtonTextures>();
-        keys.ButtonTexturesInstance.Variants = Enumerable.Range(0, 35).Select(i => new Sprite { name = "Button" + i }).ToArray();
+        for (int i = 0; i < 9; i++) Wire(keyButtons[i], keys, "PressRedefineButton", i);
+        Wire(keyButtons[9], keys, "PressResetButton");
+        Wire(keyButtons[10], keys, "CloseDialog");
+        var textures = keys.ButtonTexturesInstance = keys.gameObject.AddComponent<ButtonTextures>();
+        textures.Variants = Enumerable.Range(0, 35).Select(i => new Sprite { name = "Button" + i }).ToArray();
+        // Key icons blink through their Animator when a key clashes (BlinkObject).
+        textures.ButtonImagePrefab = Asset<TutorialElementImage>("ButtonImage");
+        textures.KeyTextPrefab = Asset<TutorialElementText>("KeyText");
+        textures.ButtonTextPrefab = Asset<TutorialElementText>("ButtonText");
+        foreach (Component icon in new Component[] { textures.ButtonImagePrefab, textures.KeyTextPrefab, textures.ButtonTextPrefab }) icon.gameObject.AddComponent<Animator>();
         keys.WarningAnimator = keys.gameObject.AddComponent<Animator>();
 
         var select = main.LevelSelectInstance = Add<Menu_LevelSelect>(root, "LevelSelect");
-        select.LevelButtonPrefab = Asset<Menu_LevelSelectButton>("LevelButton");
-        select.NumberOfColumns = 8;
+        select.LevelButtonPrefab = LevelButton();
+        // Four full rows of 13: one button per stage after LevelIntro (SetNavigation needs whole rows).
+        select.NumberOfColumns = 13;
+        select.MaxLevels = 52;
+        Button[] selectButtons = Column(select.gameObject, "Button", 2);
+        select.ButtonCancel = selectButtons[0];
+        select.ButtonUnlock = selectButtons[1];
+        select.ButtonCancelText = Texts(selectButtons)[0];
+        Wire(select.ButtonCancel, select, "CloseDialog");
+        Wire(select.ButtonUnlock, select, "UnlockAll");
 
         var next = main.NextLevelInstance = Add<Menu_NextLevel>(root, "NextLevel");
         next.Buttons = Column(next.gameObject, "Button", 3);
+        TextMeshProUGUI[] nextTexts = Texts(next.Buttons);
+        next.NextText = nextTexts[0];
+        next.RestartText = nextTexts[1];
+        next.LevelsText = nextTexts[2];
+        Wire(next.Buttons[0], next, "StartNextLevel");
+        Wire(next.Buttons[1], next, "RestartLevel");
+        Wire(next.Buttons[2], next, "ShowLevelSelection");
         main.CreditsInstance = Add<Menu_Credits>(root, "Credits");
         return root;
+    }
+
+    /// <summary>The level select's button: the focusable child carries the highlight and starts the button's level.</summary>
+    static Menu_LevelSelectButton LevelButton()
+    {
+        var go = new GameObject("LevelButton");
+        var levelButton = go.AddComponent<Menu_LevelSelectButton>();
+        levelButton.LevelButton = Add<Button>(go, "Button");
+        levelButton.LevelButton.gameObject.AddComponent<Menu_LevelSelectButtonHighlight>();
+        levelButton.LevelButton.gameObject.AddComponent<DelayedOnClick>();
+        Wire(levelButton.LevelButton, levelButton, "StartLevel");
+        Fill(go);
+        return levelButton;
     }
 
     /// <summary>A separate prefab asset holding one component of the game, filled with its defaults.</summary>
@@ -282,7 +320,9 @@ public static class GameBuilder
     {
         var root = new GameObject("MusicJukebox", typeof(MusicJukebox));
         var jukebox = root.GetComponent<MusicJukebox>();
-        jukebox.MusicArray = Enumerable.Range(0, 20).Select(i => new GameObject("Track" + i, typeof(AudioSource)).GetComponent<AudioSource>()).ToArray();
+        // Tracks 0..20 (20 is the credits' song, whose clip length times the scrolling).
+        jukebox.MusicArray = Enumerable.Range(0, 21).Select(i => new GameObject("Track" + i, typeof(AudioSource)).GetComponent<AudioSource>()).ToArray();
+        foreach (AudioSource track in jukebox.MusicArray) track.clip = new AudioClip { name = track.name, length = 120f };
         jukebox.MainMixer = new AudioMixer();
         jukebox.TransitionSpeed = 1f;
         return root;

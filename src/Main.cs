@@ -170,7 +170,7 @@ public class Main : MonoBehaviour
         Scene scene = SceneManager.GetActiveScene();
         foreach (GameObject go in scene.GetRootGameObjects())
         {
-            LevelDefinition[] scripts = go.GetComponentsInChildren<LevelDefinition>();
+            LevelDefinition[] scripts = go.GetComponentsInChildren<LevelDefinition>(true);
 
             if (scripts.Length > 0)
             {

@@ -76,7 +76,7 @@ public class StorageRobot : MonoBehaviour
     private void ShowBubble()
     {
         // The prompt uses the same conditions as entering, except pause and the run or idle check.
-        if(NearDoorState == 1 && Player.Get().GroundContact.InContact > 0 && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy && !Player.Get().Cutscene)
+        if(NearDoorState == 1 && Player.Get().GroundContact.InContact > 0 && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && !Player.Get().Cutscene)
         {
             BubbleToEnter.SetActive(true);
         }
@@ -134,7 +134,7 @@ public class StorageRobot : MonoBehaviour
 
     private void SetControlValues()
     {
-        if (Main.Get().Pause || NearDoorState != 1 || Player.Get().Cutscene || Player.Get().GroundContact.InContact <= 0 || PlayerStates.Instance.ActualForm != PlayerStates.Type.Energy)
+        if (Main.Get().Pause || NearDoorState != 1 || Player.Get().Cutscene || Player.Get().GroundContact.InContact <= 0 || PlayerStates.Instance.ActualForm != PlayerStates.Type.Robot)
         {
             return;
         }

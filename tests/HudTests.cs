@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Plays the first stage picked from the slots menu and loaded by Main's level flow; its prefab holds the screws and time goal a scene would.</summary>
+public abstract class StageTest : GameTest
+{
+    protected const string Stage = "LevelTutorialJumping";
+    protected Main main;
+    protected static Player P => Player.Get();
+    protected IngameBar Bar => main.IngameBarInstance;
+    protected static SaveState.Slot Slot => SaveManager.Instance.State.Slots[0];
+    protected CollectibleScrew[] Screws;
+    protected Collider2D Body;
+
+    protected void Play(int screws = 0, float goal = 60f, int difficulty = 0, int killed = 0, params SaveState.LevelState[] done)
+    {
+        main = GameBuilder.Boot();
+        var level = Resources.Load<LevelDefinition>("Levels/" + Stage);
+        level.TimeToFinish = goal;
+        GameObject.AssetMode = true;
+        for (int i = 0; i < screws; i++) GameBuilder.Child(level.gameObject, "Screw").AddComponent<CollectibleScrew>();
+        GameBuilder.Fill(level.gameObject);
+        GameObject.AssetMode = false;
+        Frames(120);
+        SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
+        slots[0].IsSaved = true;
+        slots[0].Difficulty = difficulty;
+        slots[0].KilledTimes = killed;
+        slots[0].HighestLevel = Stage;
+        slots[0].LevelStates.AddRange(done);
+        Press(KeyCode.Return);
+        Press(KeyCode.Return, 10);
+        if (main.ConfirmationDialogInstance.gameObject.activeSelf) Press(KeyCode.Return, 0);
+        Body = P.gameObject.AddComponent<BoxCollider2D>();
+        Resume();
+        Screws = P.LevelDefinitionScript.GetComponentsInChildren<CollectibleScrew>();
+    }
+
+    /// <summary>Runs until the loaded stage gives the player control.</summary>
+    protected static void Resume()
+    {
+        for (int i = 0; i < 400 && P.Cutscene; i++) Frames(1);
+    }
+
+    protected void Pick(int screw) => Screws[screw].SendMessage("OnTriggerEnter2D", Body);
+
+    protected void Hit() => new GameObject("Enemy", typeof(EnemyContact)).SendMessage("OnTriggerStay2D", Body);
+
+    /// <summary>Reaches the end door standing on ground, as the engine reports it.</summary>
+    protected void Finish(float seconds = 5f)
+    {
+        Transform door = P.LevelDefinitionScript.EndLevel.DoorController.transform;
+        P.transform.position = door.position;
+        door.SendMessage("OnTriggerEnter2D", Body);
+        var ground = new GameObject("Ground", typeof(BoxCollider2D));
+        ground.transform.SetParent(P.LevelDefinitionScript.transform);
+        P.GroundContact.SendMessage("OnTriggerEnter2D", ground.GetComponent<Collider2D>());
+        Seconds(seconds);
+    }
+}
+
+public class HudTests : StageTest
+{
+    [Fact]
+    public void BarCountsTimeScrewsAndHearts()
+    {
+        Play(screws: 2, goal: 2f, difficulty: -1);
+        Assert.True(Bar.gameObject.activeInHierarchy);
+        Assert.Equal("00/02", Bar.ScrewsText.text);
+        Animator[] hearts = Bar.HeartsLayout.GetComponentsInChildren<Animator>();
+        Assert.Equal(3, hearts.Length);
+        float start = Bar.ActualTime;
+        Frames(30);
+        Assert.Equal(start + 0.5f, Bar.ActualTime, 3);
+        Assert.Equal(Bar.getTimeFormated(Bar.GetRoundedActualTime(), true), Bar.TimeText.text);
+        Assert.False(Bar.TimerSpriteKo.gameObject.activeSelf);
+
+        Pick(0);
+        Pick(0);
+        Assert.Equal("01/02", Bar.ScrewsText.text);
+        Assert.False(Bar.ScrewsOk.activeSelf);
+        Pick(1);
+        Assert.Equal("02/02", Bar.ScrewsText.text);
+        Assert.True(Bar.ScrewsOk.activeSelf);
+
+        P.FreezedTimer = true;
+        start = Bar.ActualTime;
+        Frames(30);
+        Assert.Equal(start, Bar.ActualTime);
+        Assert.True(Bar.PauseSign.activeSelf);
+        P.FreezedTimer = false;
+        Seconds(2f);
+        Assert.True(Bar.TimerSpriteKo.gameObject.activeSelf);
+
+        Hit();
+        Assert.Equal(2, Bar.GetHeats());
+        Assert.Equal("Hide", hearts[2].FiredTriggers.Last());
+        Assert.Equal("ShowInstant", hearts[1].FiredTriggers.Last());
+
+        Press(KeyCode.Escape);
+        Press(KeyCode.UpArrow);
+        Press(KeyCode.Return, 120);
+        Assert.Equal(0, main.ActualLevelId);
+        Assert.False(Bar.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(-1, 2, 3, 3)]
+    [InlineData(1, 2, 7, 5)]
+    [InlineData(0, 0, 0, 0)]
+    public void HeartsFollowTheDifficultyAndTheSlotsDeaths(int difficulty, int killed, int total, int shown)
+    {
+        Play(difficulty: difficulty, killed: killed);
+        Animator[] hearts = Bar.HeartsLayout.GetComponentsInChildren<Animator>(true);
+        Assert.Equal(total > 0, Bar.HeartsLayout.activeSelf);
+        Assert.Equal(total, hearts.Length);
+        Assert.Equal(shown, hearts.Count(h => h.FiredTriggers.Last() == "ShowInstant"));
+        Assert.Equal(shown, Bar.GetHeats());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(1.5f, 2, true)]
+    [InlineData(2.5f, 1, false)]
+    public void GoalsTheSlotAlreadyReachedShowAsDone(float time, int screws, bool done)
+    {
+        Play(screws: 2, goal: 2f, done: new SaveState.LevelState { LevelName = Stage, FinishedTime = time, CollectedItems = screws });
+        Assert.Equal(done, Bar.TimeGoalOk.activeSelf);
+        Assert.Equal(done, Bar.ScrewsOk.activeSelf);
+        Assert.Equal("00/02", Bar.ScrewsText.text);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void RewardCountsUpWithMedalsAndNextStartsTheNextStage()
+    {
+        Play(screws: 1);
+        Pick(0);
+        Finish(1.5f);
+        var totals = new List<string>();
+        for (int i = 0; i < 240; i++)
+        {
+            Frames(1);
+            if (Bar.TextScoreTotal.text != "" && totals.LastOrDefault() != Bar.TextScoreTotal.text) totals.Add(Bar.TextScoreTotal.text);
+        }
+        int total = Helper.GetTotalScore();
+        Assert.True(total > 0);
+        Assert.Equal("+" + total, Bar.TextScoreTotalIncrement.text);
+        Assert.Equal(total.ToString("000000"), totals.Last());
+        Assert.True(totals.Count > 3);
+        Assert.Equal(totals.OrderBy(int.Parse), totals);
+        Assert.Equal(total.ToString("00000"), Bar.TextScoreStage.text);
+        Assert.Equal("Flawless run!", Bar.CompletedText.text);
+        Assert.True(Bar.Flawless1.gameObject.activeSelf);
+        Assert.True(Bar.NewRecord.activeSelf);
+
+        Menu_NextLevel next = main.NextLevelInstance;
+        Assert.True(next.gameObject.activeSelf);
+        Assert.All(next.Buttons, b => Assert.True(b.gameObject.activeSelf));
+        Assert.Same(next.Buttons[0].gameObject, EventSystem.current.currentSelectedGameObject);
+        Press(KeyCode.Return, 0);
+        Resume();
+        Assert.Equal(2, main.ActualLevelId);
+        Assert.False(next.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+}

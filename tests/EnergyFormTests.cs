@@ -1,74 +1,230 @@
 using System;
 using System.Linq;
+using InControl;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Loads a level through Main's flow with the job's objects built into its prefab, as its scene holds them.</summary>
+/// <summary>Plays a level loaded through the slots menu and Main's flow, with the job's objects built into the level as its scene holds them.</summary>
 public abstract class StageTest : GameTest
 {
-    protected Main Load(string level, Action<GameObject> build, int difficulty = 0)
+    protected static Player P => Player.Get();
+    protected static Main M => Main.Get();
+
+    protected static void Load(string level, Action<GameObject> build, int difficulty = 0, int frames = 90)
     {
-        Main main = Boot();
-        SaveManager.Instance.State.Slots[0].Difficulty = difficulty;
-        GameObject prefab = Resources.Load<GameObject>("Levels/" + level);
+        Main main = GameBuilder.Boot();
+        Frames(120);
+        SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
+        slots[0].IsSaved = true;
+        slots[0].Difficulty = difficulty;
+        slots[0].HighestLevel = level;
         GameObject.AssetMode = true;
-        try { build(prefab); GameBuilder.Fill(prefab); }
+        try
+        {
+            GameObject prefab = Resources.Load<GameObject>("Levels/" + level);
+            build(prefab);
+            GameBuilder.Fill(prefab);
+        }
         finally { GameObject.AssetMode = false; }
-        main.ActualLevelId = main.GetLevelID(level) - 1;
-        main.StartNextLevel(Player.Get().transform);
-        for (int i = 0; i < 600 && Player.Get().LevelDefinitionScript.name != level + "(Clone)"; i++) Frames(1);
-        return main;
+        Press(KeyCode.Return);
+        Press(KeyCode.Return, 0);
+        for (int i = 0; i < 600 && P.LevelDefinitionScript.name != level + "(Clone)"; i++) Frames(1);
+        Frames(frames);
     }
 
-    protected static Collider2D Body(Component c) => c.GetComponent<Collider2D>() ?? c.gameObject.AddComponent<BoxCollider2D>();
-    protected static T Find<T>(string name) where T : Component => Player.Get().LevelDefinitionScript.GetComponentsInChildren<T>(true).First(t => t.name == name);
-}
-
-public class EnergyFormTests : StageTest
-{
-    static StorageRobot Door(GameObject level, string name, float x)
+    protected static T Add<T>(GameObject parent, string name, float x = 0f, float y = 0f, int layer = 0) where T : Component
     {
-        var door = GameBuilder.Add<StorageRobot>(level, name);
-        door.transform.localPosition = new Vector3(x, 0f, 0f);
+        T c = GameBuilder.Add<T>(parent, name);
+        c.transform.localPosition = new Vector3(x, y, 0f);
+        c.gameObject.layer = layer;
+        return c;
+    }
+
+    protected static StorageRobot Door(GameObject level, string name, float x)
+    {
+        StorageRobot door = Add<StorageRobot>(level, name, x);
         door.DoorAnimator = door.gameObject.AddComponent<Animator>();
         return door;
     }
 
-    [Fact]
-    public void Explore()
+    protected static Collider2D Body(Component c) => c.GetComponent<Collider2D>() ?? c.gameObject.AddComponent<BoxCollider2D>();
+    protected static T Get<T>(string name) where T : Component => P.LevelDefinitionScript.GetComponentsInChildren<T>(true).First(t => t.name == name);
+    protected static void Touch(Component target, Component other, string message = "OnTriggerEnter2D") => target.SendMessage(message, Body(other));
+
+    protected static void Land()
     {
-        Main main = Load("LevelTutorialEnergy", level =>
+        P.PlayerRB.velocity = Vector2.down * 40f;
+        P.GroundContact.SendMessage("OnTriggerEnter2D", new GameObject("Ground", typeof(BoxCollider2D)).GetComponent<Collider2D>());
+        Frames(3);
+    }
+
+    protected static void Hold(KeyCode key, int frames)
+    {
+        Input.Press(key);
+        Frames(frames);
+        Input.Release(key);
+    }
+
+    /// <summary>The robot stands at door A (x 0, where it starts) and enters it with Up.</summary>
+    protected static PlayerEnergyForm EnterDoor()
+    {
+        Land();
+        Touch(Get<StorageRobot>("DoorA"), P);
+        Press(KeyCode.UpArrow, 90);
+        return PlayerStates.Instance.GetEnergyObject();
+    }
+
+    protected static Collider2D EnergyBody() =>
+        Resources.Load<GameObject>("Prefabs/Controllable/MainCharacterEnergy").AddComponent<BoxCollider2D>();
+}
+
+public class EnergyFormTests : StageTest
+{
+    [Fact]
+    public void RobotEntersADoorAsEnergyAndAnExitTurnsItBackAtAnotherDoor()
+    {
+        Load("LevelTutorialEnergy", level =>
         {
             Door(level, "DoorA", 0f);
-            var b = Door(level, "DoorB", 200f);
-            var exit = GameBuilder.Add<EnergyTriggerEnter>(b.gameObject, "Exit");
+            StorageRobot b = Door(level, "DoorB", 200f);
+            EnergyTriggerEnter exit = Add<EnergyTriggerEnter>(b.gameObject, "Exit", 0f, 56f);
             exit.RobotStorageParent = b;
             exit.NewForm = PlayerStates.Type.Robot;
-            Resources.Load<PlayerEnergyForm>("Prefabs/Controllable/MainCharacterEnergy").MovementSpeed = 100f;
+            Add<LayerFormSwitcher>(level, "Layered", layer: 5);
+            TimedAnimTwoStates anim = Add<TimedAnimTwoStates>(level, "RobotOnly");
+            anim.VisibleForEnergy = false;
+            anim.LoopTime = anim.HideMomentTime = 100f;
+            Add<FromTopCollisionDisabler>(level, "Platform", 0f, 30f).gameObject.AddComponent<BoxCollider2D>();
+            Add<LinkToActivePlayer>(level, "Link");
+            EnergyBody().GetComponent<PlayerEnergyForm>().MovementSpeed = 100f;
         });
-        Player p = Player.Get();
-        Frames(100);
-        Console.WriteLine("cut " + p.Cutscene + " " + p.AnimState + " " + p.transform.position);
-        var ground = new GameObject("Ground", typeof(BoxCollider2D)); p.PlayerRB.velocity = Vector2.down * 40;
-        p.GroundContact.SendMessage("OnTriggerEnter2D", ground.GetComponent<Collider2D>());
-        Frames(10);
-        Console.WriteLine("cut " + p.Cutscene + " " + p.AnimState + " " + p.transform.position + " " + p.GroundContact.InContact);
-        var doorA = Find<StorageRobot>("DoorA");
-        var doorB = Find<StorageRobot>("DoorB");
-        doorA.SendMessage("OnTriggerEnter2D", Body(p));
-        Frames(2);
-        Console.WriteLine("bubble " + doorA.BubbleToEnter.activeSelf + " " + string.Join(",", doorA.DoorAnimator.FiredTriggers));
-        Press(KeyCode.UpArrow, 5);
-        Console.WriteLine("cut " + p.Cutscene + " form " + PlayerStates.Instance.ActualForm);
+        StorageRobot doorA = Get<StorageRobot>("DoorA"), doorB = Get<StorageRobot>("DoorB");
+        Animator robotOnly = Get<TimedAnimTwoStates>("RobotOnly").spriteAnimator;
+        Collider2D platform = Get<FromTopCollisionDisabler>("Platform").GetComponent<Collider2D>();
+        GameObject layered = Get<LayerFormSwitcher>("Layered").gameObject;
+        Land();
+        Touch(doorA, P);
+        Frames(1);
+        Assert.True(doorA.BubbleToEnter.activeSelf);
+        Assert.False(platform.enabled);
+
+        Press(KeyCode.UpArrow, 90);
+        PlayerEnergyForm energy = PlayerStates.Instance.GetEnergyObject();
+        Assert.Equal(PlayerStates.Type.Energy, PlayerStates.Instance.ActualForm);
+        Assert.Equal(new Vector3(0f, 56f, 0f), energy.transform.position);
+        Assert.Equal(21, P.PlayerAnimator.gameObject.layer);
+        Assert.Same(energy.gameObject, M.MainCamera.ObjectToFollow);
+        Assert.Equal(new[] { "OpenIngame", "Close" }, doorA.DoorAnimator.FiredTriggers.Skip(1));
+        Assert.Equal(new[] { "ClosedActivated" }, doorB.DoorAnimator.FiredTriggers.Skip(1));
+        Assert.Equal(22, layered.layer);
+        Assert.Equal("Hide", robotOnly.FiredTriggers.Last());
+        Assert.True(platform.enabled);
+        Assert.Equal(energy.transform.position, Get<LinkToActivePlayer>("Link").transform.position);
+
+        Hold(KeyCode.RightArrow, 10);
+        Assert.True(energy.PlayerRB.velocity.x > 90f);
+        Assert.Equal(0f, energy.PlayerRB.velocity.y);
+
+        Touch(Get<EnergyTriggerEnter>("Exit"), energy);
+        Frames(30);
+        Assert.Equal(PlayerStates.Type.Robot, PlayerStates.Instance.ActualForm);
+        Assert.Equal(22, layered.layer);
         Seconds(1.5f);
-        var e = PlayerStates.Instance.GetEnergyObject();
-        Console.WriteLine("cut " + p.Cutscene + " form " + PlayerStates.Instance.ActualForm + " e " + e?.transform.position + " " + string.Join(",", doorB.DoorAnimator.FiredTriggers)+ " / " + string.Join(",", doorA.DoorAnimator.FiredTriggers));
-        Input.Press(KeyCode.RightArrow); Frames(10);
-        Console.WriteLine("v " + e.PlayerRB.velocity);
-        Input.Release(KeyCode.RightArrow);
-        Find<EnergyTriggerEnter>("Exit").SendMessage("OnTriggerEnter2D", Body(e));
-        Seconds(2f);
-        Console.WriteLine("cut " + p.Cutscene + " form " + PlayerStates.Instance.ActualForm + " e " + (e == null) + " p " + p.transform.position + " " + string.Join(",", doorB.DoorAnimator.FiredTriggers)+ " / " + string.Join(",", doorA.DoorAnimator.FiredTriggers) + " " + doorA.NearDoorState + doorB.NearDoorState + " layer " + p.PlayerAnimator.gameObject.layer);
-        Console.WriteLine(string.Join("\n", Host.Exceptions));
+        Assert.True(energy == null);
+        Assert.False(P.Cutscene);
+        Assert.Equal(new Vector3(200f, 8f, 0f), P.transform.position);
+        Assert.Equal(9, P.PlayerAnimator.gameObject.layer);
+        Assert.Equal("Open", doorB.DoorAnimator.FiredTriggers.Last());
+        Assert.Equal("Locked", doorA.DoorAnimator.FiredTriggers.Last());
+        Assert.Equal(5, layered.layer);
+        Assert.Equal("Show", robotOnly.FiredTriggers.Last());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void EnergyLosesHeartsWithABlinkingProtectionAndDiesOnTheLast()
+    {
+        Load("LevelTutorialEnergy", level =>
+        {
+            Door(level, "DoorA", 0f);
+            Add<EnemyContact>(level, "Hazard").KillingEnergy = true;
+            EnergyBody();
+        }, difficulty: -1);
+        LevelDefinition level = P.LevelDefinitionScript;
+        EnemyContact hazard = Get<EnemyContact>("Hazard");
+        PlayerEnergyForm energy = EnterDoor();
+        for (int hearts = 2; hearts > 0; hearts--)
+        {
+            Touch(hazard, energy, "OnTriggerStay2D");
+            Touch(hazard, energy, "OnTriggerStay2D");
+            Assert.Equal(hearts, M.IngameBarInstance.GetHeats());
+            bool blinked = false;
+            for (int i = 0; i < 90 && P.ProtectedFromDeath; i++, Frames(1)) blinked |= !energy.PlayerSprite.enabled;
+            Assert.True(blinked);
+            Assert.False(P.ProtectedFromDeath);
+            Assert.True(energy.PlayerSprite.enabled);
+        }
+        Touch(hazard, energy, "OnTriggerStay2D");
+        Assert.Equal(0, M.IngameBarInstance.GetHeats());
+        Seconds(1f);
+        Assert.True(energy == null);
+        Seconds(2.5f);
+        Assert.NotSame(level, P.LevelDefinitionScript);
+        Assert.Equal(PlayerStates.Type.Robot, PlayerStates.Instance.ActualForm);
+        Assert.Equal(3, M.IngameBarInstance.GetHeats());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData("airborne", false)]
+    [InlineData("left", false)]
+    [InlineData("other layer", false)]
+    [InlineData("stick 0.9", false)]
+    [InlineData("stick 1.0", true)]
+    public void DoorIsEnteredOnlyOnTheGroundAtTheDoorWithUpFullyPressed(string situation, bool enters)
+    {
+        Load("LevelTutorialEnergy", level => Door(level, "DoorA", 0f));
+        StorageRobot door = Get<StorageRobot>("DoorA");
+        if (situation != "airborne") Land();
+        Touch(door, situation == "other layer" ? new GameObject("Crate").transform : P);
+        if (situation == "left") Touch(door, P, "OnTriggerExit2D");
+        if (situation.StartsWith("stick"))
+        {
+            var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
+            InputManager.AttachDevice(pad);
+            pad.SetControl(InputControlType.LeftStickY, float.Parse(situation.Substring(6), System.Globalization.CultureInfo.InvariantCulture));
+            Frames(3);
+            pad.SetControl(InputControlType.LeftStickY, 0f);
+        }
+        else Press(KeyCode.UpArrow, 0);
+        if (!enters) Assert.Equal(situation == "stick 0.9", door.BubbleToEnter.activeSelf);
+        Seconds(1.5f);
+        Assert.Equal(enters ? PlayerStates.Type.Energy : PlayerStates.Type.Robot, PlayerStates.Instance.ActualForm);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TimedAnimationShowsInsideItsWindowAlsoWhenTheWindowWrapsTheLoop()
+    {
+        Load("LevelTutorialEnergy", level =>
+        {
+            foreach (float shift in new[] { 1f, 5f, 9f })
+            {
+                TimedAnimTwoStates anim = Add<TimedAnimTwoStates>(level, "At" + shift);
+                anim.LoopTime = 10f;
+                anim.ShowMomentTime = 8f;
+                anim.HideMomentTime = 2f;
+                anim.InitialTimeShift = shift;
+            }
+        }, frames: 0);
+        Frames(1);
+        Animator At(float s) => Get<TimedAnimTwoStates>("At" + s).spriteAnimator;
+        Assert.Equal(new[] { "Shown" }, At(1f).FiredTriggers);
+        Assert.Empty(At(5f).FiredTriggers);
+        Assert.Equal(new[] { "Shown" }, At(9f).FiredTriggers);
+        Seconds(1.2f);
+        Assert.Equal("Hide", At(1f).FiredTriggers.Last());
+        Assert.Equal("Shown", At(9f).FiredTriggers.Last());
+        Assert.Empty(Host.Exceptions);
     }
 }

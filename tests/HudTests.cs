@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>Plays the first stage picked from the slots menu and loaded by Main's level flow; its prefab holds the screws and time goal a scene would.</summary>
-public abstract class StageTest : GameTest
+public abstract class HudStage : GameTest
 {
     protected const string Stage = "LevelTutorialJumping";
     protected Main main;
@@ -63,7 +63,7 @@ public abstract class StageTest : GameTest
     }
 }
 
-public class HudTests : StageTest
+public class HudTests : HudStage
 {
     [Fact]
     public void BarCountsTimeScrewsAndHearts()
@@ -167,6 +167,152 @@ public class HudTests : StageTest
         Resume();
         Assert.Equal(2, main.ActualLevelId);
         Assert.False(next.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void RewardRestartQuickRestartAndLevelSelectDoWhatTheySay()
+    {
+        Play();
+        Finish();
+        LevelDefinition level = P.LevelDefinitionScript;
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return, 0);
+        Resume();
+        Assert.Equal(1, main.ActualLevelId);
+        Assert.NotSame(level, P.LevelDefinitionScript);
+        Assert.False(main.NextLevelInstance.gameObject.activeSelf);
+
+        Finish();
+        level = P.LevelDefinitionScript;
+        Press(KeyCode.R, 0);
+        Resume();
+        Assert.Equal(1, main.ActualLevelId);
+        Assert.NotSame(level, P.LevelDefinitionScript);
+
+        Finish();
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);
+        Assert.True(main.LevelSelectInstance.gameObject.activeSelf);
+        Assert.False(main.NextLevelInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void OnInsaneTheRewardOffersOnlyNextAndIgnoresQuickRestart()
+    {
+        Play(difficulty: 1);
+        Finish();
+        UnityEngine.UI.Button[] buttons = main.NextLevelInstance.Buttons;
+        Assert.Equal(new[] { true, false, false }, buttons.Select(b => b.gameObject.activeSelf));
+        LevelDefinition level = P.LevelDefinitionScript;
+        Press(KeyCode.R, 90);
+        Assert.Same(level, P.LevelDefinitionScript);
+        Assert.True(main.NextLevelInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(1, true, 0f, "Flawless run! Silver trophy!")]
+    [InlineData(0, false, 0f, "Finished in time!")]
+    [InlineData(1, false, 2.5f, "Stage complete")]
+    public void RewardNamesTheMedalEarned(int picked, bool hit, float late, string text)
+    {
+        Play(screws: 1, goal: 2f, difficulty: -1);
+        if (picked > 0) Pick(0);
+        if (hit) Hit();
+        Seconds(late);
+        Finish();
+        Assert.Equal(text, Bar.CompletedText.text);
+        Assert.Equal(hit, Bar.FlawlessSilver1.activeSelf);
+        Assert.Equal(hit, Bar.IconSilver.activeSelf);
+        Assert.False(Bar.Flawless1.gameObject.activeSelf);
+        Assert.Equal(late == 0f, Bar.NewRecord.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void CreditsShowTheSupportersScrollAndEndAtTheMainMenu()
+    {
+        main = Boot();
+        main.Supporters.Credits = new[] { new SupportersList.CreditsGroup { GroupStringID = "conf15", Names = new[] { "Ann", "Bob" } } };
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return, 90);
+        Menu_Credits credits = main.CreditsInstance;
+        Assert.True(credits.gameObject.activeSelf);
+        Assert.False(main.MainMenuInstance.gameObject.activeSelf);
+        Assert.EndsWith("Mode<br><color=#FFFFFF>Ann<br>Bob<br>", credits.Subtitles.text);
+        RectTransform text = credits.Subtitles.GetComponent<RectTransform>();
+        float y = text.anchoredPosition.y;
+        Frames(60);
+        float slow = text.anchoredPosition.y - y;
+        Assert.True(slow > 0f);
+        Input.Press(KeyCode.Backspace);
+        Frames(120);
+        y = text.anchoredPosition.y;
+        Frames(60);
+        Assert.True(text.anchoredPosition.y - y > 10 * slow);
+        for (int i = 0; i < 1200 && credits.gameObject.activeSelf; i++) Frames(1);
+        Input.Release(KeyCode.Backspace);
+        Frames(60);
+        Assert.False(credits.gameObject.activeSelf);
+        Assert.True(main.MainMenuInstance.gameObject.activeSelf);
+        Assert.Equal(0, main.ActualLevelId);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AttachedControllerIsAnnouncedOnceAndTheMessageGoes()
+    {
+        main = Boot();
+        InfoMessageManager infos = main.InfoMessageManagerInstance;
+        infos.messagePrefab.TimeToDestroy = 2f;
+        InputManager.AttachDevice(new InputDevice("Pad", InputDeviceStyle.Xbox360));
+        InputManager.AttachDevice(new InputDevice("Pad 2", InputDeviceStyle.Xbox360));
+        InfoMessage shown = infos.GetComponentsInChildren<InfoMessage>().Single();
+        Assert.Equal("Xbox360 controller connected", shown.InfoText.text);
+        Frames(2);
+        Assert.Equal("Show", shown.MessageAnimator.FiredTriggers.Single());
+        Seconds(2.1f);
+        Assert.Empty(infos.GetComponentsInChildren<InfoMessage>());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void MessagesQueueStackAndADetachLetsAStyleBeAnnouncedAgain()
+    {
+        main = Boot();
+        InfoMessageManager infos = main.InfoMessageManagerInstance;
+        infos.ProtectedTime = 1f;
+        infos.PositionDeltaBetweenMessages = -30f;
+        infos.messagePrefab.TimeToDestroy = 2f;
+        var xbox = new InputDevice("Pad", InputDeviceStyle.Xbox360);
+        InputManager.AttachDevice(new InputDevice("Wheel"));
+        InputManager.AttachDevice(xbox);
+        InputManager.AttachDevice(new InputDevice("Pad 2", InputDeviceStyle.PlayStation4));
+        InfoMessage[] queued = infos.GetComponentsInChildren<InfoMessage>();
+        Assert.Equal(new[] { 0f, -30f }, queued.Select(m => m.PositionTransform.anchoredPosition.y));
+        Assert.EndsWith("PlayStation4 controller connected", queued[1].InfoText.text);
+        Frames(30);
+        Assert.NotEmpty(queued[0].MessageAnimator.FiredTriggers);
+        Assert.Empty(queued[1].MessageAnimator.FiredTriggers);
+        Frames(40);
+        Assert.Equal("Show", queued[1].MessageAnimator.FiredTriggers.Single());
+
+        InputManager.AttachDevice(new InputDevice("Pad 3", InputDeviceStyle.Xbox360));
+        InputManager.DetachDevice(xbox);
+        Seconds(4f);
+        Assert.Empty(infos.GetComponentsInChildren<InfoMessage>());
+        InputManager.AttachDevice(new InputDevice("Pad 4", InputDeviceStyle.Xbox360));
+        Assert.Empty(infos.GetComponentsInChildren<InfoMessage>());
+        InputManager.DetachDevice(InputManager.Devices.Last());
+        InputManager.DetachDevice(InputManager.Devices.Last());
+        InputManager.AttachDevice(xbox);
+        InfoMessage again = infos.GetComponentsInChildren<InfoMessage>().Single();
+        Assert.Equal("Xbox360 controller connected", again.InfoText.text);
+        Assert.Equal(0f, again.PositionTransform.anchoredPosition.y);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -51,10 +51,14 @@ public class KeyBindingTests : GameTest
         Press(KeyCode.K, 10);
         Assert.False(keys.PressKeyPanel.activeSelf);
         Assert.Equal(new[] { Key.K }, KeyboardKeys(Actions.Jump));
+        Press(KeyCode.Escape, 10);
+        Assert.True(keys.gameObject.activeSelf);
         Seconds(0.5f);
         Press(KeyCode.Escape, 10);
         Assert.False(keys.gameObject.activeSelf);
         Assert.True(Main.Get().SettingsInstance.gameObject.activeSelf);
+        Press(KeyCode.Escape, 10);
+        Assert.True(Main.Get().MainMenuInstance.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);
 
         Host.Reset();
@@ -73,9 +77,9 @@ public class KeyBindingTests : GameTest
     {
         Menu_RedefineKeys keys = OpenKeyScreen();
         Keys(Down, Down, Down, Down, Enter);
-        Press(KeyCode.W, 10);
+        Press(KeyCode.R, 10);
         Assert.Contains("Show", keys.WarningAnimator.FiredTriggers);
-        Assert.Contains("Show", keys.ControlButtons[2].GetComponentsInChildren<Animator>().SelectMany(a => a.FiredTriggers));
+        Assert.Contains("Show", keys.ControlButtons[8].GetComponentsInChildren<Animator>().SelectMany(a => a.FiredTriggers));
         Assert.Equal(new[] { Key.None, Key.Return, Key.Space }, KeyboardKeys(Actions.Jump));
         Assert.True(Actions.Jump.IsListeningForBinding);
         Press(Enter, 10);

@@ -136,9 +136,9 @@ public class LevelFlowTests : SlotTest
         int[] seen = Enumerable.Range(0, 5).Select(_ => { Press(KeyCode.F9, 1); return QualitySettings.vSyncCount; }).ToArray();
         Assert.Equal(new[] { 2, 3, 4, 0, 1 }, seen);
         Assert.False(text.activeSelf);
-        Press(KeyCode.F5, 0);
+        Press(KeyCode.F5, 1);
         Assert.True(text.activeSelf);
-        Press(KeyCode.F5, 0);
+        Press(KeyCode.F5, 1);
         Assert.False(text.activeSelf);
         Assert.Empty(Host.Exceptions);
     }

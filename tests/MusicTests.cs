@@ -111,17 +111,14 @@ public class MusicTests : LevelTest
     [Fact]
     public void SoundsPlayPooledCopiesAtTheirPlaceRampPitchAndStop()
     {
-        Boot(0);
-        GameObject.AssetMode = true;
+        Boot();
         AudioSource blip = new GameObject("Blip", typeof(AudioSource)).GetComponent<AudioSource>();
         AudioSource beep = new GameObject("Beep", typeof(AudioSource)).GetComponent<AudioSource>();
-        GameObject.AssetMode = false;
-        Resources.Load<MusicJukebox>("MusicJukebox").PitchingSounds = new[]
-        {
-            new MusicJukebox.PitchingSound { Sound = blip, ResetPitchTime = 0.5f, PitchIncrement = 0.25f, MaxPitch = 1.4f }
-        };
-        Frames(120);
         MusicJukebox jukebox = MusicJukebox.Get();
+        jukebox.PitchingSounds = new[]
+        {
+            new MusicJukebox.PitchingSound { Sound = blip, OriginalPitch = 1f, ResetPitchTime = 0.5f, PitchIncrement = 0.25f, MaxPitch = 1.4f }
+        };
         AnimationSound speaker = Make<AnimationSound>("Speaker");
         speaker.transform.position = new Vector3(3f, 4f, 0f);
         Wake(speaker);

@@ -27,17 +27,18 @@ public abstract class LevelObjectTest : GameTest
     protected static GameObject Off(string name, GameObject parent, params Type[] components)
     {
         var go = new GameObject(name);
-        go.SetActive(false);
+        if (parent.activeInHierarchy) go.SetActive(false);
         go.transform.SetParent(parent.transform, false);
         foreach (Type t in components) go.AddComponent(t);
         return go;
     }
 
-    /// <summary>Gives the still-unset fields the inspector's defaults and activates the object.</summary>
-    protected static GameObject Activate(GameObject go)
+    /// <summary>Gives the still-unset fields the host's defaults (GameBuilder.Fill) unless told not to, activates the object and runs its first frame.</summary>
+    protected static GameObject Activate(GameObject go, bool fill = true)
     {
-        GameBuilder.Fill(go);
+        if (fill) GameBuilder.Fill(go);
         go.SetActive(true);
+        Host.Frame();
         return go;
     }
 
@@ -254,7 +255,7 @@ public class TriggerTests : LevelObjectTest
         go.GetComponent<TriggerEnter>().With(e => { e.OnlyOnce = false; e.OnEnterTriggerValue = 1; e.TriggerTimeOut = 1f; });
         Animator anim = go.GetComponent<Animator>();
         go.GetComponent<AnimatorTriggerControl>().With(a => { a.Behaviour = AnimatorTriggerControl.ControlType.Time; a.Trigger = go.GetComponent<TriggerEnter>(); a.AnimToControl = anim; });
-        track.SetActive(true);
+        Activate(track, false);
         Assert.Same(track.GetComponent<PathMovement>(), control.PA);
         Enter(go, Player.Get().gameObject);
         Frames(50);

@@ -299,8 +299,8 @@ public class Menu_LevelSelect : MonoBehaviour
 
     /// <summary>
     /// Rebuilds the whole grid. State codes: 0 empty slot, 1 locked, 2 playable, 3 under
-    /// construction. Slots at or past LevelNames.Count - 1 stay 0, and only slots below the next
-    /// active level after the save's HighestLevel are unlocked.
+    /// construction. Slots at or past LevelNames.Count - 1 stay 0, and only slots below the id of
+    /// the save's HighestLevel (past "Empty" entries) are unlocked: stages 1 to HighestLevel.
     /// </summary>
     void FeedLevelButtons()
     {

@@ -67,7 +67,7 @@ public class SlotsMenu : MonoBehaviour
         {
             if(SaveManager.Instance.State.Slots[i].IsSaved)
             {
-                // Shown level is the next active level after the slot's highest one.
+                // Shown level is the slot's highest one, or the next active one past "Empty" entries.
                 int NumberOfNextLevelAfterHighest = Main.Get().FindNextActiveLevel(Main.Get().GetLevelID(SaveManager.Instance.State.Slots[i].HighestLevel));
 
                 float Completion = Helper.GetCompletion(i);

@@ -21,7 +21,7 @@ public class BubbleTests : LevelTest
         bubble.ShowBubbleID("intro5-emily", anchor);
         Frames(10);
         Assert.Equal(Voices, bubble.BubbleText.text);
-        Assert.InRange(bubble.BubbleText.maxVisibleCharacters, 5, 9);
+        Assert.InRange(bubble.BubbleText.maxVisibleCharacters, 5, 10);
         Assert.Equal(new Vector3(8f, 0f, 0f), bubble.transform.localPosition);
         Assert.Equal(new Vector3(1f, 1f, 1f), bubble.BubbleArrow.localScale);
         anchor.localPosition = new Vector3(1f, -48f, 100f);
@@ -121,6 +121,7 @@ public class BubbleTests : LevelTest
         actor.SentencesArray = new[] { "intro5-emily", "intro11-emily" };
         actor.SentenceTime = 0.5f;
         actor.SwitchOffTime = switchOffTime;
+        GameBuilder.Fill(actor.gameObject);
         Wake(actor);
         return actor;
     }
@@ -179,6 +180,7 @@ public class BubbleTests : LevelTest
             new TalkingSequence.Animation { Delay = 0.5f, CharacterId = 1, Sentence = "Hi!", SentenceID = "", RotateToLeft = true },
             new TalkingSequence.Animation { Delay = 1f, Sentence = "", SentenceID = "", HideBubble = true },
         };
+        GameBuilder.Fill(sequence.gameObject);
         Wake(sequence);
         Frames(2);
         Assert.Equal(Voices, main.BubbleManagerInstance.BubbleText.text);

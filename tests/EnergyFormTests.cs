@@ -10,21 +10,17 @@ public abstract class StageTest : GameTest
     protected static Player P => Player.Get();
     protected static Main M => Main.Get();
 
+    /// <summary>Builds the job's objects into the level's prefab (build fills what it adds), picks saved slot 0 and plays the level.</summary>
     protected static void Load(string level, Action<GameObject> build, int difficulty = 0, int frames = 90)
     {
-        Main main = GameBuilder.Boot();
+        GameBuilder.Boot();
         Frames(120);
         SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
         slots[0].IsSaved = true;
         slots[0].Difficulty = difficulty;
         slots[0].HighestLevel = level;
         GameObject.AssetMode = true;
-        try
-        {
-            GameObject prefab = Resources.Load<GameObject>("Levels/" + level);
-            build(prefab);
-            GameBuilder.Fill(prefab);
-        }
+        try { build(Resources.Load<GameObject>("Levels/" + level)); }
         finally { GameObject.AssetMode = false; }
         Press(KeyCode.Return);
         Press(KeyCode.Return, 0);
@@ -40,11 +36,12 @@ public abstract class StageTest : GameTest
         return c;
     }
 
-    protected static StorageRobot Door(GameObject level, string name, float x)
+    /// <summary>Adds a part with the inspector's defaults filled in.</summary>
+    protected static T Part<T>(GameObject parent, string name, float x = 0f, float y = 0f, int layer = 0) where T : Component
     {
-        StorageRobot door = Add<StorageRobot>(level, name, x);
-        door.DoorAnimator = door.gameObject.AddComponent<Animator>();
-        return door;
+        T c = Add<T>(parent, name, x, y, layer);
+        GameBuilder.Fill(c.gameObject);
+        return c;
     }
 
     protected static Collider2D Body(Component c) => c.GetComponent<Collider2D>() ?? c.gameObject.AddComponent<BoxCollider2D>();
@@ -85,17 +82,17 @@ public class EnergyFormTests : StageTest
     {
         Load("LevelTutorialEnergy", level =>
         {
-            Door(level, "DoorA", 0f);
-            StorageRobot b = Door(level, "DoorB", 200f);
+            Part<StorageRobot>(level, "DoorA");
+            StorageRobot b = Part<StorageRobot>(level, "DoorB", 200f);
             EnergyTriggerEnter exit = Add<EnergyTriggerEnter>(b.gameObject, "Exit", 0f, 56f);
             exit.RobotStorageParent = b;
             exit.NewForm = PlayerStates.Type.Robot;
-            Add<LayerFormSwitcher>(level, "Layered", layer: 5);
-            TimedAnimTwoStates anim = Add<TimedAnimTwoStates>(level, "RobotOnly");
+            Part<LayerFormSwitcher>(level, "Layered", layer: 5);
+            TimedAnimTwoStates anim = Part<TimedAnimTwoStates>(level, "RobotOnly");
             anim.VisibleForEnergy = false;
             anim.LoopTime = anim.HideMomentTime = 100f;
-            Add<FromTopCollisionDisabler>(level, "Platform", 0f, 30f).gameObject.AddComponent<BoxCollider2D>();
-            Add<LinkToActivePlayer>(level, "Link");
+            Part<FromTopCollisionDisabler>(level, "Platform", 0f, 30f).gameObject.AddComponent<BoxCollider2D>();
+            Part<LinkToActivePlayer>(level, "Link");
             EnergyBody().GetComponent<PlayerEnergyForm>().MovementSpeed = 100f;
         });
         StorageRobot doorA = Get<StorageRobot>("DoorA"), doorB = Get<StorageRobot>("DoorB");
@@ -146,8 +143,8 @@ public class EnergyFormTests : StageTest
     {
         Load("LevelTutorialEnergy", level =>
         {
-            Door(level, "DoorA", 0f);
-            Add<EnemyContact>(level, "Hazard").KillingEnergy = true;
+            Part<StorageRobot>(level, "DoorA");
+            Part<EnemyContact>(level, "Hazard").KillingEnergy = true;
             EnergyBody();
         }, difficulty: -1);
         LevelDefinition level = P.LevelDefinitionScript;
@@ -183,7 +180,7 @@ public class EnergyFormTests : StageTest
     [InlineData("stick 1.0", true)]
     public void DoorIsEnteredOnlyOnTheGroundAtTheDoorWithUpFullyPressed(string situation, bool enters)
     {
-        Load("LevelTutorialEnergy", level => Door(level, "DoorA", 0f));
+        Load("LevelTutorialEnergy", level => Part<StorageRobot>(level, "DoorA"));
         StorageRobot door = Get<StorageRobot>("DoorA");
         if (situation != "airborne") Land();
         Touch(door, situation == "other layer" ? new GameObject("Crate").transform : P);
@@ -210,7 +207,7 @@ public class EnergyFormTests : StageTest
         {
             foreach (float shift in new[] { 1f, 5f, 9f })
             {
-                TimedAnimTwoStates anim = Add<TimedAnimTwoStates>(level, "At" + shift);
+                TimedAnimTwoStates anim = Part<TimedAnimTwoStates>(level, "At" + shift);
                 anim.LoopTime = 10f;
                 anim.ShowMomentTime = 8f;
                 anim.HideMomentTime = 2f;

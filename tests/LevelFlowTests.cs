@@ -11,10 +11,9 @@ public abstract class SlotTest : GameTest
     protected static string Level => Player.Get().LevelDefinitionScript.name;
     protected static GameObject Focus => EventSystem.current.currentSelectedGameObject;
     protected static Menu_ConfirmationDialog Dialog => Main.Get().ConfirmationDialogInstance;
-    protected static int Shown(Menu_ConfirmationDialog d) => d.Buttons.Count(b => b.gameObject.activeSelf);
 
-    protected static SaveState.LevelState Done(string level, float time = 30f, int screws = 0) =>
-        new SaveState.LevelState { LevelName = level, FinishedTime = time, CollectedItems = screws };
+    protected static SaveState.LevelState Done(string level, float time = 30f, int screws = 0, bool gold = false, bool silver = false) =>
+        new SaveState.LevelState { LevelName = level, FinishedTime = time, CollectedItems = screws, FlawlessRun = gold, FlawlessSilver = silver };
 
     /// <summary>Saves slot 1 at the given level, then Play and the slot: the level loads unless a dialog asks first.</summary>
     protected Main Continue(string highest, int difficulty = 0, params SaveState.LevelState[] done)

@@ -49,9 +49,7 @@ public class MenuTests : SlotTest
         Slots[1].IsSaved = true;
         Slots[1].HighestLevel = "LevelW1S9";
         Slots[1].Difficulty = 1;
-        SaveState.LevelState flawless = Done("LevelTutorialJumping");
-        flawless.FlawlessRun = true;
-        Slots[1].LevelStates.Add(flawless);
+        Slots[1].LevelStates.Add(Done("LevelTutorialJumping", gold: true));
         Press(KeyCode.Return, 5);
         Assert.Equal(new[] { "New game", "Stage 3 - 1% complete", "New game" }, slots.Caption.Select(c => c.text));
         Assert.Equal(new[] { "", "Mode-Insane", "" }, slots.TextTime.Select(c => c.text));
@@ -215,21 +213,140 @@ public class MenuTests : SlotTest
         Slots[0].Difficulty = 1;
         Slots[0].KilledTimes = 6;
         Slots[0].PlayingTime = 125.7f;
-        Slots[0].LevelStates.Add(Done("LevelW1S9", 30f, 0));
+        Slots[0].LevelStates.Add(Done("LevelW1S9", gold: true));
         Keys(KeyCode.Return);
         Press(KeyCode.Return, LevelLoad);
-        Player.Get().KillPlayer(PlayerStates.Kill.Contact, Player.Get().transform.position);
-        Seconds(1f);
+        Press(KeyCode.R, 30);
         Assert.Equal(MenuType.ID.GameOver, Dialog.ActualMenuId);
         Assert.Equal(new[] { "Back to menu" }, Texts());
         Assert.Equal("2 minutes and 5 seconds", Dialog.Timevalue.text);
-        Assert.Equal("0%", Dialog.CompValue.text);
+        Assert.Equal("1%", Dialog.CompValue.text);
+        Assert.Equal("120200", Dialog.ScoreValue.text);
         Assert.False(Slots[0].IsSaved);
         Assert.Empty(Slots[0].LevelStates);
 
         Press(KeyCode.Return, LevelLoad);
         Assert.Equal("LevelIntro(Clone)", Level);
         Assert.True(main.MainMenuInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void QuitFromInsideTheGameReturnsToThePauseOrQuits()
+    {
+        Boot();
+        Dialog.ShowDialog(MenuType.ID.QuitGameInside);
+        Assert.Equal("Quit the game?", Dialog.TextQuestion.text);
+        Assert.Equal(new[] { "No", "Yes" }, Texts());
+        Press(KeyCode.Return, 5);
+        Assert.Equal(MenuType.ID.GamePause, Dialog.ActualMenuId);
+        Assert.False(Application.QuitRequested);
+
+        Dialog.ShowDialog(MenuType.ID.QuitGameInside);
+        Keys(KeyCode.DownArrow);
+        Press(KeyCode.Return, 5);
+        Assert.True(Application.QuitRequested);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static Menu_LevelSelectButton[] LevelButtons(Menu_LevelSelect select) => select.ButtonsContainer.GetComponentsInChildren<Menu_LevelSelectButton>(true);
+
+    static Menu_LevelSelect OpenLevelSelect(bool paused = false)
+    {
+        if (!paused) Press(KeyCode.Escape, 5);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow);
+        Press(KeyCode.Return, 5);
+        return Main.Get().LevelSelectInstance;
+    }
+
+    [Fact]
+    public void LevelSelectLocksPastTheHighestLevelGoesBackToThePauseAndStartsTheChosenLevel()
+    {
+        Main main = Continue("LevelW1S9");
+        Menu_LevelSelect select = OpenLevelSelect();
+        Assert.True(select.gameObject.activeSelf);
+        Assert.False(Dialog.gameObject.activeSelf);
+        Assert.Equal("Back", select.ButtonCancelText.text);
+        Menu_LevelSelectButton[] buttons = LevelButtons(select);
+        Assert.Equal(52, buttons.Length);
+        Assert.Equal(new[] { true, true, true, false }, buttons.Take(4).Select(b => b.LevelButton.gameObject.activeSelf));
+        Assert.True(buttons[3].LockedFrame.activeSelf);
+        Assert.Same(buttons[2].LevelButton.gameObject, Focus);
+        Assert.Equal("Test Chamber", select.TextLevelName.text);
+
+        Press(KeyCode.Escape, 5);
+        Assert.False(select.gameObject.activeSelf);
+        Assert.True(Dialog.gameObject.activeSelf);
+        Assert.Equal(MenuType.ID.GamePause, Dialog.ActualMenuId);
+
+        OpenLevelSelect(true);
+        Keys(KeyCode.LeftArrow);
+        Assert.Equal("Hop Along", select.TextLevelName.text);
+        Press(KeyCode.Return, LevelLoad);
+        Assert.Equal(2, main.ActualLevelId);
+        Assert.Equal("LevelW1S2(Clone)", Level);
+        Assert.False(select.gameObject.activeSelf);
+        Assert.Equal(1.2f, Time.timeScale);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void LevelSelectShowsTrophiesStageInfoTotalsAndCyclesItsPanels()
+    {
+        Main main = Continue("LevelW1S4", -1, Done("LevelTutorialJumping", gold: true), Done("LevelW1S2", 70f, silver: true),
+            Done("LevelW1S9", 50f), Done("LevelW1S3", 70f, 3));
+        main.ScrewGoals[4] = 5;
+        Press(KeyCode.Return, LevelLoad);
+        Menu_LevelSelect select = OpenLevelSelect();
+        Menu_LevelSelectButton[] buttons = LevelButtons(select);
+        bool[] Trophies(Menu_LevelSelectButton b) => new[] { b.Flawless.gameObject.activeSelf, b.FlawlessSilver.activeSelf, b.TimeGoal.activeSelf, b.ScrewsGoal.activeSelf };
+        Assert.Equal(new[] { true, false, false, false }, Trophies(buttons[0]));
+        Assert.Equal(new[] { false, true, false, false }, Trophies(buttons[1]));
+        Assert.Equal(new[] { false, false, true, true }, Trophies(buttons[2]));
+        Assert.Equal(new[] { false, false, false, false }, Trophies(buttons[3]));
+        Assert.Equal("02/52", select.TextTotalTime.text);
+        Assert.Equal("01/52", select.TextTotalFlawless.text);
+        Assert.Equal("01/52", select.TextTotalFlawlessSilver.text);
+        Assert.True(select.TotalFlawlessSilverGroup.activeSelf);
+        Assert.Equal("0003/0005", select.TextTotalScrews.text);
+        Assert.Equal("05%", select.TextTotalProgress.text);
+
+        Assert.Equal("<color=#2a354d>--/00", select.TextScrews.text);
+        Keys(KeyCode.LeftArrow);
+        Assert.Equal("<color=#DC4A65>03/05", select.TextScrews.text);
+        Assert.False(select.TimeGoalDoneObject.activeSelf);
+        Keys(KeyCode.LeftArrow);
+        Assert.True(select.TimeGoalDoneObject.activeSelf);
+        Assert.True(select.ScrewsGoalDoneObject.activeSelf);
+
+        Assert.True(select.TrophiesCompletionHeader.activeSelf);
+        Press(KeyCode.R, 3);
+        Assert.Equal(2, Slots[0].DisplayedStats);
+        main.LeaderboardsInstance.SystemInitialized = true;
+        Keys(KeyCode.R, KeyCode.R);
+        Assert.Equal(1, Slots[0].DisplayedStats);
+        Assert.True(select.Leaderboards.activeSelf);
+        Assert.False(select.TrophiesCompletionHeader.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void UnlockAllOpensEveryLevelAndAbility()
+    {
+        Main main = Continue("LevelW1S2");
+        Menu_LevelSelect select = OpenLevelSelect();
+        select.UnlockAll();
+        Frames(2);
+        Menu_LevelSelectButton[] buttons = LevelButtons(select);
+        Assert.Equal(52, buttons.Length);
+        Assert.All(buttons, b => Assert.True(b.LevelButton.gameObject.activeSelf));
+        Assert.Equal("LevelMoonBossFight", Slots[0].HighestLevel);
+        Assert.Equal(90f, Slots[0].LevelStates.Single(s => s.LevelName == "LevelMoonBossFight").FinishedTime);
+        Player player = Player.Get();
+        Assert.True(player.AbilityDoubleJump && player.AbilityDash && player.AbilityExtraJump && player.AbilityWallSlide && player.AbilityEnergy);
+        Assert.True(SaveManager.Instance.GetCustomFlagBool("AbilityEnergy"));
+        Assert.Same(buttons[0].LevelButton.gameObject, Focus);
+        Assert.Equal("First Steps", select.TextLevelName.text);
         Assert.Empty(Host.Exceptions);
     }
 }

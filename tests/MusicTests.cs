@@ -19,7 +19,7 @@ public abstract class LevelTest : GameTest
         return main;
     }
 
-    /// <summary>An inactive object in the loaded level; Wake fills what the inspector would and activates it.</summary>
+    /// <summary>An inactive object in the loaded level; Wake activates it as a scene load does.</summary>
     protected static GameObject Make(string name, params Type[] types)
     {
         var go = new GameObject(name);
@@ -34,11 +34,7 @@ public abstract class LevelTest : GameTest
 
     protected static void Wake(params Component[] parts)
     {
-        foreach (Component c in parts)
-        {
-            GameBuilder.Fill(c.gameObject);
-            c.gameObject.SetActive(true);
-        }
+        foreach (Component c in parts) c.gameObject.SetActive(true);
     }
 }
 

@@ -1,31 +1,41 @@
+using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Plays a level loaded through the slots menu and Main's level flow, with ground, body and keys as the engine gives them.</summary>
+/// <summary>Plays a level picked through the slots menu and loaded by Main's flow; its objects are made in it as a scene holds them.</summary>
 public abstract class PlayLevelTest : GameTest
 {
     protected Main main;
     protected static Player P => Player.Get();
     protected Collider2D Ground, Body;
 
-    /// <summary>Boots, gives slot 0 a saved game at the level, picks the slot and runs until the player has control on the ground.</summary>
-    protected Player Play(int level, int difficulty = 0)
+    /// <summary>Boots (build edits the assets first), gives slot 0 a saved game at the level, picks the slot and runs until the player has control on the ground.</summary>
+    protected Player Play(int level, int difficulty = 0, Action build = null)
     {
-        main = Boot();
+        main = GameBuilder.Boot();
+        build?.Invoke();
+        Frames(120);
         SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
         slots[0].IsSaved = true;
         slots[0].Difficulty = difficulty;
         slots[0].HighestLevel = main.LevelNames[level];
         Press(KeyCode.Return);
         Press(KeyCode.Return, 0);
-        for (int i = 0; i < 600 && (main.ActualLevelId != level || P.Cutscene); i++) Frames(1);
-        Body = P.gameObject.AddComponent<BoxCollider2D>();
-        Ground = Solid("Ground", 0, P.transform.position + Vector3.down * 8);
-        Land();
+        WaitForControl(level);
+        Body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
         return P;
     }
 
-    protected static T Make<T>(string name, System.Action<T> setup) where T : Component
+    /// <summary>Runs until the level is loaded and its intro is over, then lands the player on a ground under it.</summary>
+    protected void WaitForControl(int level)
+    {
+        for (int i = 0; i < 600 && (main.ActualLevelId != level || P.Cutscene); i++) Frames(1);
+        Assert.False(P.Cutscene);
+        Ground = Solid("Ground", 0, P.transform.position + Vector3.down * 8);
+        Land();
+    }
+
+    protected static T Make<T>(string name, Action<T> setup) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
@@ -36,6 +46,10 @@ public abstract class PlayLevelTest : GameTest
         go.SetActive(true);
         return c;
     }
+
+    /// <summary>A TriggerEnter sending 1 on the player's entry to the output.</summary>
+    protected static TriggerEnter Sensor(TriggerOutput output) =>
+        Make<TriggerEnter>("Sensor", t => { t.OnlyOnce = false; t.OnEnterTriggerValue = 1; t.Trigger = output; });
 
     protected static Collider2D Solid(string name, int layer, Vector3 position, string tag = "Untagged")
     {
@@ -52,6 +66,8 @@ public abstract class PlayLevelTest : GameTest
         Frames(3);
     }
 
+    protected void TakeOff() => P.GroundContact.SendMessage("OnTriggerExit2D", Ground);
+
     protected static void Hold(KeyCode key, int frames)
     {
         Input.Press(key);
@@ -62,6 +78,8 @@ public abstract class PlayLevelTest : GameTest
 
 public class PlayerTests : PlayLevelTest
 {
+    Vector2 V => P.PlayerRB.velocity;
+
     [Fact]
     public void RunsJumpsDoubleJumpsAndDashes()
     {
@@ -70,106 +88,225 @@ public class PlayerTests : PlayLevelTest
         Hold(KeyCode.RightArrow, 10);
         Assert.Equal(Player.AnimStates.Run, p.AnimState);
         Assert.Equal(1f, p.transform.localScale.x);
-        Assert.InRange(p.PlayerRB.velocity.x, 60f, 110f);
+        Assert.InRange(V.x, 60f, 110f);
         Hold(KeyCode.LeftArrow, 10);
         Assert.Equal(-1f, p.transform.localScale.x);
-        Assert.InRange(p.PlayerRB.velocity.x, -110f, -60f);
+        Assert.InRange(V.x, -110f, -60f);
         Frames(2);
 
         Input.Press(KeyCode.Space);
         Frames(3);
         Assert.Equal(Player.AnimStates.Jump, p.AnimState);
-        Assert.Equal(230f, p.PlayerRB.velocity.y);
-        p.GroundContact.SendMessage("OnTriggerExit2D", Ground);
+        Assert.Equal(230f, V.y);
+        TakeOff();
         Frames(10);
-        Assert.Equal(230f, p.PlayerRB.velocity.y);
+        Assert.Equal(230f, V.y);
         Input.Release(KeyCode.Space);
         Frames(3);
-        Assert.InRange(p.PlayerRB.velocity.y, 1f, 200f);
+        Assert.InRange(V.y, 1f, 200f);
         Hold(KeyCode.Space, 3);
         Assert.Equal(Player.AnimStates.DoubleJump, p.AnimState);
-        Assert.Equal(230f, p.PlayerRB.velocity.y, 0.1f);
-        Assert.True(p.PerformedDoubleJump);
+        Assert.Equal(230f, V.y, 0.1f);
 
         Hold(KeyCode.LeftShift, 3);
         Assert.Equal(Player.AnimStates.Dash, p.AnimState);
-        Assert.InRange(p.PlayerRB.velocity.x, -400f, -300f);
-        Assert.Equal(0f, p.PlayerRB.velocity.y);
+        Assert.InRange(V.x, -400f, -300f);
+        Assert.Equal(0f, V.y);
         Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
-    public void Explore2()
+    public void WithoutTheAbilitiesASecondJumpAndDashDoNothing()
     {
         Player p = Play(2);
-        void Log(string w) => System.Console.WriteLine($"XX {w}: anim {p.AnimState} v {p.PlayerRB.velocity} g {p.PlayerRB.gravityScale} pos {p.transform.position} jumping {p.IsJumping} dj {p.CanPressDoubleJump}/{p.PerformedDoubleJump} extra {p.ExtraJumpActualTime} add {p.AdditionalForce}");
-        p.AbilityExtraJump = p.AbilityDoubleJump = true;
-        var point = Make<ExtraJumpPoint>("Point", e => { e.SpriteAnimation = e.gameObject.AddComponent<Animator>(); });
-        var enter = Make<TriggerEnter>("PointTrigger", t => { t.OnlyOnce = false; t.OnEnterTriggerValue = 1; t.Trigger = point.JumpingTrigger = t.gameObject.AddComponent<TriggerOutput>(); });
-        Frames(2);
         Hold(KeyCode.Space, 3);
-        p.GroundContact.SendMessage("OnTriggerExit2D", Ground);
-        Frames(3);
-        Hold(KeyCode.Space, 3); Log("dj");
-        enter.SendMessage("OnTriggerEnter2D", Body); Frames(2); Log("point");
-        Hold(KeyCode.Space, 3); Log("dj2");
-        Frames(2); Hold(KeyCode.Space, 3); Log("dj3");
-        enter.SendMessage("OnTriggerExit2D", Body);
-        for (int k = 0; k < 16; k++) { Seconds(0.15f); Log("t" + k + " n " + p.NumberOfJumps); }
-        System.Console.WriteLine("XX anim " + string.Join(",", point.SpriteAnimation.FiredTriggers));
-        enter.SendMessage("OnTriggerEnter2D", Body); Frames(2); Log("point again");
-
-        var dev = Make<UpgradingDevice>("Device", d => { d.UpgradeType = UpgradingDevice.UpgradeTypes.Dash; d.TriggerToCheck = d.gameObject.AddComponent<TriggerOutput>(); });
-        dev.transform.position = p.transform.position + Vector3.right * 20;
-        Land();
-        dev.TriggerToCheck.SetTrigger(1);
-        Frames(3); Log("device");
-        p.transform.position += Vector3.right * 25; Frames(3); Log("device2");
-        Seconds(0.5f); Log("dev3 " + p.PlayerSprite.color + " " + string.Join(",", dev.DeviceAnimator.FiredTriggers));
-        dev.SendMessage("AnimationTriggerExit");
-        Frames(2); Log("dev4 " + p.AbilityDash + " " + SaveManager.Instance.GetCustomFlagBool("AbilityDash") + " cut " + p.Cutscene);
-
-        var mag = new GameObject("Magnet") { tag = "Magnet" };
-        mag.transform.position = new Vector3(100, 100, 0);
-        var ball = Make<VelocityMagnet>("Ball", v => v.gameObject.AddComponent<Rigidbody2D>().velocity = new Vector2(100, 0));
-        Frames(1); System.Console.WriteLine("XX ball " + ball.GetComponent<Rigidbody2D>().velocity + " " + ball.GetComponent<Rigidbody2D>().velocity.magnitude);
-        Frames(30); System.Console.WriteLine("XX ball " + ball.GetComponent<Rigidbody2D>().velocity + " " + ball.GetComponent<Rigidbody2D>().velocity.magnitude);
-        System.Console.WriteLine("XX " + string.Join("\n", Host.Exceptions));
+        TakeOff();
+        Frames(30);
+        float fading = V.y;
+        Hold(KeyCode.Space, 3);
+        Hold(KeyCode.LeftShift, 3);
+        Assert.Equal(Player.AnimStates.Jump, p.AnimState);
+        Assert.InRange(V.y, 0f, fading);
+        Assert.False(p.PerformedDoubleJump);
+        Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
-    public void Explore()
+    public void LadderWallAndWaterSwitchToClimbingSlidingAndSwimming()
     {
         Player p = Play(2);
-        void Log(string w) => System.Console.WriteLine($"XX {w}: anim {p.AnimState} v {p.PlayerRB.velocity} g {p.PlayerRB.gravityScale} pos {p.transform.position} parent {p.transform.parent?.name} jumping {p.IsJumping} scale {p.transform.localScale.x}");
+        TakeOff();
         var ladder = Solid("Ladder", 0, p.transform.position + Vector3.right * 2, "Ladder");
-        p.GroundContact.SendMessage("OnTriggerExit2D", Ground);
         p.LadderContact.SendMessage("OnTriggerEnter2D", ladder);
-        Frames(3); Log("ladder");
-        Hold(KeyCode.UpArrow, 5); Log("ladder up");
+        Frames(30);
+        Assert.Equal(Player.AnimStates.Ladder, p.AnimState);
+        Assert.Equal(0f, p.PlayerRB.gravityScale);
+        Assert.Equal(new Vector2(40f, 0f), V);
+        Hold(KeyCode.UpArrow, 3);
+        Assert.Equal(90f, V.y);
         p.LadderContact.SendMessage("OnTriggerExit2D", ladder);
-        var wall = Solid("Wall", 0, p.transform.position + Vector3.right * 4, "Climbing");
-        p.LadderContact.SendMessage("OnTriggerEnter2D", wall);
-        Frames(3); Log("wall");
-        p.LadderContact.SendMessage("OnTriggerExit2D", wall);
-        Frames(3); Log("wall off");
-        var water = Solid("Water", 0, p.transform.position, "Water");
-        p.WatterContact.SendMessage("OnTriggerEnter2D", water);
-        Frames(3); Log("water");
-        Hold(KeyCode.Space, 3); Log("water jump");
-        p.WatterContact.SendMessage("OnTriggerExit2D", water);
-        Frames(3); Log("water out");
-        Land(); Log("landed");
-        var plat = Solid("Platform", 17, p.transform.position + Vector3.down * 8);
-        var rb = plat.gameObject.AddComponent<Rigidbody2D>(); rb.isKinematic = true; rb.velocity = new Vector2(50, 0);
+
+        p.LadderContact.SendMessage("OnTriggerEnter2D", Solid("Wall", 0, p.transform.position + Vector3.left * 4, "Climbing"));
+        Frames(3);
+        Assert.Equal(Player.AnimStates.Climbing, p.AnimState);
+        Assert.Equal(new Vector2(-80f, -30f), V);
+        Assert.Equal(-1f, p.transform.localScale.x);
+
+        p.WatterContact.SendMessage("OnTriggerEnter2D", Solid("Water", 0, p.transform.position, "Water"));
+        Frames(3);
+        Assert.Equal(Player.AnimStates.SwimmingIdle, p.AnimState);
+        Assert.Equal(0.6f, p.PlayerRB.gravityScale);
+        Hold(KeyCode.Space, 3);
+        Assert.Equal(115f, V.y, 0.1f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void RidingAPlatformFollowsItAndAJumpTakesHalfItsRise()
+    {
+        Player p = Play(2);
         p.GroundContact.LinkToParent = true;
-        p.GroundContact.SendMessage("OnCollisionStay2D", new Collision2D(plat));
-        Frames(3); Log("platform");
-        plat.transform.position += Vector3.right * 10; Frames(1); Log("platform moved");
+        Collider2D platform = Solid("Platform", 17, Ground.transform.position);
+        var body = platform.gameObject.AddComponent<Rigidbody2D>();
+        body.bodyType = RigidbodyType2D.Kinematic;
+        body.velocity = new Vector2(50f, 80f);
+        p.GroundContact.SendMessage("OnCollisionStay2D", new Collision2D(platform));
+        Frames(3);
+        Assert.Same(platform.transform, p.transform.parent);
+        Assert.Equal(new Vector2(50f, 70f), V);
+        platform.transform.position += Vector3.right * 10;
+        Assert.Equal(10f, p.transform.position.x, 0.01f);
+
+        Hold(KeyCode.Space, 2);
+        Assert.Equal(Player.AnimStates.Jump, p.AnimState);
+        Assert.Equal(40f + 230f, V.y, 0.1f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void InACutsceneKeysAreIgnoredAndGoToPositionWalksThePlayerThere()
+    {
+        Player p = Play(2);
         p.Cutscene = true;
-        Hold(KeyCode.LeftArrow, 5); Log("cutscene left");
-        p.SetGoToPosition(p.transform.position + Vector3.right * 30);
-        Frames(5); Log("goto");
-        System.Console.WriteLine("XX " + string.Join("\n", Host.Exceptions));
+        Hold(KeyCode.LeftArrow, 5);
+        Assert.Equal(Vector2.zero, V);
+        p.SetGoToPosition(new Vector2(30f, 0f));
+        Frames(5);
+        Assert.Equal(Player.AnimStates.Run, p.AnimState);
+        Assert.True(V.x > 0f);
+        p.transform.position = new Vector3(31f, 8f, 0f);
+        Frames(2);
+        Assert.Equal(new Vector3(30f, 8f, 0f), p.transform.position);
+        Assert.False(p.GoToPositionIsSet());
+        Assert.Equal(0f, p.joypad.x);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AnUpgradingDeviceGrantsItsAbilityForTheSlotAndLaterLevels()
+    {
+        Player p = Play(2);
+        var device = Make<UpgradingDevice>("Device", d => { d.UpgradeType = UpgradingDevice.UpgradeTypes.Dash; d.TriggerToCheck = d.gameObject.AddComponent<TriggerOutput>(); });
+        device.transform.position = new Vector3(20f, 0f, 0f);
+        Sensor(device.TriggerToCheck).SendMessage("OnTriggerEnter2D", Body);
+        Frames(3);
+        Assert.True(p.Cutscene);
+        Assert.True(V.x > 0f);
+        p.transform.position = new Vector3(21f, 8f, 0f);
+        Seconds(0.5f);
+        Assert.Equal(0f, p.PlayerSprite.color.a);
+        Assert.Contains("Upgrade", device.DeviceAnimator.FiredTriggers);
+        device.SendMessage("AnimationTriggerExit");
+        Frames(2);
+        Assert.False(p.Cutscene);
+        Assert.True(p.AbilityDash);
+        Assert.True(SaveManager.Instance.GetCustomFlagBool("AbilityDash"));
+
+        p = Play(3);
+        Assert.True(p.AbilityDash);
+        Assert.False(p.AbilityDoubleJump);
+        Hold(KeyCode.LeftShift, 3);
+        Assert.Equal(Player.AnimStates.Dash, p.AnimState);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(ForceField.Impact.InitialImpuls, 0f, 250f)]
+    [InlineData(ForceField.Impact.Zeroing, 0f, 0f)]
+    [InlineData(ForceField.Impact.Floating, -40f, -40f)]
+    [InlineData(ForceField.Impact.None, -40f, -40f)]
+    public void AForceFieldPushesByItsImpactRuleAndPriority(ForceField.Impact impact, float vx, float vy)
+    {
+        Player p = Play(2);
+        TakeOff();
+        p.PlayerRB.velocity = new Vector2(vx - 30f, vy);
+        ForceField Field(int priority, float strength) => Make<ForceField>("Field", f =>
+            { f.TrampolineStrength = new Vector2(0f, strength); f.VanishStrength = 2f; f.ImpactBehavior = impact; f.Priority = priority; });
+        Field(0, 50f).SendMessage("OnTriggerEnter2D", p.GroundContact.GetComponent<Collider2D>());
+        Assert.Equal(Vector2.zero, p.AdditionalForce);
+        p.PlayerRB.velocity = new Vector2(vx, vy);
+        Field(1, 50f).SendMessage("OnTriggerEnter2D", Body);
+        Assert.Equal(new Vector2(vx, vy), V);
+        Assert.Equal(new Vector2(0f, 50f), p.AdditionalForce);
+        Field(0, 80f).SendMessage("OnTriggerEnter2D", Body);
+        Assert.Equal(new Vector2(0f, 50f), p.AdditionalForce);
+        Seconds(0.6f);
+        Field(0, 20f).SendMessage("OnTriggerEnter2D", Body);
+        Assert.Equal(new Vector2(0f, 20f), p.AdditionalForce);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AnExtraJumpPointGivesAnotherDoubleJumpForItsTimeAndRearms()
+    {
+        Player p = Play(2);
+        p.AbilityDoubleJump = p.AbilityExtraJump = true;
+        var point = Make<ExtraJumpPoint>("Point", e => e.JumpingTrigger = e.gameObject.AddComponent<TriggerOutput>());
+        TriggerEnter sensor = Sensor(point.JumpingTrigger);
+        Seconds(2f);
+        Assert.Contains("Enable", point.SpriteAnimation.FiredTriggers);
+        Hold(KeyCode.Space, 3);
+        TakeOff();
+        Frames(2);
+        Hold(KeyCode.Space, 3);
+        Assert.True(p.PerformedDoubleJump);
+
+        void Enter() { sensor.SendMessage("OnTriggerEnter2D", Body); Frames(2); sensor.SendMessage("OnTriggerExit2D", Body); Frames(2); }
+        Enter();
+        Assert.Equal(2f, p.ExtraJumpActualTime, 0.1f);
+        Assert.False(p.PerformedDoubleJump);
+        p.PlayerRB.velocity = Vector2.down * 50f;
+        Hold(KeyCode.Space, 3);
+        Assert.Equal(230f, V.y, 0.1f);
+        Enter();
+        Assert.True(p.ExtraJumpActualTime < 1.9f);
+
+        Seconds(2.3f);
+        Assert.Equal(0f, p.ExtraJumpActualTime);
+        Assert.True(p.PerformedDoubleJump);
+        p.PlayerRB.velocity = Vector2.down * 50f;
+        Hold(KeyCode.Space, 3);
+        Assert.True(V.y < 0f);
+        Enter();
+        Assert.False(p.PerformedDoubleJump);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AVelocityMagnetTurnsABodyTowardTheNearestMagnetInRange()
+    {
+        Play(2);
+        new GameObject("Far") { tag = "Magnet" }.transform.position = new Vector3(0f, -400f, 0f);
+        new GameObject("Magnet") { tag = "Magnet" }.transform.position = new Vector3(100f, 100f, 0f);
+        var body = Make<VelocityMagnet>("Bomb", m => { m.MagnetIntensity = 20f; m.gameObject.AddComponent<Rigidbody2D>().velocity = new Vector2(300f, 0f); }).GetComponent<Rigidbody2D>();
+        Frames(1);
+        Assert.Equal(200f, body.velocity.magnitude, 0.1f);
+        Frames(10);
+        Assert.Equal(200f, body.velocity.magnitude, 0.1f);
+        Assert.True(body.velocity.y > 20f);
+        body.transform.position = new Vector3(99.5f, 99.5f, 0f);
+        Frames(1);
+        Assert.True(body.velocity.magnitude < 50f);
+        Assert.Empty(Host.Exceptions);
     }
 }

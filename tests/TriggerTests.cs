@@ -52,6 +52,16 @@ public abstract class LevelObjectTest : GameTest
         return go;
     }
 
+    protected static GameObject Prefab(string name, params Type[] components)
+    {
+        GameObject.AssetMode = true;
+        try { return new GameObject(name, components); }
+        finally { GameObject.AssetMode = false; }
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
+        Assert.True(Vector3.Distance(expected, actual) <= tolerance, "Expected " + expected + ", got " + actual);
+
     protected static Collider2D Col(GameObject go) => go.GetComponent<Collider2D>() ?? go.AddComponent<BoxCollider2D>();
     protected static void Enter(GameObject trigger, GameObject other) => trigger.SendMessage("OnTriggerEnter2D", Col(other));
     protected static void Exit(GameObject trigger, GameObject other) => trigger.SendMessage("OnTriggerExit2D", Col(other));

@@ -192,7 +192,7 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = ~(1 << 2))
         {
             var best = new RaycastHit2D();
-            if (direction.sqrMagnitude == 0f) return best;
+            // A zero direction still finds the colliders that contain the origin, at distance 0.
             Vector2 d = direction.normalized;
             float bestT = float.PositiveInfinity;
             foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())

@@ -430,7 +430,7 @@ public static class Helper
             // forced flawless check is here because after end of stage was saveManager updated
             result = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveID].BestLevelScore;
         }
-        else if (levelSaveID >= 0 && levelID > 0)
+        else if ((levelSaveID >= 0 || forcedFlawless != -1) && levelID > 0)
         {
             result = MinimalScore;
             result += GetStageScrewsScore(levelID, forcedScrews);

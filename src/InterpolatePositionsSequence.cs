@@ -107,9 +107,7 @@ public class InterpolatePositionsSequence : MonoBehaviour
         for (int i = 1; i < PositionsScript.Positions.Count; i++)
         {
             Positions[i].Length = (PositionsScript.Positions[i].PosObj.transform.position - PositionsScript.Positions[i - 1].PosObj.transform.position).magnitude;
-            // This adds the previous segment's length, so the last segment is not counted in
-            // TrackLength.
-            TrackLength += Positions[i - 1].Length;
+            TrackLength += Positions[i].Length;
         }
 
         float t2 = 0;

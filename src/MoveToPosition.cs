@@ -81,7 +81,7 @@ public class MoveToPosition : MonoBehaviour
         ActualSpeedMultiplier = 1;
 
         if (EaseInTime > 0)
-            ActualSpeedMultiplier = Mathf.LerpUnclamped(0, 1, ActualTime / EaseInTime);
+            ActualSpeedMultiplier = Mathf.Lerp(0, 1, ActualTime / EaseInTime);
 
         // Overrides the ease-in: from TimeToReachPos - EaseOutTime onward the speed falls linearly
         // to 5 percent, never zero, so the target is still reached.

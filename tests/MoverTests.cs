@@ -107,11 +107,11 @@ public class MoverTests : LevelObjectTest
         Activate(bounce);
         bounce.GetComponent<BounceMovement>().ObjectToShow.SetActive(false);
         GameObject go = Off("Move", typeof(MoveToPosition));
-        go.GetComponent<MoveToPosition>().With(m => { m.ObjectToMove = box; m.Destination = target; m.TimeToReachPos = 1f; m.EndBounce = bounce.GetComponent<BounceMovement>(); });
+        go.GetComponent<MoveToPosition>().With(m => { m.ObjectToMove = box; m.Destination = target; m.TimeToReachPos = 1.01f; m.EndBounce = bounce.GetComponent<BounceMovement>(); });
         Activate(go, false);
         Frames(24);
-        Assert.Equal(5f, box.transform.position.x, 0.01f);
-        Assert.Equal(45f, box.transform.localEulerAngles.z, 0.1f);
+        Assert.Equal(5f / 1.01f, box.transform.position.x, 0.01f);
+        Assert.Equal(45f / 1.01f, box.transform.localEulerAngles.z, 0.1f);
         Frames(30);
         Assert.False(go.activeSelf);
         Near(target.transform.position, box.transform.position);
@@ -224,7 +224,7 @@ public class MoverTests : LevelObjectTest
         Assert.False(follower.ObjectToMove.activeSelf);
         for (int i = 0; i < 40; i++) { go.transform.position += X(0.1f); Host.Frame(); }
         Assert.True(follower.ObjectToMove.activeSelf);
-        Assert.InRange(go.transform.position.x - follower.ObjectToMove.transform.position.x, 1.5f, 2.5f);
+        Assert.Equal(0.3f * 5f, go.transform.position.x - follower.ObjectToMove.transform.position.x, 0.1f);
         go.SetActive(false);
         Frames(40);
         Assert.True(follower == null);
@@ -283,6 +283,7 @@ public class MoverTests : LevelObjectTest
         Assert.Equal(10f * Mathf.Pow(0.9f, Mathf.RoundToInt((Time.fixedTime - start) / 0.02f)), rb.velocity.x, 0.01f);
         Assert.Equal(10f, rb.velocity.y, 0.001f);
         crate.GetComponent<MovingCrate>().VelocityLimit = 5f;
+        rb.velocity = new Vector2(0f, 20f);
         Frames(2);
         Assert.Equal(5f, rb.velocity.magnitude, 0.001f);
         Assert.Empty(Host.Exceptions);

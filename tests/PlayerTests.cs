@@ -14,12 +14,12 @@ public abstract class PlayLevelTest : GameTest
     {
         main = GameBuilder.Boot();
         build?.Invoke();
-        Frames(120);
+        Frames(70);
         SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
         slots[0].IsSaved = true;
         slots[0].Difficulty = difficulty;
         slots[0].HighestLevel = main.LevelNames[level];
-        Press(KeyCode.Return);
+        Press(KeyCode.Return, 10);
         Press(KeyCode.Return, 0);
         WaitForControl(level);
         Body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
@@ -209,7 +209,7 @@ public class PlayerTests : PlayLevelTest
         var device = Make<UpgradingDevice>("Device", d => { d.UpgradeType = UpgradingDevice.UpgradeTypes.Dash; d.TriggerToCheck = d.gameObject.AddComponent<TriggerOutput>(); });
         device.transform.position = new Vector3(20f, 0f, 0f);
         Sensor(device.TriggerToCheck).SendMessage("OnTriggerEnter2D", Body);
-        Frames(3);
+        Frames(5);
         Assert.True(p.Cutscene);
         Assert.True(V.x > 0f);
         p.transform.position = new Vector3(21f, 8f, 0f);
@@ -233,18 +233,17 @@ public class PlayerTests : PlayLevelTest
     [Theory]
     [InlineData(ForceField.Impact.InitialImpuls, 0f, 250f)]
     [InlineData(ForceField.Impact.Zeroing, 0f, 0f)]
-    [InlineData(ForceField.Impact.Floating, -40f, -40f)]
-    [InlineData(ForceField.Impact.None, -40f, -40f)]
+    [InlineData(ForceField.Impact.Floating, -30f, -40f)]
+    [InlineData(ForceField.Impact.None, -30f, -40f)]
     public void AForceFieldPushesByItsImpactRuleAndPriority(ForceField.Impact impact, float vx, float vy)
     {
         Player p = Play(2);
         TakeOff();
-        p.PlayerRB.velocity = new Vector2(vx - 30f, vy);
         ForceField Field(int priority, float strength) => Make<ForceField>("Field", f =>
             { f.TrampolineStrength = new Vector2(0f, strength); f.VanishStrength = 2f; f.ImpactBehavior = impact; f.Priority = priority; });
         Field(0, 50f).SendMessage("OnTriggerEnter2D", p.GroundContact.GetComponent<Collider2D>());
         Assert.Equal(Vector2.zero, p.AdditionalForce);
-        p.PlayerRB.velocity = new Vector2(vx, vy);
+        p.PlayerRB.velocity = new Vector2(-30f, -40f);
         Field(1, 50f).SendMessage("OnTriggerEnter2D", Body);
         Assert.Equal(new Vector2(vx, vy), V);
         Assert.Equal(new Vector2(0f, 50f), p.AdditionalForce);

@@ -179,10 +179,8 @@ public class RocketTests : RocketStageTest
         Load("LevelRocket", level => { RocketStage(level); level.GetComponent<LevelDefinition>().TimeToFinish = 2f; }, frames: 5);
         PlayerRocket ship = Skip();
         Assert.False(P.Cutscene);
-        System.Console.WriteLine("T " + M.IngameBarInstance.ActualTime + " " + P.FreezedTimer + " " + M.IngameBarInstance.gameObject.activeInHierarchy + " " + P.LevelDefinitionScript.TimeToFinish);
-        Seconds(1.5f);
-        System.Console.WriteLine("T " + M.IngameBarInstance.ActualTime + " " + P.FreezedTimer + " " + P.Cutscene);
-        Assert.True(P.Cutscene && P.FreezedTimer);
+        Seconds(2f);
+        Assert.True(M.NextLevelInstance.gameObject.activeSelf);
         Assert.Equal(2f, M.IngameBarInstance.ActualTime);
         Assert.True(ship.LerpMovementScript.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);

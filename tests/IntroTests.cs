@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Boots the game, loads a level through Main's flow and plays a cutscene in it as a player does.</summary>
+public abstract class CutsceneTest : GameTest
+{
+    protected static Player P => Player.Get();
+    protected static BubbleManager Bubble => Main.Get().BubbleManagerInstance;
+
+    /// <summary>Runs frames, pressing Jump through each bubble that may be skipped, until done holds; returns the ids of the bubbles in the order shown.</summary>
+    protected static List<string> Talk(Func<bool> done, float seconds = 120f)
+    {
+        var ids = new List<string>();
+        bool shown = false, press = false;
+        for (int i = 0; i < seconds * 60 && !done(); i++)
+        {
+            if (Bubble.TextShown && (!shown || ids[^1] != Bubble.BubbleTextID.Id)) ids.Add(Bubble.BubbleTextID.Id);
+            shown = Bubble.TextShown;
+            if (shown && Bubble.CanSkip && (press = !press)) Input.Press(KeyCode.Space);
+            else Input.Release(KeyCode.Space);
+            Host.Frame();
+        }
+        Input.Release(KeyCode.Space);
+        Assert.True(done(), "Still playing; bubbles: " + string.Join(", ", ids));
+        return ids;
+    }
+
+    /// <summary>Holds Jump until the bubbles report the skip.</summary>
+    protected static void HoldToSkip()
+    {
+        Input.Press(KeyCode.Space);
+        for (int i = 0; i < 120 && !Bubble.SkipAllPressed; i++) Host.Frame();
+        Assert.True(Bubble.SkipAllPressed);
+        Host.Frame();
+        Input.Release(KeyCode.Space);
+    }
+
+    protected static void At(Component c, float x, float y = 0f) => c.transform.localPosition = new Vector3(x, y, 0f);
+    protected static void At(GameObject go, float x, float y = 0f) => go.transform.localPosition = new Vector3(x, y, 0f);
+}
+
+public class IntroTests : CutsceneTest
+{
+    static readonly string[] Lines = { "intro1-norbert", "intro2-emily", "intro3-norbert", "intro4-norbert", "intro5-emily", "intro6-norbert",
+        "intro7-norbert", "intro8-norbert", "intro9-emily", "intro10-ZX", "intro11-emily", "intro12-norbert", "intro13-norbert", "intro14-norbert",
+        "intro15-norbert", "intro16-ZX", "intro17-emily", "intro18-emily", "intro19-norbert", "intro20-norbert" };
+
+    /// <summary>Boots with the title scene laid out in LevelIntro as its scene holds it, runs until the menu is up and picks slot 1.</summary>
+    Sequence_LevelIntro Title()
+    {
+        GameBuilder.Boot();
+        var intro = Resources.Load<GameObject>("Levels/LevelIntro").GetComponent<Sequence_LevelIntro>();
+        intro.Norbert.WalkSpeed = intro.Emily.WalkSpeed = 60f;
+        At(intro.Norbert, 10f); At(intro.Emily, -5f); At(intro.Teleport, 60f); At(intro.RobotStorageDoor, 0f);
+        At(intro.DisableBarrier, -20f); At(intro.ScanSystems, 30f); At(intro.OpenRoboStorage, 5f); At(intro.TransferEnergy, 20f);
+        At(intro.OpenTeleport, 55f); At(intro.Arrows, 15f); At(intro.LookAtThatNorbertPosition, 40f); At(intro.CanYouHearUsEmilyPosition, 25f);
+        At(intro.EndNorbertPosition, 45f); At(intro.EndEmilyPosition, -10f); At(intro.CameraBoundingBox, 0f, -5f);
+        Frames(120);
+        intro = P.LevelDefinitionScript.GetComponent<Sequence_LevelIntro>();
+        Assert.True(Main.Get().MainMenuInstance.gameObject.activeSelf);
+        Seconds(2f);
+        Assert.Contains("LeverNoSound", intro.Norbert.NpcAnimator.FiredTriggers);
+        Assert.True(intro.Emily.transform.position.x > 0f, "Emily walks to a station");
+        Press(KeyCode.Return, 5);
+        Press(KeyCode.Return, 5);
+        return intro;
+    }
+
+    static void AssertEnd(Sequence_LevelIntro intro)
+    {
+        Assert.False(P.Cutscene);
+        Assert.False(Main.Get().IsInMainMenu);
+        Assert.False(Bubble.CanBeSkipped);
+        Assert.Equal("intro20-norbert", Bubble.BubbleTextID.Id);
+        Assert.Equal(45f, intro.Norbert.transform.position.x);
+        Assert.Equal(-10f, intro.Emily.transform.position.x);
+        Assert.True(intro.Norbert.LookingAtPlayer && intro.Emily.LookingAtPlayer);
+        Assert.Equal("Active", intro.Teleport.FiredTriggers.Last());
+        Assert.True(intro.CameraBoundingBox.transform.localPosition.y >= 0f);
+        Vector3 from = P.transform.position;
+        Input.Press(KeyCode.RightArrow);
+        Frames(20);
+        Input.Release(KeyCode.RightArrow);
+        Assert.True(P.transform.position.x > from.x + 1f, "The player walks");
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void IntroPlaysItsDialogueAfterTheDifficultyIsPickedAndEndsWithThePlayerInControl()
+    {
+        Sequence_LevelIntro intro = Title();
+        Press(KeyCode.Return, 0);
+        Assert.Equal(0, SaveManager.Instance.State.Slots[0].Difficulty);
+        List<string> ids = Talk(() => !P.Cutscene && !intro.Norbert.IsWalking && intro.Norbert.LookingAtPlayer);
+        Assert.Equal(Lines, ids);
+        Assert.All(new[] { intro.DisableBarrier, intro.ScanSystems, intro.OpenRoboStorage, intro.TransferEnergy, intro.OpenTeleport }, l => Assert.True(l.ActualSwitch));
+        Assert.Contains("FromStorage", P.PlayerAnimator.FiredTriggers);
+        Assert.False(intro.Energy.gameObject.activeSelf);
+        AssertEnd(intro);
+    }
+
+    [Fact]
+    public void HoldingJumpSkipsTheIntroToItsEndState()
+    {
+        Sequence_LevelIntro intro = Title();
+        Press(KeyCode.Return, 0);
+        Assert.Equal(new[] { "intro1-norbert", "intro2-emily" }, Talk(() => Bubble.BubbleTextID.Id == "intro3-norbert").Take(2));
+        HoldToSkip();
+        Talk(() => !intro.Norbert.IsWalking && !intro.Emily.IsWalking, 5f);
+        Assert.Equal("OpenState", intro.RobotStorageDoor.FiredTriggers.Last());
+        AssertEnd(intro);
+    }
+}

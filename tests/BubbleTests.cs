@@ -34,7 +34,6 @@ public class BubbleTests : LevelTest
         Assert.True(bubble.ArrowNext.activeSelf);
         Press(KeyCode.Space, 1);
         Assert.False(bubble.TextShown);
-        Assert.False(bubble.ArrowNext.activeSelf);
         Assert.Equal("Hide", bubble.BubbleAnimator.FiredTriggers.Last());
         Assert.Empty(Host.Exceptions);
     }

@@ -54,7 +54,7 @@ public class CheatsTests : HudStage
     public void OnlyTheLastKeysInOrderCountAndAQuickRestartStillKills()
     {
         PlayWithCheats();
-        Enter(Immortal.Take(5).Append(Left).Concat(Immortal.Skip(6)));
+        Enter(Immortal.Take(5).Append(Up).Concat(Immortal.Skip(6)));
         Assert.False(Cheats.Instance.GetImmortalityState());
         Enter(new[] { Up, Jump }.Concat(Immortal));
         Assert.True(Cheats.Instance.GetImmortalityState());

@@ -1,27 +1,149 @@
-using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class DeathTests : PlayLevelTest
 {
-    void Log(string w) { var p = P; var s = SaveManager.Instance.State.Slots[0]; System.Console.WriteLine($"XX {w}: hearts {main.IngameBarInstance.GetHeats()} killed {s.KilledTimes} prot {p.ProtectedFromDeath} cut {p.Cutscene} v {p.PlayerRB.velocity} level {main.ActualLevelId} {p.LevelDefinitionScript?.name} pos {p.transform.position} vis {p.PlayerSprite.color.a} time {main.IngameBarInstance.ActualTime} dialog {main.ConfirmationDialogInstance.gameObject.activeSelf}"); }
+    int Hearts => main.IngameBarInstance.GetHeats();
+    static SaveState.Slot Slot => SaveManager.Instance.State.Slots[0];
+    static int Stat(string name) => (int)typeof(Achievements).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-    [Theory]
-    [InlineData(-1)]
-    [InlineData(0)]
-    [InlineData(1)]
-    public void Explore(int difficulty)
+    [Fact]
+    public void ADeathLeavesTheBodyAndReloadsTheLevelWithThePlayerAtTheStart()
     {
-        Player p = Play(2, difficulty);
-        var part = GameBuilder.Add<Rigidbody2D>(p.DeadBodyPrefab_Mechanic.gameObject, "Part");
-        p.DeadBodyPrefab_Mechanic.RigidBodies = new[] { part };
-        Seconds(1); Log("start");
-        p.KillPlayer(PlayerStates.Kill.Contact, p.transform.position + Vector3.right * 4);
-        Frames(1); Log("hit1");
-        p.KillPlayer(PlayerStates.Kill.Contact, p.transform.position);
-        Frames(1); Log("hit2");
-        Seconds(2); Log("2s");
-        for (int k = 0; k < 8; k++) { Land(); p.KillPlayer(PlayerStates.Kill.Contact, p.transform.position); Frames(1); Log("hit" + k); Seconds(3); Log("after" + k); }
-        System.Console.WriteLine("XX " + string.Join("\n", Host.Exceptions));
+        Player p = Play(2);
+        EnemyContact spikes = Spikes();
+        spikes.transform.position = new Vector3(34f, 8f, 0f);
+        p.transform.position = new Vector3(30f, 8f, 0f);
+        Seconds(1f);
+        LevelDefinition level = p.LevelDefinitionScript;
+        Hit(spikes);
+        Assert.True(p.Cutscene);
+        Assert.Equal(0f, p.PlayerSprite.color.a);
+        DeadBodyAnimation body = level.GetComponentInChildren<DeadBodyAnimation>();
+        Assert.Equal(new Vector3(30f, 8f, 0f), body.transform.position);
+        Vector2 thrown = body.RigidBodies[0].velocity;
+        Assert.True(thrown.x < 0f && thrown.y > 0f);
+        Assert.Equal(1, Stat("SessionDeaths"));
+
+        WaitForControl(2);
+        Assert.NotSame(level, p.LevelDefinitionScript);
+        Assert.Equal(new Vector3(0f, 8f, 0f), p.transform.position);
+        Assert.InRange(main.IngameBarInstance.ActualTime, 0f, 0.2f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void OnEasyAHitCostsAHeartAndBlinksProtectedAndTheLastHeartKills()
+    {
+        Player p = Play(2, -1);
+        EnemyContact spikes = Spikes();
+        TakeOff();
+        Hit(spikes);
+        Assert.Equal(2, Hearts);
+        Assert.Equal(1, Slot.KilledTimes);
+        Assert.True(p.ProtectedFromDeath);
+        Assert.False(p.Cutscene);
+        Assert.Equal(300f, p.PlayerRB.velocity.y);
+        bool blinked = false;
+        for (int i = 0; i < 30; i++) { Hit(spikes); Frames(1); blinked |= p.PlayerSprite.color.a == 0f; }
+        Assert.True(blinked);
+        Assert.Equal(2, Hearts);
+        Seconds(1.5f);
+        Assert.False(p.ProtectedFromDeath);
+        Assert.Equal(1f, p.PlayerSprite.color.a);
+        Hit(spikes);
+        Assert.Equal(1, Hearts);
+        Assert.False(p.Cutscene);
+
+        Hit(Spikes(PlayerStates.Kill.InstantDeath));
+        Assert.True(p.Cutscene);
+        Assert.Equal(0, Stat("SessionRestarts"));
+        Assert.Equal(1, Stat("SessionDeaths"));
+        WaitForControl(2);
+        Assert.Equal(3, Hearts);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void OnHardEachDeathCostsAHeartKeptInTheSlotAndTheLastShowsGameOver()
+    {
+        Player p = Play(2, 1, () => SaveManager.Instance.State.Slots[0].KilledTimes = 5);
+        Assert.Equal(2, Hearts);
+        Hit(Spikes());
+        Assert.Equal(6, Slot.KilledTimes);
+        WaitForControl(2);
+        Assert.Equal(1, Hearts);
+        Hit(Spikes());
+        Seconds(1f);
+        Assert.True(main.ConfirmationDialogInstance.gameObject.activeSelf);
+        Assert.Equal(MenuType.ID.GameOver, main.ConfirmationDialogInstance.ActualMenuId);
+        Assert.False(Slot.IsSaved);
+        Assert.Equal(0, Slot.KilledTimes);
+        Assert.Equal(2, main.ActualLevelId);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheImmortalityCheatTurnsHitsIntoBouncesButNotFalls()
+    {
+        Player p = Play(2);
+        Cheats.Instance.CheatsSequences = new[] { new Cheats.CheatStruct { CheatType = Cheats.Cheat.Immortality, KeySequence = new System.Collections.Generic.List<Cheats.Key>(new Cheats.Key[11]) } };
+        for (int i = 0; i < 11; i++) Press(KeyCode.UpArrow, 1);
+        Frames(2);
+        Assert.True(Cheats.Instance.GetImmortalityState());
+        TakeOff();
+        Hit(Spikes());
+        Assert.False(p.Cutscene);
+        Assert.True(p.ProtectedFromDeath);
+        Assert.Equal(300f, p.PlayerRB.velocity.y);
+        Assert.Equal(0, Stat("SessionDeaths"));
+        Hit(Spikes(PlayerStates.Kill.FallDown));
+        Assert.True(p.Cutscene);
+        Assert.Equal(1, Stat("SessionDeaths"));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheRestartKeyExplodesThePlayerAndReloadsTheLevel()
+    {
+        Player p = Play(2);
+        LevelDefinition level = p.LevelDefinitionScript;
+        Press(KeyCode.R, 1);
+        Assert.True(p.Cutscene);
+        Assert.NotNull(level.transform.Find("RestartExplosion(Clone)"));
+        Assert.Null(level.GetComponentInChildren<DeadBodyAnimation>());
+        Assert.Equal(1, Stat("SessionRestarts"));
+        Assert.Equal(0, Stat("SessionDeaths"));
+        WaitForControl(2);
+        Assert.NotSame(level, p.LevelDefinitionScript);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void InATestLevelRestartLevelPutsThePlayerBackWithTimeAndScrewsReset()
+    {
+        main = GameBuilder.Boot();
+        var level = (LevelDefinition)Object.Instantiate(Resources.Load("Levels/LevelW1S2", typeof(LevelDefinition)));
+        level.name = "LevelW1S2";
+        CollectibleScrew screw = GameBuilder.Add<CollectibleScrew>(level.gameObject, "Screw");
+        GameBuilder.Fill(screw.gameObject);
+        WaitForControl(2);
+        Assert.True(main.TestLevel);
+        Player p = P;
+        Body = p.gameObject.AddComponent<BoxCollider2D>();
+        screw.SendMessage("OnTriggerEnter2D", Body);
+        Assert.Equal(1, main.IngameBarInstance.ActualScrews);
+        p.transform.position = new Vector3(30f, 8f, 0f);
+        Seconds(1f);
+        Hit(Spikes());
+        Seconds(2.2f);
+        Assert.Same(level, p.LevelDefinitionScript);
+        Assert.False(p.Cutscene);
+        Assert.Equal(new Vector3(0f, 8f, 0f), p.transform.position);
+        Assert.InRange(main.IngameBarInstance.ActualTime, 0f, 0.5f);
+        Assert.Equal(0, main.IngameBarInstance.ActualScrews);
+        Assert.True(screw.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
     }
 }

@@ -98,6 +98,7 @@ public class DecorationTests : LevelTest
     public void WindSwaysGrassInsideItsRange()
     {
         Boot();
+        Random.InitState(7);
         GrassWind wind = Wind(0.4f);
         GrassInteractive blade = Blade("Blade", 0f);
         Wake(wind, blade);
@@ -310,7 +311,8 @@ public class DecorationTests : LevelTest
     {
         Boot();
         Camera camera = Camera.main;
-        camera.GetComponent<CameraMovement>().enabled = false;
+        CameraMovement follow = camera.GetComponent<CameraMovement>();
+        follow.enabled = follow.ScreenCollision.enabled = follow.ScreenProjectilesCollision.enabled = false;
         camera.transform.position = new Vector3(1000f, 0f, -100f);
         var controller = Make<Game2DWaterKit.GameController>("GameController");
         Rigidbody2D crate = Make<Rigidbody2D>("Crate", typeof(BoxCollider2D)), rock = Make<Rigidbody2D>("Rock", typeof(BoxCollider2D));

@@ -71,6 +71,7 @@ public abstract class StageTest : GameTest
         return PlayerStates.Instance.GetEnergyObject();
     }
 
+    /// <summary>The energy prefab's body collider, which contacts need (the builder's prefab has none).</summary>
     protected static Collider2D EnergyBody() =>
         Resources.Load<GameObject>("Prefabs/Controllable/MainCharacterEnergy").AddComponent<BoxCollider2D>();
 }

@@ -102,7 +102,9 @@ public class HudTests : HudStage
         Assert.Equal("ShowInstant", hearts[1].FiredTriggers.Last());
 
         Press(KeyCode.Escape);
+        start = Bar.ActualTime;
         Press(KeyCode.UpArrow);
+        Assert.Equal(start, Bar.ActualTime);
         Press(KeyCode.Return, 120);
         Assert.Equal(0, main.ActualLevelId);
         Assert.False(Bar.gameObject.activeSelf);

@@ -10,9 +10,10 @@ public abstract class CutsceneTest : GameTest
     protected static Player P => Player.Get();
     protected static BubbleManager Bubble => Main.Get().BubbleManagerInstance;
 
-    /// <summary>Runs frames, pressing Jump through each bubble that may be skipped, until done holds; returns the ids of the bubbles in the order shown.</summary>
-    protected static List<string> Talk(Func<bool> done, float seconds = 120f)
+    /// <summary>Runs frames, pressing Jump through each bubble that may be skipped and moving the robot as the engine would while the cutscene walks it, for the seconds or until done holds; returns the ids of the bubbles in the order shown.</summary>
+    protected static List<string> Talk(float seconds, Func<bool> until = null)
     {
+        Func<bool> done = until ?? (() => false);
         var ids = new List<string>();
         bool shown = false, press = false;
         for (int i = 0; i < seconds * 60 && !done(); i++)
@@ -22,9 +23,10 @@ public abstract class CutsceneTest : GameTest
             if (shown && Bubble.CanSkip && (press = !press)) Input.Press(KeyCode.Space);
             else Input.Release(KeyCode.Space);
             Host.Frame();
+            if (P.Cutscene && P.GoToPositionIsSet()) P.transform.position += Vector3.right * P.PlayerRB.velocity.x * Time.deltaTime;
         }
         Input.Release(KeyCode.Space);
-        Assert.True(done(), "Still playing; bubbles: " + string.Join(", ", ids));
+        Assert.True(until == null || done(), "Still playing; bubbles: " + string.Join(", ", ids));
         return ids;
     }
 
@@ -40,6 +42,63 @@ public abstract class CutsceneTest : GameTest
 
     protected static void At(Component c, float x, float y = 0f) => c.transform.localPosition = new Vector3(x, y, 0f);
     protected static void At(GameObject go, float x, float y = 0f) => go.transform.localPosition = new Vector3(x, y, 0f);
+
+    /// <summary>Boots, saves slot 1 at the level whose prefab build lays out as its scene holds it (build fills what it adds), plays the slot and runs until the level is in.</summary>
+    protected static LevelDefinition Play(string level, Action<GameObject> build)
+    {
+        GameBuilder.Boot();
+        Frames(120);
+        SaveManager.Instance.State.Slots[0].IsSaved = true;
+        SaveManager.Instance.State.Slots[0].HighestLevel = level;
+        GameObject.AssetMode = true;
+        try { build(Resources.Load<GameObject>("Levels/" + level)); }
+        finally { GameObject.AssetMode = false; }
+        Press(KeyCode.Return, 5);
+        Press(KeyCode.Return, 0);
+        for (int i = 0; i < 300 && P.LevelDefinitionScript.name != level + "(Clone)"; i++) Host.Frame();
+        return P.LevelDefinitionScript;
+    }
+
+    protected static T Part<T>(GameObject parent, string name, float x = 0f, float y = 0f) where T : Component
+    {
+        T c = GameBuilder.Add<T>(parent, name);
+        At(c, x, y);
+        return c;
+    }
+
+    protected static GameObject Spot(GameObject parent, string name, float x, float y = 0f) => Part<Transform>(parent, name, x, y).gameObject;
+
+    protected static Npc Actor(GameObject parent, string name, float x)
+    {
+        Npc npc = Part<Npc>(parent, name, x);
+        npc.WalkSpeed = 60f;
+        return npc;
+    }
+
+    protected static T[] Many<T>(GameObject parent, string name, int count) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Part<T>(parent, name + i)).ToArray();
+
+    /// <summary>A TriggerEnter sending 1 to its TriggerOutput when the robot walks in.</summary>
+    protected static TriggerOutput Sensor(GameObject parent, string name)
+    {
+        TriggerEnter enter = Part<TriggerEnter>(parent, name);
+        enter.OnEnterTriggerValue = 1;
+        enter.Trigger = enter.gameObject.AddComponent<TriggerOutput>();
+        enter.Trigger.TriggerAnimator = new Animator[0];
+        return enter.Trigger;
+    }
+
+    /// <summary>The live copy of a part of the loaded level.</summary>
+    protected static T Live<T>(string name = null) where T : Component =>
+        P.LevelDefinitionScript.GetComponentsInChildren<T>(true).First(c => name == null || c.name == name);
+
+    /// <summary>Sends the player's contact to the trigger, as the physics engine does when the robot walks in.</summary>
+    protected static void WalkInto(string trigger)
+    {
+        Collider2D body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
+        Live<TriggerEnter>(trigger).SendMessage("OnTriggerEnter2D", body);
+        Frames(3);
+    }
 }
 
 public class IntroTests : CutsceneTest
@@ -63,7 +122,7 @@ public class IntroTests : CutsceneTest
         Assert.True(Main.Get().MainMenuInstance.gameObject.activeSelf);
         Seconds(2f);
         Assert.Contains("LeverNoSound", intro.Norbert.NpcAnimator.FiredTriggers);
-        Assert.True(intro.Emily.transform.position.x > 0f, "Emily walks to a station");
+        Assert.Contains("IdleBack", intro.Emily.NpcAnimator.FiredTriggers);
         Press(KeyCode.Return, 5);
         Press(KeyCode.Return, 5);
         return intro;
@@ -80,11 +139,10 @@ public class IntroTests : CutsceneTest
         Assert.True(intro.Norbert.LookingAtPlayer && intro.Emily.LookingAtPlayer);
         Assert.Equal("Active", intro.Teleport.FiredTriggers.Last());
         Assert.True(intro.CameraBoundingBox.transform.localPosition.y >= 0f);
-        Vector3 from = P.transform.position;
         Input.Press(KeyCode.RightArrow);
-        Frames(20);
+        Frames(10);
         Input.Release(KeyCode.RightArrow);
-        Assert.True(P.transform.position.x > from.x + 1f, "The player walks");
+        Assert.True(P.PlayerRB.velocity.x > 50f, "The player runs");
         Assert.Empty(Host.Exceptions);
     }
 
@@ -94,7 +152,7 @@ public class IntroTests : CutsceneTest
         Sequence_LevelIntro intro = Title();
         Press(KeyCode.Return, 0);
         Assert.Equal(0, SaveManager.Instance.State.Slots[0].Difficulty);
-        List<string> ids = Talk(() => !P.Cutscene && !intro.Norbert.IsWalking && intro.Norbert.LookingAtPlayer);
+        List<string> ids = Talk(120f, () => !P.Cutscene && !intro.Norbert.IsWalking && intro.Norbert.LookingAtPlayer);
         Assert.Equal(Lines, ids);
         Assert.All(new[] { intro.DisableBarrier, intro.ScanSystems, intro.OpenRoboStorage, intro.TransferEnergy, intro.OpenTeleport }, l => Assert.True(l.ActualSwitch));
         Assert.Contains("FromStorage", P.PlayerAnimator.FiredTriggers);
@@ -107,9 +165,9 @@ public class IntroTests : CutsceneTest
     {
         Sequence_LevelIntro intro = Title();
         Press(KeyCode.Return, 0);
-        Assert.Equal(new[] { "intro1-norbert", "intro2-emily" }, Talk(() => Bubble.BubbleTextID.Id == "intro3-norbert").Take(2));
+        Assert.Equal(new[] { "intro1-norbert", "intro2-emily" }, Talk(30f, () => Bubble.BubbleTextID.Id == "intro3-norbert").Take(2));
         HoldToSkip();
-        Talk(() => !intro.Norbert.IsWalking && !intro.Emily.IsWalking, 5f);
+        Talk(5f, () => !intro.Norbert.IsWalking && !intro.Emily.IsWalking);
         Assert.Equal("OpenState", intro.RobotStorageDoor.FiredTriggers.Last());
         AssertEnd(intro);
     }

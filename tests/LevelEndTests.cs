@@ -1,42 +1,134 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class LevelEndTests : PlayLevelTest
 {
-    void Log(string w) { var p = P; var s = SaveManager.Instance.State.Slots[0]; System.Console.WriteLine($"XX {w}: cut {p.Cutscene} fin {p.IsFinishedLevel} goto {p.GoToPosition} v {p.PlayerRB.velocity} level {main.ActualLevelId} {p.LevelDefinitionScript?.name} pos {p.transform.position} vis {p.PlayerSprite.color.a} time {main.IngameBarInstance.ActualTime} highest {s.HighestLevel} states {string.Join(";", s.LevelStates.Select(l => l.LevelName + " " + l.FinishedTime + " " + l.CollectedItems + " " + l.FlawlessRun + " " + l.BestLevelScore))} reward {main.NextLevelInstance.gameObject.activeSelf} sel {UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name}"); }
+    static SaveState.Slot Slot => SaveManager.Instance.State.Slots[0];
 
-    [Fact]
-    public void Explore()
+    /// <summary>Sends the player's body into the exit door and moves it past the door as the engine would while it walks.</summary>
+    LevelDefinition WalkOut()
     {
-        Player p = Play(2);
-        Seconds(2); Log("start");
-        var door = p.LevelDefinitionScript.EndLevel.DoorController;
-        System.Console.WriteLine("XX door " + door.transform.position);
-        door.SendMessage("OnTriggerEnter2D", Body);
-        Frames(3); Log("door");
-        p.transform.position = new Vector3(21, 8, 0);
-        Frames(3); Log("passed");
-        Seconds(1.5f); Log("1.5s");
-        Seconds(5f); Log("5s");
-        System.Console.WriteLine("XX " + string.Join("\n", Host.Exceptions));
+        LevelDefinition level = P.LevelDefinitionScript;
+        level.EndLevel.DoorController.SendMessage("OnTriggerEnter2D", Body);
+        Frames(5);
+        Assert.True(P.Cutscene);
+        Assert.True(P.PlayerRB.velocity.x > 0f);
+        P.transform.position = level.EndLevel.transform.position + new Vector3(1f, 8f, 0f);
+        Frames(3);
+        return level;
     }
 
     [Fact]
-    public void ExploreIntro()
+    public void ReachingTheExitDoorWalksThePlayerOutSavesTheLevelAndShowsTheReward()
     {
-        main = Boot();
-        Press(KeyCode.Return); Press(KeyCode.Return); Log("dialog " + main.ConfirmationDialogInstance.ActualMenuId);
-        Press(KeyCode.Return); Log("picked");
-        Hold(KeyCode.Space, 90); Frames(5); Log("skipped");
+        Player p = Play(2);
+        Seconds(1f);
+        LevelDefinition level = WalkOut();
+        Assert.Contains("Out", level.EndLevel.TeleportingPlayer.FiredTriggers);
+        Assert.Equal(0f, p.PlayerSprite.color.a);
+        SaveState.LevelState state = Slot.LevelStates.Single();
+        Assert.Equal("LevelW1S2", state.LevelName);
+        Assert.InRange(state.FinishedTime, 1f, 1.5f);
+        Assert.Equal(0, state.CollectedItems);
+        Assert.True(state.FlawlessRun);
+        Assert.Equal("LevelW1S9", Slot.HighestLevel);
+        Assert.Equal("LevelW1S9", Helper.Deserialize<SaveState>(PlayerPrefs.GetString("BzzztSave")).Slots[0].HighestLevel);
+
+        Seconds(1.5f);
+        Assert.True(main.NextLevelInstance.gameObject.activeSelf);
+        Assert.Same(main.NextLevelInstance.Buttons[0].gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Equal(2, main.ActualLevelId);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void LevelIntroGoesStraightOnToTheFirstLevel()
+    {
+        main = Boot(70);
+        Press(KeyCode.Return, 10);
+        Press(KeyCode.Return, 10);
+        Assert.Equal(MenuType.ID.PickDifficulty, main.ConfirmationDialogInstance.ActualMenuId);
+        Press(KeyCode.Return, 10);
+        Hold(KeyCode.Space, 90);
+        WaitForControl(0);
         Body = P.gameObject.AddComponent<BoxCollider2D>();
-        Ground = Solid("Ground", 0, P.transform.position + Vector3.down * 8);
-        Land(); Log("landed");
-        P.LevelDefinitionScript.EndLevel.DoorController.SendMessage("OnTriggerEnter2D", Body);
-        Frames(3); Log("door");
-        P.transform.position = new Vector3(21, 8, 0);
-        Frames(3); Log("passed");
-        Seconds(3f); Log("3s");
-        System.Console.WriteLine("XX " + string.Join("\n", Host.Exceptions));
+        WalkOut();
+        Assert.Equal("LevelTutorialJumping", Slot.HighestLevel);
+        Assert.True(Slot.IsSaved);
+        WaitForControl(1);
+        Assert.Equal("LevelTutorialJumping(Clone)", P.LevelDefinitionScript.name);
+        Assert.False(main.NextLevelInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void SaveLevelKeepsTheBestTimeScrewsFlawlessAndScoreOfEachRun()
+    {
+        Player p = Play(2, 0, () =>
+        {
+            var prefab = Resources.Load<LevelDefinition>("Levels/LevelW1S2");
+            prefab.TimeToFinish = 2f;
+            GameObject.AssetMode = true;
+            GameBuilder.Fill(GameBuilder.Add<CollectibleScrew>(prefab.gameObject, "Screw").gameObject);
+            GameObject.AssetMode = false;
+        });
+        WalkOut();
+        SaveState.LevelState first = Slot.LevelStates.Single();
+        Assert.Equal(0, first.CollectedItems);
+        Assert.False(first.FlawlessRun);
+        Assert.Equal(Helper.GetStageScore(2, 0, first.FinishedTime, 0), first.BestLevelScore);
+        Assert.True(first.BestLevelScore > Helper.MinimalScore);
+
+        Seconds(1.5f);
+        Press(KeyCode.R, 0);
+        WaitForControl(2);
+        p.LevelDefinitionScript.GetComponentInChildren<CollectibleScrew>().SendMessage("OnTriggerEnter2D", Body);
+        Seconds(2.5f);
+        WalkOut();
+        SaveState.LevelState best = Slot.LevelStates.Single();
+        Assert.Equal(1, best.CollectedItems);
+        Assert.Equal(first.FinishedTime, best.FinishedTime);
+        Assert.Equal(first.BestLevelScore, best.BestLevelScore);
+        Assert.False(best.FlawlessRun);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(2, "LevelW1S4", "LevelW1S2")]
+    [InlineData(52, null, "LevelMoonBossFight")]
+    public void HighestLevelMovesOnOnlyFromTheHighestPlayedLevelAndStaysOnTheLast(int level, string played, string highest)
+    {
+        Play(level, 0, () =>
+        {
+            if (played != null) SaveManager.Instance.State.Slots[0].LevelStates.Add(new SaveState.LevelState { LevelName = played, FinishedTime = 9f });
+        });
+        WalkOut();
+        Assert.Equal(highest, Slot.HighestLevel);
+        Seconds(1.5f);
+        Assert.True(main.NextLevelInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheDoorIsIgnoredInACutsceneAndADeathOnTheWayOutStillCounts()
+    {
+        Player p = Play(2);
+        EnemyContact spikes = Spikes();
+        p.Cutscene = true;
+        p.LevelDefinitionScript.EndLevel.DoorController.SendMessage("OnTriggerEnter2D", Body);
+        Assert.False(p.IsFinishedLevel);
+        p.Cutscene = false;
+        p.LevelDefinitionScript.EndLevel.DoorController.SendMessage("OnTriggerEnter2D", Body);
+        Frames(5);
+        Assert.True(p.Cutscene);
+        Hit(spikes);
+        Assert.False(p.IsFinishedLevel);
+        Assert.False(p.GoToPositionIsSet());
+        Assert.Equal(0f, p.PlayerSprite.color.a);
+        WaitForControl(2);
+        Assert.Empty(Slot.LevelStates);
+        Assert.Empty(Host.Exceptions);
     }
 }

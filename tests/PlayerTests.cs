@@ -66,6 +66,16 @@ public abstract class PlayLevelTest : GameTest
         Frames(3);
     }
 
+    /// <summary>A deadly contact in the level; the dead body prefab gets the part its art would hold.</summary>
+    protected static EnemyContact Spikes(PlayerStates.Kill kind = PlayerStates.Kill.Contact)
+    {
+        DeadBodyAnimation body = P.DeadBodyPrefab_Mechanic;
+        if (body.RigidBodies.Length == 0) body.RigidBodies = new[] { GameBuilder.Add<Rigidbody2D>(body.gameObject, "Part") };
+        return Make<EnemyContact>("Spikes", e => e.EnemyKillType = kind);
+    }
+
+    protected void Hit(EnemyContact spikes) => spikes.SendMessage("OnTriggerStay2D", Body);
+
     protected void TakeOff() => P.GroundContact.SendMessage("OnTriggerExit2D", Ground);
 
     protected static void Hold(KeyCode key, int frames)

@@ -81,7 +81,7 @@ public class RocketTests : RocketStageTest
     [Fact]
     public void SkippedIntroLeadsToTheShipWhichFliesFiresClearsASquadronAndEndsAtTheScrewGoal()
     {
-        Load("LevelRocket", level => RocketStage(level), frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); Part<LinkToActivePlayer>(level, "Link"); }, frames: 5);
         Animator drill = Get<Sequence_RocketIntro>("Intro").DrillAnimator;
         Assert.True(P.Cutscene && P.FreezedTimer);
         PlayerRocket ship = Skip();
@@ -93,6 +93,8 @@ public class RocketTests : RocketStageTest
         Assert.Same(flight.ScrollingPosition.gameObject, M.MainCamera.ObjectToFollow);
         Assert.True(squadron.gameObject.activeInHierarchy);
         Assert.False(ship.LerpMovementScript.gameObject.activeSelf);
+        Vector3 camera = M.MainCamera.transform.position;
+        Assert.Equal(new Vector3(camera.x, camera.y, 0f), Get<LinkToActivePlayer>("Link").transform.position);
 
         float scrolled = flight.ScrollingPosition.position.x;
         Hold(KeyCode.RightArrow, 10);
@@ -183,6 +185,30 @@ public class RocketTests : RocketStageTest
         Assert.True(M.NextLevelInstance.gameObject.activeSelf);
         Assert.Equal(2f, M.IngameBarInstance.ActualTime);
         Assert.True(ship.LerpMovementScript.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void SquadronWithAnEnemyFlownThroughDropsNoRewardAndSwitchesOff()
+    {
+        Load("LevelRocket", level =>
+        {
+            PathMovement path = Add<PathMovement>(RocketStage(level).gameObject, "Path");
+            path.GetComponentInParent<Squadron>().Path = path;
+            path.TrackTime = 1f;
+            path.Positions = new[] { new PathMovement.IntPosition(), new PathMovement.IntPosition { x = -50 } };
+        }, frames: 5);
+        Skip();
+        Squadron squadron = Get<Squadron>("Squadron");
+        Touch(squadron, Get<Sequence_Rocket>("Flight").ScrollingPosition.GetComponentInChildren<Collider2D>());
+        Hold(KeyCode.Space, 2);
+        Seconds(0.3f);
+        ShmupEnemy first = squadron.GetComponentInChildren<ShmupEnemy>();
+        Assert.True(first.transform.position.x < squadron.transform.position.x + 128f - 50f);
+        P.LevelDefinitionScript.GetComponentInChildren<Projectile>().SendMessage("OnCollisionEnter2D", new Collision2D(Body(first.DestructibleBodyPropObject), new ContactPoint2D()));
+        Seconds(2.5f);
+        Assert.False(squadron.gameObject.activeSelf);
+        Assert.False(squadron.CollectibleToShow.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 }

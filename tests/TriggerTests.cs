@@ -9,10 +9,11 @@ public abstract class LevelObjectTest : GameTest
 {
     protected LevelDefinition Level;
 
-    /// <summary>Loads level id through Main's flow and runs until its intro cutscene is over (one frame is 0.02 s of game time).</summary>
-    protected LevelDefinition Load(int id = 1)
+    /// <summary>Boots, lets the scene be changed, loads level id through Main's flow and runs until its intro cutscene is over (one frame is 0.02 s of game time).</summary>
+    protected LevelDefinition Load(int id = 1, Action beforeLevel = null)
     {
         Main main = Boot();
+        beforeLevel?.Invoke();
         SaveManager.Instance.ActualSaveSlot = 0;
         main.ActualLevelId = id - 1;
         main.StartNextLevel(Player.Get().transform);

@@ -159,10 +159,13 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children) Mark(child.gameObject);
         }
 
-        /// <summary>Destroys every object, kept ones too, and resets time: a fresh process for a new boot.</summary>
+        /// <summary>Destroys every object, kept ones and assets too, and resets time: a fresh process for a new boot.</summary>
         public static void Reset()
         {
             foreach (GameObject go in GameObject.all.Where(g => g.transform.parent == null && !g.IsAsset).ToList()) DestroyNow(go);
+            foreach (GameObject go in GameObject.all) go.destroyed = true;
+            GameObject.all.Clear();
+            Resources.Clear();
             destroys.Clear();
             Exceptions.Clear();
             Time.timeScale = 1f;

@@ -16,6 +16,7 @@ namespace UnityEngine
 
         /// <summary>Stand-in only: registers an asset (a prefab built in asset mode) under its path.</summary>
         public static void Register(string path, Object asset) => registry[path] = asset;
+        internal static void Clear() => registry.Clear();
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));

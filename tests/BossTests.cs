@@ -1,0 +1,86 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BossTests : CutsceneTest
+{
+    /// <summary>A floor tile of the arena: a destructible prop on the DestructibleProp layer, its top at y 64.</summary>
+    static DestructibleProp Tile(GameObject level, float x)
+    {
+        var tile = Part<DestructibleProp>(level, "Tile" + x, x, 48f);
+        tile.gameObject.layer = 27;
+        tile.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(32f, 32f);
+        return tile;
+    }
+
+    static Sequence_McHammer Hammer(GameObject level)
+    {
+        var s = Part<Sequence_McHammer>(level, "Hammer");
+        s.BossAnimator = Part<Animator>(Spot(level, "Boss", 0f), "Body");
+        s.StartPosition = Spot(level, "Start", 1280f, 300f);
+        s.StartPosition2 = Spot(level, "Start2", 1248f, 32f);
+        s.EdgeLeft = Spot(level, "EdgeLeft", 1000f);
+        s.EdgeRight = Spot(level, "EdgeRight", 1320f);
+        s.MoveScript = Part<MoveToPositionInTimeLerp>(level, "Move");
+        s.MoveScript.gameObject.SetActive(false);
+        s.TriggerEnter = Sensor(level, "Enter");
+        s.TriggerTvMove = Sensor(level, "TvMove");
+        s.TriggerOutro = Sensor(level, "Outro");
+        s.TriggerExit = Sensor(level, "Exit");
+        s.LegGuns = Many<EnemyGun>(level, "LegGun", 2);
+        s.GunsCoverAnimators = Many<Animator>(level, "Cover", 2);
+        var blast = GameBuilder.Asset<EnemyContact>("Explosion");
+        blast.DestroyingProps = true;
+        blast.DestroyObjectAfterHit = null;
+        s.ExplosionPrefab = blast.gameObject;
+        var tiles = Enumerable.Range(0, 9).Select(i => Tile(level, 1024f + 32f * i)).ToArray();
+        GameBuilder.Fill(level);
+        foreach (var t in tiles) { t.ObjectToHideAfterExplosion = null; t.EnemiesCounter = null; }
+        return s;
+    }
+
+    /// <summary>The physics engine's part: each rocket's explosion touches the floor tile it lands on.</summary>
+    static void Blasts()
+    {
+        var tiles = Object.FindObjectsOfType<BoxCollider2D>().Where(c => c.gameObject.layer == 27).ToList();
+        foreach (var e in P.LevelDefinitionScript.GetComponentsInChildren<EnemyContact>().Where(e => e.name.StartsWith("Explosion")))
+            foreach (var t in tiles.Where(t => t.bounds.Contains(e.transform.position))) e.SendMessage("OnTriggerEnter2D", t);
+    }
+
+    [Fact]
+    public void HammerBossFightsInRoundsUntilItCrashesIntoAHoleThenTheOutroAndExitTalk()
+    {
+        Play("LevelBossMCHammer", level => Hammer(level));
+        var s = Live<Sequence_McHammer>();
+        P.transform.position = new Vector3(1184f, 64f, 0f);
+        Assert.Equal(new[] { "hammerIntro1-emily" }, Talk(2.2f));
+        Assert.True(P.FreezedTimer);
+        WalkInto("TvMove");
+        Assert.False(Bubble.TextShown);
+        WalkInto("Enter");
+        Assert.Equal(new[] { "hammerIntro2-emily" }, Talk(16.3f));
+        Assert.Equal(new[] { "Open", "Close" }, s.GunsCoverAnimators[0].FiredTriggers);
+        Assert.All(s.LegGuns, g => Assert.Equal(2, g.spriteAnimator.FiredTriggers.Count(t => t == "Fire")));
+        Assert.Equal(new Vector3(1184f, 32f, 0f), s.BossAnimator.transform.position);
+        Assert.False(P.FreezedTimer);
+
+        Press(KeyCode.LeftArrow, 0);
+        P.transform.position = new Vector3(1024f, 64f, 0f);
+        Talk(2.6f);
+        Blasts();
+        Assert.Equal(new[] { 1024f, 1056f, 1088f }, Object.FindObjectsOfType<DestructibleProp>().Where(t => !t.gameObject.activeSelf).Select(t => t.transform.position.x).OrderBy(x => x));
+        Talk(5f);
+        Assert.False(s.BossAnimator.gameObject.activeSelf);
+        Assert.Contains("Crash", s.BossAnimator.FiredTriggers);
+        Assert.True(s.ArrowDown.activeSelf);
+        Assert.True(P.FreezedTimer);
+
+        WalkInto("Outro");
+        Assert.Equal(new[] { "hammerOutro1-emily", "hammerOutro2-emily", "hammerOutro3-emily", "hammerOutro4-carl", "hammerOutro5-emily" }, Talk(20.7f));
+        Assert.False(s.TalkativeTV.Cutscene);
+        WalkInto("Exit");
+        Assert.Equal(new[] { "hammerOutro1-emily" }, Talk(5.3f));
+        Assert.False(Bubble.TextShown);
+        Assert.Empty(Host.Exceptions);
+    }
+}

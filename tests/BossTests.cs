@@ -47,18 +47,21 @@ public class BossTests : CutsceneTest
             foreach (var t in tiles.Where(t => t.bounds.Contains(e.transform.position))) e.SendMessage("OnTriggerEnter2D", t);
     }
 
+    /// <summary>Talk for the given seconds of game time (levels run at 1.2).</summary>
+    static System.Collections.Generic.List<string> Run(float seconds) => Talk(seconds / Time.timeScale);
+
     [Fact]
     public void HammerBossFightsInRoundsUntilItCrashesIntoAHoleThenTheOutroAndExitTalk()
     {
         Play("LevelBossMCHammer", level => Hammer(level));
         var s = Live<Sequence_McHammer>();
         P.transform.position = new Vector3(1184f, 64f, 0f);
-        Assert.Equal(new[] { "hammerIntro1-emily" }, Talk(2.2f));
+        Assert.Equal(new[] { "hammerIntro1-emily" }, Run(2.1f));
         Assert.True(P.FreezedTimer);
         WalkInto("TvMove");
         Assert.False(Bubble.TextShown);
         WalkInto("Enter");
-        Assert.Equal(new[] { "hammerIntro2-emily" }, Talk(16.3f));
+        Assert.Equal(new[] { "hammerIntro2-emily" }, Run(15.9f));
         Assert.Equal(new[] { "Open", "Close" }, s.GunsCoverAnimators[0].FiredTriggers);
         Assert.All(s.LegGuns, g => Assert.Equal(2, g.spriteAnimator.FiredTriggers.Count(t => t == "Fire")));
         Assert.Equal(new Vector3(1184f, 32f, 0f), s.BossAnimator.transform.position);
@@ -66,20 +69,20 @@ public class BossTests : CutsceneTest
 
         Press(KeyCode.LeftArrow, 0);
         P.transform.position = new Vector3(1024f, 64f, 0f);
-        Talk(2.6f);
+        Run(3.2f);
         Blasts();
-        Assert.Equal(new[] { 1024f, 1056f, 1088f }, Object.FindObjectsOfType<DestructibleProp>().Where(t => !t.gameObject.activeSelf).Select(t => t.transform.position.x).OrderBy(x => x));
-        Talk(5f);
+        Assert.Equal(new[] { 1024f, 1056f, 1088f }, P.LevelDefinitionScript.GetComponentsInChildren<DestructibleProp>(true).Where(t => !t.gameObject.activeSelf).Select(t => t.transform.position.x).OrderBy(x => x));
+        Run(4.8f);
         Assert.False(s.BossAnimator.gameObject.activeSelf);
         Assert.Contains("Crash", s.BossAnimator.FiredTriggers);
         Assert.True(s.ArrowDown.activeSelf);
         Assert.True(P.FreezedTimer);
 
         WalkInto("Outro");
-        Assert.Equal(new[] { "hammerOutro1-emily", "hammerOutro2-emily", "hammerOutro3-emily", "hammerOutro4-carl", "hammerOutro5-emily" }, Talk(20.7f));
+        Assert.Equal(new[] { "hammerOutro1-emily", "hammerOutro2-emily", "hammerOutro3-emily", "hammerOutro4-carl", "hammerOutro5-emily" }, Run(20.7f));
         Assert.False(s.TalkativeTV.Cutscene);
         WalkInto("Exit");
-        Assert.Equal(new[] { "hammerOutro1-emily" }, Talk(5.3f));
+        Assert.Equal(new[] { "hammerOutro1-emily" }, Run(5.3f));
         Assert.False(Bubble.TextShown);
         Assert.Empty(Host.Exceptions);
     }

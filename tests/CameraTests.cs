@@ -12,8 +12,8 @@ public class CameraTests : LevelObjectTest
         box.GetComponent<BoxCollider2D>().size = new Vector2(4000f, 2000f);
         GameObject go = Off("SetRegion", typeof(SetCameraRegion));
         go.GetComponent<SetCameraRegion>().With(r => { r.NewCameraBoundingBox = box.GetComponent<BoxCollider2D>(); r.NewCameraShift = shift; r.NewCameraRegionLerpSpeed = 100f; });
-        Activate(box, false);
-        Activate(go, false);
+        Activate(box);
+        Activate(go);
         Assert.False(go.activeSelf);
         Assert.Same(box.GetComponent<BoxCollider2D>(), Level.CameraBoundingBox);
         return Main.Get().MainCamera;
@@ -127,7 +127,7 @@ public class CameraTests : LevelObjectTest
         Load();
         Vector3 still = Camera.main.transform.position;
         GameObject go = Off("Shake", typeof(CameraShake));
-        Activate(go, false);
+        Activate(go);
         Assert.False(go.activeSelf);
         float most = 0f;
         for (int i = 0; i < 10; i++)
@@ -145,7 +145,7 @@ public class CameraTests : LevelObjectTest
         Assert.Equal(0f, InControl.InputManager.ActiveDevice.Vibration);
 
         SaveSettingsManager.Instance.State.Vibration = false;
-        Activate(go, false);
+        Activate(go);
         Assert.Equal(0f, InControl.InputManager.ActiveDevice.Vibration);
         Assert.Empty(Host.Exceptions);
     }
@@ -170,7 +170,7 @@ public class CameraTests : LevelObjectTest
         limits.GetComponent<CatchingPlayerLimits>().ParentPos = anchor;
         GameObject boy = Off("Boy", typeof(PixelBoy));
         Player.Get().transform.position = V(3.3f, 200f);
-        foreach (GameObject o in new[] { go, far, snapped, edge, ball, limits, boy }) Activate(o, false);
+        foreach (GameObject o in new[] { go, far, snapped, edge, ball, limits, boy }) Activate(o);
         Frames(200);
 
         Near(V(50.2f, 30.3f, 5f), go.transform.position);

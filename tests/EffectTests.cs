@@ -4,28 +4,17 @@ using Xunit;
 
 public class EffectTests : LevelObjectTest
 {
-    GameObject holder;
-
-    /// <summary>An object with T in the level, active at once, or under holder (activated with it) when one is set.</summary>
-    T Make<T>(System.Action<T> set = null) where T : Component
-    {
-        GameObject go = Off(typeof(T).Name, holder ?? Level.gameObject, typeof(T));
-        set?.Invoke(go.GetComponent<T>());
-        if (holder == null) Activate(go, false);
-        return go.GetComponent<T>();
-    }
-
     [Fact]
     public void TimedTransformsFollowTheirCurves()
     {
         Load();
-        holder = Off("Holder");
+        Holder = Off("Holder");
         var sinus = Make<SinusMovement>();
         var swing = Make<SwingInTime>(s => { s.LoopTime = 1f; s.LimitAngle = 30f; s.InitialRotation = 10f; });
         var segments = Make<RotateInTime>(r => { r.LoopTime = 2f; r.NumberOfSegments = 4; r.DelayBetweenSegments = 0.25f; r.RotateCV = true; });
         var spin = Make<RotateInTime>(r => r.RotationSpeed = new Vector3(0f, 0f, 90f));
         var scale = Make<ScaleInTime>();
-        Activate(holder, false);
+        Activate(Holder);
         Frames(12);
         float t = 0.26f, wave = Mathf.Sin(2f * Mathf.PI * t);
         Assert.Equal(10f * wave, sinus.transform.localPosition.y, 0.05f);
@@ -51,7 +40,7 @@ public class EffectTests : LevelObjectTest
         var shaking = Make<RandomShaking>(r => r.ObjectToShake = thing);
         var set = Off("Set", typeof(SetRandomShaking));
         set.GetComponent<SetRandomShaking>().With(s => { s.RandomShakingObjectToSet = shaking; s.NewAmplitude = 5f; s.NewFrequency = 0.073f; });
-        Activate(set, false);
+        Activate(set);
         Assert.False(set.activeSelf);
         Assert.Equal(5f, shaking.Amplitude);
         Frames(4);
@@ -74,7 +63,7 @@ public class EffectTests : LevelObjectTest
     public void HideShowAndResetActInTime()
     {
         Load();
-        holder = Off("Holder");
+        Holder = Off("Holder");
         var hide = Make<HideInTime>(h => h.HideTime = 0.5f);
         var destroy = Make<HideInTime>(h => { h.HideTime = 0.5f; h.DestroyInsteadOfHide = true; });
         GameObject door = Off("Door"), lamp = Off("Lamp");
@@ -84,7 +73,7 @@ public class EffectTests : LevelObjectTest
         GameObject gate = Off("Gate");
         var waiting = Make<ShowWithDelay>(s => { s.Delay = 0.1f; s.TriggerToCheck = sensor; s.ObjectsToShow = new[] { new ShowWithDelay.ObjectElement { ObjectToShow = gate, StateAfterDelay = true } }; });
         lamp.SetActive(true);
-        Activate(holder, false);
+        Activate(Holder);
         Frames(9);
         Assert.False(lamp.activeSelf);
         Assert.False(door.activeSelf);
@@ -141,7 +130,7 @@ public class EffectTests : LevelObjectTest
         Random.InitState(7);
         GameObject many = Off("Layers", typeof(Animator), typeof(RandomAnimStart));
         many.GetComponent<Animator>().layerCount = 2;
-        Activate(many, false);
+        Activate(many);
         Assert.Equal(start, many.GetComponent<Animator>().GetCurrentAnimatorStateInfo(1).normalizedTime);
         Assert.Empty(Host.Exceptions);
     }
@@ -150,13 +139,13 @@ public class EffectTests : LevelObjectTest
     public void AnimatorVariablesRunOnTimeAndLaunchOnContact()
     {
         Load();
-        holder = Off("Holder");
+        Holder = Off("Holder");
         Animator anim = Make<Animator>();
         var loop = Make<AnimatorVariableLoop>(l => { l.AnimatorToSet = anim; l.LoopTime = 0.5f; l.RelativeTimeShift = 0.5f; });
         GameObject shot = Off("Shot");
         var sensor = Make<TriggerContactUniversal>();
         var charge = Make<AnimatorTimeToVariable>(c => { c.AnimatorToSet = anim; c.AnimFloatName = "Charge"; c.TimeToLaunch = 0.5f; c.LaunchedObject = shot; c.TriggerToCheckBeforeLaunch = sensor; });
-        Activate(holder, false);
+        Activate(Holder);
         Frames(9);
         Assert.Equal(0.9f, anim.GetFloat("Phase"), 0.001f);
         Assert.Equal(0.36f, anim.GetFloat("Charge"), 0.001f);
@@ -201,7 +190,7 @@ public class EffectTests : LevelObjectTest
         GameObject upright = Off("Upright", parent, typeof(ResetHiearchyRotation)), flat = Off("Flat", parent, typeof(ResetHiearchyScale));
         upright.GetComponent<ResetHiearchyRotation>().ResetScale = true;
         flat.GetComponent<ResetHiearchyScale>().ParentScale = parent;
-        Activate(parent, false);
+        Activate(parent);
         parent.transform.localEulerAngles = new Vector3(0f, 0f, 80f);
         Frames(1);
         Assert.Equal(0f, upright.transform.eulerAngles.z, 0.01f);

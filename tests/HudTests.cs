@@ -53,6 +53,7 @@ public abstract class HudStage : GameTest
     /// <summary>Reaches the end door standing on ground, as the engine reports it.</summary>
     protected void Finish(float seconds = 5f)
     {
+        Frames(6);
         Transform door = P.LevelDefinitionScript.EndLevel.DoorController.transform;
         P.transform.position = door.position;
         door.SendMessage("OnTriggerEnter2D", Body);

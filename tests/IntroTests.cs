@@ -97,7 +97,7 @@ public abstract class CutsceneTest : GameTest
     {
         Collider2D body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
         Live<TriggerEnter>(trigger).SendMessage("OnTriggerEnter2D", body);
-        Frames(3);
+        Frames(5);
     }
 }
 
@@ -170,5 +170,51 @@ public class IntroTests : CutsceneTest
         Talk(5f, () => !intro.Norbert.IsWalking && !intro.Emily.IsWalking);
         Assert.Equal("OpenState", intro.RobotStorageDoor.FiredTriggers.Last());
         AssertEnd(intro);
+    }
+
+    [Theory]
+    [InlineData(KeyCode.Escape, true)]
+    [InlineData(KeyCode.Space, false)]
+    public void AHoldOfSevenEighthsOfTheSkipTimeSkipsOnlyWithEscapeWhichThenDoesNotPause(KeyCode key, bool skips)
+    {
+        Title();
+        Press(KeyCode.Return, 0);
+        Talk(10f, () => Bubble.TextShown);
+        Input.Press(key);
+        Frames(56);
+        Input.Release(key);
+        Frames(5);
+        Assert.Equal(skips, !P.Cutscene);
+        Assert.False(Main.Get().Pause || Main.Get().ConfirmationDialogInstance.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void NpcWalksAlongXToItsTargetFacingItsWayThenTurnsToThePlayer()
+    {
+        Boot();
+        Npc npc = GameBuilder.Add<Npc>(P.LevelDefinitionScript.gameObject, "Npc");
+        GameBuilder.Fill(npc.gameObject);
+        npc.WalkSpeed = 60f;
+        At(npc, 10f, 5f);
+        npc.WalkToPosition(new Vector3(-20f, 40f, 0f));
+        npc.WalkToPosition(new Vector3(-30f, 40f, 0f));
+        Assert.True(npc.IsWalking);
+        Assert.Equal(-1f, npc.transform.lossyScale.x);
+        Seconds(1f);
+        Assert.False(npc.IsWalking);
+        Assert.Equal(new Vector3(-30f, 5f, 0f), npc.transform.position);
+        Assert.Equal(new[] { "Walk", "Idle" }, npc.NpcAnimator.FiredTriggers);
+        npc.WalkToPosition(npc.transform.position);
+        Assert.False(npc.IsWalking);
+
+        npc.LookingAtPlayer = true;
+        P.transform.position = new Vector3(0f, 0f, 0f);
+        Frames(1);
+        Assert.Equal(1f, npc.transform.lossyScale.x);
+        P.transform.position = new Vector3(-50f, 0f, 0f);
+        Frames(1);
+        Assert.Equal(-1f, npc.transform.lossyScale.x);
+        Assert.Empty(Host.Exceptions);
     }
 }

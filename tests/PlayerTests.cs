@@ -78,6 +78,9 @@ public abstract class PlayLevelTest : GameTest
 
     protected void TakeOff() => P.GroundContact.SendMessage("OnTriggerExit2D", Ground);
 
+    /// <summary>Abilities the slot has earned, as UpgradingDevice stores them.</summary>
+    protected static Action Earned(params string[] abilities) => () => { foreach (string a in abilities) SaveManager.Instance.SetCustomFlag(a, true); };
+
     protected static void Hold(KeyCode key, int frames)
     {
         Input.Press(key);
@@ -93,8 +96,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void RunsJumpsDoubleJumpsAndDashes()
     {
-        Player p = Play(2);
-        p.AbilityDoubleJump = p.AbilityDash = true;
+        Player p = Play(2, 0, Earned("AbilityDoubleJump", "AbilityDash"));
         Hold(KeyCode.RightArrow, 10);
         Assert.Equal(Player.AnimStates.Run, p.AnimState);
         Assert.Equal(1f, p.transform.localScale.x);
@@ -268,8 +270,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void AnExtraJumpPointGivesAnotherDoubleJumpForItsTimeAndRearms()
     {
-        Player p = Play(2);
-        p.AbilityDoubleJump = p.AbilityExtraJump = true;
+        Player p = Play(2, 0, Earned("AbilityDoubleJump", "AbilityExtraJump"));
         var point = Make<ExtraJumpPoint>("Point", e => e.JumpingTrigger = e.gameObject.AddComponent<TriggerOutput>());
         TriggerEnter sensor = Sensor(point.JumpingTrigger);
         Seconds(2f);

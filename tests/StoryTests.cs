@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -65,10 +67,7 @@ public class StoryTests : CutsceneTest
             TriggerOutput step = Sensor(level, "Step");
             step.ObjectToShow = s.Limits.gameObject;
             step.TriggerValueToShowObject = 1;
-            step.ObjectBToShow = null;
             s.TriggerToEnable = Spot(level, "Enemies", 40f);
-            GameBuilder.Fill(level);
-            path.RbToMove = null;
         });
         var ambush = Live<Sequence_AmbushWithMovingPlatform>();
         Seconds(2f);
@@ -423,6 +422,37 @@ public class StoryTests : CutsceneTest
         WalkInto("Exit");
         Assert.Equal(new[] { "UndergroundIntroEmilyEnd" }, Talk(6f));
         Assert.False(Bubble.TextShown);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static readonly Dictionary<string, Action<GameObject>> Scenes = new Dictionary<string, Action<GameObject>>
+    {
+        ["LevelBadbertIntroduction"] = level => Badbert(level), ["LevelMoonIntro"] = MoonIntro, ["LevelMoonEvilPlan"] = EvilPlan, ["LevelScannersComplexB"] = TVDead,
+    };
+
+    [Theory]
+    [InlineData("LevelBadbertIntroduction")]
+    [InlineData("LevelMoonIntro")]
+    [InlineData("LevelMoonEvilPlan")]
+    [InlineData("LevelScannersComplexB")]
+    public void RestartingTheStageAfterItsCutsceneDoesNotReplayIt(string level)
+    {
+        bool tv = level == "LevelScannersComplexB", evil = level == "LevelMoonEvilPlan";
+        Play(level, Scenes[level]);
+        for (int run = 0; run < 2; run++)
+        {
+            Seconds(2f);
+            if (evil) { Land(); WalkInto("Broadcast"); }
+            if (run == 1) break;
+            if (tv) Seconds(8f);
+            else { Talk(20f, () => Bubble.TextShown); HoldToSkip(); Seconds(2f); }
+            Press(KeyCode.Escape, 5);
+            Press(KeyCode.DownArrow, 3);
+            Press(KeyCode.Return, 150);
+        }
+        Assert.All(Talk(6f), id => Assert.Equal("BigTVEmily3", id));
+        if (tv) Assert.True(Live<Sequence_TVDead>().DeadTV.activeSelf);
+        Assert.False(P.Cutscene);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -4,12 +4,13 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-/// <summary>Loads a level through Main's flow; objects are made in it as a scene holds them (set, inspector defaults, then active).</summary>
+/// <summary>Loads a level through Main's flow and makes objects in it as a scene holds them: fields set, then active.</summary>
 public abstract class LevelObjectTest : GameTest
 {
     protected LevelDefinition Level;
+    protected GameObject Holder;
 
-    /// <summary>Boots, lets the scene be changed, loads level id through Main's flow and runs until its intro cutscene is over (one frame is 0.02 s of game time).</summary>
+    /// <summary>Boots, lets the scene be changed, loads level id through Main's flow and runs until its intro is over (a frame is 0.02 s of game time).</summary>
     protected LevelDefinition Load(int id = 1, Action beforeLevel = null)
     {
         Main main = Boot();
@@ -22,7 +23,7 @@ public abstract class LevelObjectTest : GameTest
         return Level = Player.Get().LevelDefinitionScript;
     }
 
-    /// <summary>An inactive object in the level (or under parent) with the components, to be set up, then Activate'd.</summary>
+    /// <summary>An object in the level (or under parent), inactive until Activate'd, with the components.</summary>
     protected GameObject Off(string name, params Type[] components) => Off(name, Level.gameObject, components);
 
     protected static GameObject Off(string name, GameObject parent, params Type[] components)
@@ -34,21 +35,26 @@ public abstract class LevelObjectTest : GameTest
         return go;
     }
 
-    /// <summary>Gives the still-unset fields the host's defaults (GameBuilder.Fill) unless told not to, activates the object and runs its first frame.</summary>
-    protected static GameObject Activate(GameObject go, bool fill = true)
+    protected static GameObject Activate(GameObject go)
     {
-        if (fill) GameBuilder.Fill(go);
         go.SetActive(true);
         Host.Frame();
         return go;
     }
 
+    /// <summary>An object with T and more, set, then active; under Holder, activated with it, while one is set.</summary>
+    protected T Make<T>(Action<T> set = null, params Type[] more) where T : Component
+    {
+        GameObject go = Off(typeof(T).Name, Holder ?? Level.gameObject, more.Prepend(typeof(T)).ToArray());
+        set?.Invoke(go.GetComponent<T>());
+        if (Holder == null) Activate(go);
+        return go.GetComponent<T>();
+    }
+
     protected GameObject Body(string name, int layer, bool isTrigger = false, string tag = "Untagged")
     {
         GameObject go = Off(name, typeof(BoxCollider2D));
-        go.layer = layer;
-        go.tag = tag;
-        go.GetComponent<BoxCollider2D>().isTrigger = isTrigger;
+        (go.layer, go.tag, go.GetComponent<BoxCollider2D>().isTrigger) = (layer, tag, isTrigger);
         go.SetActive(true);
         return go;
     }
@@ -64,9 +70,9 @@ public abstract class LevelObjectTest : GameTest
         Assert.True(Vector3.Distance(expected, actual) <= tolerance, "Expected " + expected + ", got " + actual);
 
     protected static Collider2D Col(GameObject go) => go.GetComponent<Collider2D>() ?? go.AddComponent<BoxCollider2D>();
-    protected static void Enter(GameObject trigger, GameObject other) => trigger.SendMessage("OnTriggerEnter2D", Col(other));
-    protected static void Exit(GameObject trigger, GameObject other) => trigger.SendMessage("OnTriggerExit2D", Col(other));
-    protected static TriggerOutput Output(int state = 0) => new GameObject("Output").AddComponent<TriggerOutput>().With(o => { o.TriggerAnimator = new Animator[0]; o.TriggerState = state; });
+    protected static void Enter(Component trigger, GameObject other) => trigger.SendMessage("OnTriggerEnter2D", Col(other));
+    protected static void Exit(Component trigger, GameObject other) => trigger.SendMessage("OnTriggerExit2D", Col(other));
+    protected static TriggerOutput Output(int state = 0) => new GameObject("Output").AddComponent<TriggerOutput>().With(o => (o.TriggerAnimator, o.TriggerState) = (new Animator[0], state));
 }
 
 public static class LevelObjectSetup
@@ -76,40 +82,33 @@ public static class LevelObjectSetup
 
 public class TriggerTests : LevelObjectTest
 {
-    (GameObject, TriggerOutput, TriggerEnter, Animator) EnterTrigger(float timeOut, bool onlyOnce)
+    GameObject Robot => Player.Get().gameObject;
+
+    TriggerEnter EnterTrigger(float timeOut, bool onlyOnce) => Make<TriggerEnter>(e =>
     {
-        GameObject go = Off("Trigger", typeof(TriggerOutput), typeof(TriggerEnter), typeof(Animator));
-        var output = go.GetComponent<TriggerOutput>();
-        var anim = go.GetComponent<Animator>();
-        output.TriggerAnimator = new[] { anim };
-        output.AnimTriggerNames = new[] { "Off", "On" };
-        output.TriggerValueToShowObject = 1;
-        output.TriggerValueToShowObjectB = 2;
-        var enter = go.GetComponent<TriggerEnter>().With(e => { e.Trigger = output; e.TriggerTimeOut = timeOut; e.OnlyOnce = onlyOnce; e.OnEnterTriggerValue = 1; });
-        Activate(go);
-        output.ObjectToShow.SetActive(false);
-        output.ObjectBToShow.SetActive(false);
-        return (go, output, enter, anim);
-    }
+        TriggerOutput output = e.gameObject.AddComponent<TriggerOutput>();
+        (output.TriggerAnimator, output.AnimTriggerNames) = (new[] { e.gameObject.AddComponent<Animator>() }, new[] { "Off", "On" });
+        (output.ObjectToShow, output.TriggerValueToShowObject, output.ObjectBToShow, output.TriggerValueToShowObjectB) = (Off("Door"), 1, Off("Window"), 2);
+        (e.Trigger, e.TriggerTimeOut, e.OnlyOnce, e.OnEnterTriggerValue) = (output, timeOut, onlyOnce, 1);
+    });
 
     [Fact]
     public void RobotEnteringSendsEnterValueAndLeavingSendsExitValueAfterTheTimeout()
     {
         Load();
-        var (go, output, _, anim) = EnterTrigger(0.5f, false);
-        Enter(go, Player.Get().gameObject);
+        TriggerOutput output = EnterTrigger(0.5f, false).Trigger;
+        Enter(output, Robot);
         Frames(1);
         Assert.Equal(1, output.TriggerState);
         Assert.True(output.ObjectToShow.activeSelf);
         Assert.False(output.ObjectBToShow.activeSelf);
-        Assert.Equal(new[] { "On" }, anim.FiredTriggers);
-
-        Exit(go, Player.Get().gameObject);
+        Assert.Equal(new[] { "On" }, output.TriggerAnimator[0].FiredTriggers);
+        Exit(output, Robot);
         Frames(20);
         Assert.Equal(1, output.TriggerState);
         Frames(10);
         Assert.Equal(0, output.TriggerState);
-        Assert.Equal(new[] { "On", "Off" }, anim.FiredTriggers);
+        Assert.Equal(new[] { "On", "Off" }, output.TriggerAnimator[0].FiredTriggers);
         Assert.True(output.ObjectToShow.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
@@ -124,14 +123,14 @@ public class TriggerTests : LevelObjectTest
     public void OnlyTheRobotTheEnergyFormOrAPropCounts(int layer, string tag, PlayerStates.Type form, bool forThem, int counted)
     {
         Load();
-        var (go, _, enter, _) = EnterTrigger(0f, false);
+        TriggerEnter enter = EnterTrigger(0f, false);
         enter.ForRobot = enter.ForEnergy = enter.ForProps = forThem;
         PlayerStates.Instance.ActualForm = form;
         GameObject other = Body("Other", layer, false, tag);
-        Enter(go, other);
+        Enter(enter, other);
         Assert.Equal(counted, enter.IsInTrigger);
-        Exit(go, other);
-        Exit(go, other);
+        Exit(enter, other);
+        Exit(enter, other);
         Assert.Equal(0, enter.IsInTrigger);
         Assert.Empty(Host.Exceptions);
     }
@@ -140,22 +139,19 @@ public class TriggerTests : LevelObjectTest
     public void OnlyOnceSendsTheEnterValueOnceUntilEnabledAgain()
     {
         Load();
-        var (go, output, enter, anim) = EnterTrigger(0f, true);
+        TriggerEnter enter = EnterTrigger(0f, true);
         GameObject prop = Body("Crate", 10);
-        Enter(go, prop);
+        Enter(enter, prop);
         Frames(1);
-        Exit(go, prop);
-        Enter(go, prop);
+        Exit(enter, prop);
+        Enter(enter, prop);
         Frames(5);
-        Assert.Equal(1, output.TriggerState);
-        Assert.Equal(new[] { "On" }, anim.FiredTriggers);
-
-        go.SetActive(false);
-        go.SetActive(true);
+        Assert.Equal(1, enter.Trigger.TriggerState);
+        enter.gameObject.SetActive(false);
+        Activate(enter.gameObject);
+        Enter(enter, prop);
         Frames(1);
-        Enter(go, prop);
-        Frames(1);
-        Assert.Equal(new[] { "On", "On" }, anim.FiredTriggers);
+        Assert.Equal(new[] { "On", "On" }, enter.Trigger.TriggerAnimator[0].FiredTriggers);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -164,13 +160,13 @@ public class TriggerTests : LevelObjectTest
     {
         Load();
         TriggerOutput a = Output(), b = Output(), door = Output();
-        GameObject go = Off("Combiner", typeof(TriggerCombiner), typeof(Animator), typeof(TriggerAnimatorStates));
-        go.GetComponent<TriggerCombiner>().With(c => { c.TriggerToSet = door; c.TriggerFinalState = 1; c.TriggersArray = new[] {
-            new TriggerCombiner.Triggers { TriggerToCheck = a, CorrectState = 1 }, new TriggerCombiner.Triggers { TriggerToCheck = b, CorrectState = 2 } }; });
-        go.GetComponent<TriggerAnimatorStates>().With(s => { s.TriggerToCheck = door; s.InitialAnimationTriggerName = "Closed"; s.TriggerStates = new[] {
-            new TriggerAnimatorStates.TriggerState { State = 1, AnimTriggerName = "Open" }, new TriggerAnimatorStates.TriggerState { State = 0, AnimTriggerName = "Close" } }; });
-        Activate(go);
-        Animator anim = go.GetComponent<Animator>();
+        var states = Make<TriggerAnimatorStates>(s =>
+        {
+            (s.TriggerToCheck, s.InitialAnimationTriggerName) = (door, "Closed");
+            s.TriggerStates = new[] { new TriggerAnimatorStates.TriggerState { State = 1, AnimTriggerName = "Open" }, new TriggerAnimatorStates.TriggerState { AnimTriggerName = "Close" } };
+            s.gameObject.AddComponent<TriggerCombiner>().With(c => (c.TriggerToSet, c.TriggerFinalState, c.TriggersArray) = (door, 1, new[] {
+                new TriggerCombiner.Triggers { TriggerToCheck = a, CorrectState = 1 }, new TriggerCombiner.Triggers { TriggerToCheck = b, CorrectState = 2 } }));
+        }, typeof(Animator));
         a.SetTrigger(1);
         Frames(3);
         Assert.Equal(0, door.TriggerState);
@@ -180,7 +176,7 @@ public class TriggerTests : LevelObjectTest
         a.SetTrigger(0);
         Frames(3);
         Assert.Equal(0, door.TriggerState);
-        Assert.Equal(new[] { "Closed", "Open", "Close" }, anim.FiredTriggers);
+        Assert.Equal(new[] { "Closed", "Open", "Close" }, states.GetComponent<Animator>().FiredTriggers);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -189,12 +185,10 @@ public class TriggerTests : LevelObjectTest
     {
         Load();
         TriggerOutput pad = Output(1);
-        GameObject go = Off("Filler", typeof(TriggerStayFiller));
-        var filler = go.GetComponent<TriggerStayFiller>().With(f => { f.TriggerToCheck = pad; f.TimeToFill = 1f; f.AnimatorToSetValue = go.AddComponent<Animator>(); });
-        Activate(go);
-        Frames(25);
+        var filler = Make<TriggerStayFiller>(f => { (f.TriggerToCheck, f.TimeToFill, f.AnimatorToSetValue) = (pad, 1f, f.gameObject.AddComponent<Animator>()); GameBuilder.Fill(f.gameObject); });
+        Frames(24);
         Assert.False(filler.IsFilled());
-        Assert.Equal(0.5f, filler.AnimatorToSetValue.GetFloat("Value"), 1);
+        Assert.Equal(0.5f, filler.AnimatorToSetValue.GetFloat("Value"), 0.03f);
         Assert.True(filler.FillingSound.gameObject.activeSelf);
         Assert.False(filler.ObjectEnabled.activeSelf);
         pad.SetTrigger(0);
@@ -203,9 +197,8 @@ public class TriggerTests : LevelObjectTest
         pad.SetTrigger(1);
         Frames(30);
         Assert.True(filler.IsFilled());
-        Assert.True(filler.ObjectEnabled.activeSelf);
+        Assert.True(filler.ObjectEnabled.activeSelf && filler.EnabledSound.gameObject.activeSelf);
         Assert.False(filler.ObjectDisabled.activeSelf);
-        Assert.True(filler.EnabledSound.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -214,12 +207,10 @@ public class TriggerTests : LevelObjectTest
     {
         Load();
         TriggerOutput lever = Output();
-        GameObject go = Off("Sequence", typeof(TriggerAnimatorSequence), typeof(Animator));
         GameObject lamp = Off("Lamp");
-        var seq = go.GetComponent<TriggerAnimatorSequence>().With(s => { s.TriggerToCheck = lever; s.LaunchingTriggerValue = 1; s.Looped = true; s.NumberOfLoops = 2;
-            s.Sequence = new[] { new TriggerAnimatorSequence.Animation { GameObjectToActivate = lamp, GameObjectVisibility = true, ObjectToFollowByCamera = lamp },
-                new TriggerAnimatorSequence.Animation { Delay = 0.5f, ObjectAnimator = go.GetComponent<Animator>(), AnimTriggerName = "Go" } }; });
-        Activate(go);
+        var seq = Make<TriggerAnimatorSequence>(s => (s.TriggerToCheck, s.LaunchingTriggerValue, s.Looped, s.NumberOfLoops, s.Sequence) = (lever, 1, true, 2, new[] {
+            new TriggerAnimatorSequence.Animation { GameObjectToActivate = lamp, GameObjectVisibility = true, ObjectToFollowByCamera = lamp },
+            new TriggerAnimatorSequence.Animation { Delay = 0.5f, ObjectAnimator = s.gameObject.AddComponent<Animator>(), AnimTriggerName = "Go" } }));
         Frames(10);
         Assert.False(lamp.activeSelf);
         lever.SetTrigger(1);
@@ -227,7 +218,7 @@ public class TriggerTests : LevelObjectTest
         Assert.True(lamp.activeSelf);
         Assert.Same(lamp, Main.Get().MainCamera.ObjectToFollow);
         Frames(100);
-        Assert.Equal(new[] { "Go", "Go" }, go.GetComponent<Animator>().FiredTriggers);
+        Assert.Equal(new[] { "Go", "Go" }, seq.GetComponent<Animator>().FiredTriggers);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -235,22 +226,20 @@ public class TriggerTests : LevelObjectTest
     public void EnterExitAnimShowsAndHidesWithProtectionTime()
     {
         Load();
-        GameObject go = Off("Spikes", typeof(TriggerEnterExitAnim), typeof(Animator));
-        go.GetComponent<TriggerEnterExitAnim>().AnimatorToLaunch = go.GetComponent<Animator>();
-        Activate(go);
-        Enter(go, Player.Get().gameObject);
+        var spikes = Make<TriggerEnterExitAnim>(t => t.AnimatorToLaunch = t.gameObject.AddComponent<Animator>());
+        Enter(spikes, Robot);
         Frames(1);
-        Exit(go, Player.Get().gameObject);
+        Exit(spikes, Robot);
         Frames(5);
-        Assert.Equal(new[] { "Show" }, go.GetComponent<Animator>().FiredTriggers);
+        Assert.Equal(new[] { "Show" }, spikes.AnimatorToLaunch.FiredTriggers);
         Frames(10);
-        Assert.Equal(new[] { "Show", "Hide" }, go.GetComponent<Animator>().FiredTriggers);
-        go.GetComponent<TriggerEnterExitAnim>().KillingAnim();
-        Enter(go, Player.Get().gameObject);
+        Assert.Equal(new[] { "Show", "Hide" }, spikes.AnimatorToLaunch.FiredTriggers);
+        spikes.KillingAnim();
+        Enter(spikes, Robot);
         Frames(5);
-        Assert.Equal("Kill", go.GetComponent<Animator>().FiredTriggers.Last());
+        Assert.Equal("Kill", spikes.AnimatorToLaunch.FiredTriggers.Last());
         Frames(10);
-        Assert.Equal("Show", go.GetComponent<Animator>().FiredTriggers.Last());
+        Assert.Equal("Show", spikes.AnimatorToLaunch.FiredTriggers.Last());
         Assert.Empty(Host.Exceptions);
     }
 
@@ -258,28 +247,27 @@ public class TriggerTests : LevelObjectTest
     public void TrackMultiplierEasesThePathAndAnimatorControlFollowsTheTriggerTimer()
     {
         Load();
-        GameObject track = Off("Track", typeof(PathMovement));
-        track.GetComponent<PathMovement>().With(p => { p.TimeMultiplier = 0f; p.Positions = new[] { new PathMovement.IntPosition(), new PathMovement.IntPosition { x = 4 } }; });
-        GameObject go = Off("Control", track, typeof(TriggerTrackMultiplierControl), typeof(TriggerOutput), typeof(TriggerEnter), typeof(AnimatorTriggerControl), typeof(Animator));
-        var control = go.GetComponent<TriggerTrackMultiplierControl>().With(c => { c.ParentObject = go; c.TriggerToCheck = go.GetComponent<TriggerOutput>(); c.FinalMultipier = 2f; });
-        go.GetComponent<TriggerOutput>().TriggerAnimator = new Animator[0];
-        go.GetComponent<TriggerEnter>().With(e => { e.OnlyOnce = false; e.OnEnterTriggerValue = 1; e.TriggerTimeOut = 1f; });
+        PathMovement track = Off("Track", typeof(PathMovement)).GetComponent<PathMovement>().With(p => p.Positions = new[] { new PathMovement.IntPosition(), new PathMovement.IntPosition { x = 4 } });
+        GameObject go = Off("Control", track.gameObject, typeof(TriggerTrackMultiplierControl), typeof(TriggerOutput), typeof(TriggerEnter), typeof(AnimatorTriggerControl), typeof(Animator));
+        (track.TimeMultiplier, go.GetComponent<TriggerOutput>().TriggerAnimator) = (0f, new Animator[0]);
+        var control = go.GetComponent<TriggerTrackMultiplierControl>().With(c => (c.ParentObject, c.TriggerToCheck, c.FinalMultipier) = (go, go.GetComponent<TriggerOutput>(), 2f));
+        var enter = go.GetComponent<TriggerEnter>().With(e => (e.OnlyOnce, e.OnEnterTriggerValue, e.TriggerTimeOut) = (false, 1, 1f));
         Animator anim = go.GetComponent<Animator>();
-        go.GetComponent<AnimatorTriggerControl>().With(a => { a.Behaviour = AnimatorTriggerControl.ControlType.Time; a.Trigger = go.GetComponent<TriggerEnter>(); a.AnimToControl = anim; });
-        Activate(track, false);
-        Assert.Same(track.GetComponent<PathMovement>(), control.PA);
-        Enter(go, Player.Get().gameObject);
+        go.GetComponent<AnimatorTriggerControl>().With(a => (a.Behaviour, a.Trigger, a.AnimToControl) = (AnimatorTriggerControl.ControlType.Time, enter, anim));
+        Activate(track.gameObject);
+        Assert.Same(track, control.PA);
+        Enter(go.transform, Robot);
         Frames(50);
-        Assert.Equal(2f * (1f - Mathf.Pow(0.99f, 49)), control.PA.TimeMultiplier, 3);
+        Assert.Equal(2f * (1f - Mathf.Pow(0.99f, 49)), track.TimeMultiplier, 0.001f);
         Assert.Equal(0f, anim.GetFloat("Speed"));
-        Exit(go, Player.Get().gameObject);
+        Exit(go.transform, Robot);
         Frames(26);
-        Assert.Equal(0.5f, anim.GetFloat("Speed"), 2);
+        Assert.Equal(0.5f, anim.GetFloat("Speed"), 0.01f);
         Frames(40);
         Assert.Equal(0f, anim.GetFloat("Speed"));
-        float speed = control.PA.TimeMultiplier;
+        float speed = track.TimeMultiplier;
         Frames(10);
-        Assert.Equal(speed * Mathf.Pow(0.96f, 10), control.PA.TimeMultiplier, 3);
+        Assert.Equal(speed * Mathf.Pow(0.96f, 10), track.TimeMultiplier, 0.001f);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -287,29 +275,26 @@ public class TriggerTests : LevelObjectTest
     public void LeverAnimatesItsSwitchAndSecretAreaFadesWhileOccupied()
     {
         Load();
-        GameObject go = Off("Lever", typeof(LeverController), typeof(Animator), typeof(Tilemap), typeof(SecretArea));
-        var lever = go.GetComponent<LeverController>().With(l => l.LeverAnimator = go.GetComponent<Animator>());
-        Activate(go);
+        var lever = Make<LeverController>(l => l.LeverAnimator = l.GetComponent<Animator>(), typeof(Animator), typeof(Tilemap), typeof(SecretArea));
         lever.SwitchLever();
         lever.SwitchLever();
         lever.SetLever(true);
         Assert.True(lever.ActualSwitch);
         Assert.Equal(new[] { "SwitchOn", "SwitchOff", "On" }, lever.LeverAnimator.FiredTriggers);
 
-        GameObject a = Body("A", 11), b = Body("B", 11), c = Body("C", 9);
-        Enter(go, a);
-        Enter(go, b);
-        Enter(go, c);
+        Tilemap tiles = lever.GetComponent<Tilemap>();
+        GameObject a = Body("A", 11), b = Body("B", 11);
+        foreach (GameObject o in new[] { a, b, Body("C", 9) }) Enter(lever, o);
         Frames(13);
-        Assert.Equal(0f, go.GetComponent<Tilemap>().color.a);
-        Exit(go, a);
+        Assert.Equal(0f, tiles.color.a);
+        Exit(lever, a);
         Frames(13);
-        Assert.Equal(0f, go.GetComponent<Tilemap>().color.a);
-        Exit(go, b);
+        Assert.Equal(0f, tiles.color.a);
+        Exit(lever, b);
         Frames(6);
-        Assert.Equal(0.48f, go.GetComponent<Tilemap>().color.a, 2);
+        Assert.Equal(0.48f, tiles.color.a, 0.01f);
         Frames(10);
-        Assert.Equal(1f, go.GetComponent<Tilemap>().color.a);
+        Assert.Equal(1f, tiles.color.a);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -317,24 +302,17 @@ public class TriggerTests : LevelObjectTest
     public void TriggerContactCountsEachObjectOnceAndCarriesThePlayerOnMovingGround()
     {
         Load();
-        GameObject go = Off("Feet", typeof(TriggerContact));
-        var contact = go.GetComponent<TriggerContact>().With(t => { t.ContactLayers = new() { 17 }; t.LinkToParent = true; t.PlayerScript = Player.Get(); });
-        Activate(go);
-        GameObject platform = Body("Platform", 17), wall = Body("Wall", 0), other = Body("Other", 17);
+        var contact = Make<TriggerContact>(t => (t.ContactLayers, t.LinkToParent, t.PlayerScript) = (new() { 17 }, true, Player.Get()));
+        GameObject platform = Body("Platform", 17), other = Body("Other", 17);
         platform.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        Enter(go, platform);
-        Enter(go, platform);
-        Enter(go, wall);
-        Enter(go, other);
+        foreach (GameObject o in new[] { platform, platform, Body("Wall", 0), other }) Enter(contact, o);
         Assert.Equal(2, contact.InContact);
         UnityEngine.Object.Destroy(other);
-        Frames(1);
-        Frames(1);
+        Frames(2);
         Assert.Equal(1, contact.InContact);
-
-        go.SendMessage("OnCollisionStay2D", new Collision2D(Col(platform)));
+        contact.SendMessage("OnCollisionStay2D", new Collision2D(Col(platform)));
         Assert.Same(platform.transform, Player.Get().transform.parent);
-        go.SendMessage("OnCollisionExit2D", new Collision2D(Col(platform)));
+        contact.SendMessage("OnCollisionExit2D", new Collision2D(Col(platform)));
         Assert.Null(Player.Get().transform.parent);
         Assert.Equal(0, contact.InContact);
         Assert.Empty(Host.Exceptions);
@@ -344,20 +322,17 @@ public class TriggerTests : LevelObjectTest
     public void ContactUniversalCountsSolidCollidersOnItsLayersAndRestartsWhenEnabled()
     {
         Load();
-        GameObject go = Off("Sensor", typeof(TriggerContactUniversal));
-        var sensor = go.GetComponent<TriggerContactUniversal>().With(u => { u.LayerToCheck = 10; u.SecondaryLayerToCheck = 17; });
-        Activate(go);
-        GameObject crate = Body("Crate", 10), ground = Body("Ground", 17), zone = Body("Zone", 10, true), player = Body("P", 9);
-        foreach (GameObject o in new[] { crate, ground, zone, player }) Enter(go, o);
+        var sensor = Make<TriggerContactUniversal>(u => (u.LayerToCheck, u.SecondaryLayerToCheck) = (10, 17));
+        GameObject crate = Body("Crate", 10), ground = Body("Ground", 17);
+        foreach (GameObject o in new[] { crate, ground, Body("Zone", 10, true), Body("P", 9) }) Enter(sensor, o);
         Assert.Equal(2, sensor.InContact);
         Assert.Same(ground, sensor.Parent);
-        Exit(go, crate);
+        Exit(sensor, crate);
         Assert.Equal(1, sensor.InContact);
         Assert.Null(sensor.Parent);
-        go.SetActive(false);
-        go.SetActive(true);
-        Assert.Equal(0, sensor.InContact);
-        Assert.False(sensor.Initialized);
+        sensor.gameObject.SetActive(false);
+        sensor.gameObject.SetActive(true);
+        Assert.Equal((0, false), (sensor.InContact, sensor.Initialized));
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -150,14 +150,14 @@ public class DestructibleProp : MonoBehaviour
         {
             if(DestructionPhases[i].Shown == false)
             {
-                // Shown is never set, so a phase that has passed its threshold is applied again
-                // every frame.
+                // A phase is applied once, when its threshold is first passed.
                 if(percentage <= DestructionPhases[i].livesPercentage)
                 {
                     for (int j = 0; j < DestructionPhases[i].ObjectsToShow.Length; j++)
                     {
                         DestructionPhases[i].ObjectsToShow[j].ObjectsToShow.SetActive(DestructionPhases[i].ObjectsToShow[j].Show);
                     }
+                    DestructionPhases[i].Shown = true;
                 }
             }
         }

@@ -17,9 +17,8 @@ public class FlippingDirection : MonoBehaviour
 
     void Start()
     {
-        // isFlipped starts equal to FlippedX, so the first real move in either direction sets the
-        // scale.
-        isFlipped = FlippedX;
+        // The scale set below faces the right-moving way, so the first move left flips it.
+        isFlipped = false;
         lastPosition = Parent.position;
 
         //если изначально объект нужно перевернуть

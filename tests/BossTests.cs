@@ -35,7 +35,7 @@ public class BossTests : CutsceneTest
         s.ExplosionPrefab = blast.gameObject;
         var tiles = Enumerable.Range(0, 9).Select(i => Tile(level, 1024f + 32f * i)).ToArray();
         GameBuilder.Fill(level);
-        foreach (var t in tiles) { t.ObjectToHideAfterExplosion = null; t.EnemiesCounter = null; }
+        foreach (var t in tiles) { t.ObjectToHideAfterExplosion = null; t.EnemiesCounter.gameObject.SetActive(false); t.EnemiesCounter = null; }
         return s;
     }
 

@@ -86,4 +86,93 @@ public class BossTests : CutsceneTest
         Assert.False(Bubble.TextShown);
         Assert.Empty(Host.Exceptions);
     }
+
+    static Sequence_SpeedBoss Speed(GameObject level)
+    {
+        level.GetComponent<LevelDefinition>().ShowIntroTeleportAnimation = false;
+        var s = Part<Sequence_SpeedBoss>(level, "SpeedBoss");
+        s.TriggerBossStage1 = Sensor(level, "Stage1");
+        s.TriggerBossStage2 = Sensor(level, "Stage2");
+        s.TriggerOutro = Sensor(level, "Outro");
+        s.Norbert = Actor(level, "Norbert", 0f);
+        s.NorbertStart = Spot(level, "NStart", 10f);
+        s.NorbertLever = Spot(level, "NLever", 40f);
+        s.NorbertOutroPos = Spot(level, "NOutro", 300f);
+        s.NorbertOutroTeleportPos = Spot(level, "NTeleport", 320f);
+        s.ZXIntroPosA = Spot(level, "ZXIntro", 30f);
+        s.ZXOutroPos = Spot(level, "ZXOutro", 310f);
+        GameObject boss = Spot(level, "Boss", 0f, 100f);
+        s.BossMovementStages = Enumerable.Range(0, 6).Select(i =>
+        {
+            var stage = Part<MoveToPosition>(level, "Stage" + i);
+            stage.ObjectToMove = boss;
+            stage.Destination = Spot(level, "To" + i, 100f * (i + 1), 100f);
+            stage.TimeToReachPos = 1f;
+            stage.gameObject.SetActive(false);
+            return stage;
+        }).ToArray();
+        GameBuilder.Fill(level);
+        return s;
+    }
+
+    static void AssertSpeedEnd(Sequence_SpeedBoss s)
+    {
+        Assert.True(Main.Get().NextLevelInstance.gameObject.activeSelf);
+        Assert.Contains(Slots(), l => l.LevelName == "LevelBossSpeedB");
+        Assert.True(P.Cutscene);
+        Assert.False(s.Norbert.gameObject.activeSelf);
+        Assert.Equal(310f, P.transform.position.x, 0.5f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static System.Collections.Generic.List<SaveState.LevelState> Slots() => SaveManager.Instance.State.Slots[0].LevelStates;
+
+    [Fact]
+    public void SpeedBossIntroFreesThePlayerTheStagesChaseAndTheOutroEndsTheLevel()
+    {
+        Play("LevelBossSpeedB", level => Speed(level));
+        var s = Live<Sequence_SpeedBoss>();
+        Assert.Equal(new[] { "SpiderIntro1-Norbert", "SpiderIntro2-Norbert" }, Talk(30f, () => !P.Cutscene));
+        Assert.True(s.PrisonButton.ActualSwitch && s.DoorButton.ActualSwitch);
+        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
+        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+        Assert.False(P.FreezedTimer);
+        Assert.Equal(new[] { "SpiderIntro3-Norbert" }, Run(2.8f));
+        Assert.False(Bubble.TextShown);
+
+        WalkInto("Stage1");
+        Run(4.6f);
+        Assert.Equal("Show", s.BossEnergyGunAnimator.FiredTriggers.Last());
+        Assert.True(s.BossMovementStages[1].gameObject.activeSelf);
+        WalkInto("Stage2");
+        Run(12.8f);
+        Assert.All(s.BossMovementStages, m => Assert.False(m.gameObject.activeSelf));
+        Assert.Equal(600f, s.BossMovementStages[5].ObjectToMove.transform.position.x);
+        Assert.Equal(300f, s.Norbert.transform.position.x);
+
+        WalkInto("Outro");
+        var ids = Talk(120f, () => Main.Get().NextLevelInstance.gameObject.activeSelf);
+        Assert.Equal(new[] { "1-Badbert", "2-Norbert", "3-Badbert", "4-Badbert", "5-Badbert", "6-Badbert", "7-Badbert", "8-Badbert", "9-Emily",
+            "10-Badbert", "11-Badbert", "12-Avatari", "13-Avatari", "13-Badbert", "14-Badbert" }.Select(i => "SpiderOutro" + i), ids);
+        AssertSpeedEnd(s);
+    }
+
+    [Fact]
+    public void HoldingJumpSkipsTheSpeedBossIntroAndOutroToTheSameEnds()
+    {
+        Play("LevelBossSpeedB", level => Speed(level));
+        var s = Live<Sequence_SpeedBoss>();
+        Talk(5f, () => Bubble.TextShown);
+        HoldToSkip();
+        Assert.False(P.Cutscene || P.FreezedTimer || Bubble.TextShown);
+        Assert.Equal((30f, 300f), (P.transform.position.x, s.Norbert.transform.position.x));
+        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
+        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+
+        WalkInto("Outro");
+        Talk(30f, () => Bubble.TextShown);
+        HoldToSkip();
+        Run(1f);
+        AssertSpeedEnd(s);
+    }
 }

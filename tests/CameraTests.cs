@@ -6,12 +6,12 @@ public class CameraTests : LevelObjectTest
 {
     static Vector3 V(float x, float y, float z = 0f) => new Vector3(x, y, z);
 
-    CameraMovement BigRegion(float shift = 0f)
+    CameraMovement BigRegion(float shift = 0f, float lerp = 100f)
     {
         GameObject box = Off("Region", typeof(BoxCollider2D));
         box.GetComponent<BoxCollider2D>().size = new Vector2(4000f, 2000f);
         GameObject go = Off("SetRegion", typeof(SetCameraRegion));
-        go.GetComponent<SetCameraRegion>().With(r => { r.NewCameraBoundingBox = box.GetComponent<BoxCollider2D>(); r.NewCameraShift = shift; r.NewCameraRegionLerpSpeed = 100f; });
+        go.GetComponent<SetCameraRegion>().With(r => { r.NewCameraBoundingBox = box.GetComponent<BoxCollider2D>(); r.NewCameraShift = shift; r.NewCameraRegionLerpSpeed = lerp; });
         Activate(box);
         Activate(go);
         Assert.False(go.activeSelf);
@@ -26,7 +26,9 @@ public class CameraTests : LevelObjectTest
         Transform player = Player.Get().transform, cam = Camera.main.transform;
         Assert.False(Main.Get().MainCamera.ExactPosition);
         Near(V(0f, 0f, -100f), cam.position);
-        CameraMovement camera = BigRegion(12f);
+        CameraMovement camera = BigRegion(12f, 1f);
+        Near(V(-200f, -100f) + V(-1800f, -900f) * 0.02f, camera.BottomLeftRect);
+        camera.CameraRegionLerpSpeed = 100f;
         Frames(100);
         Near(V(0f, 0f, -100f), cam.position, 0.05f);
         player.position = V(15f, 20f);

@@ -66,7 +66,12 @@ public abstract class CutsceneTest : GameTest
         return c;
     }
 
-    protected static GameObject Spot(GameObject parent, string name, float x, float y = 0f) => Part<Transform>(parent, name, x, y).gameObject;
+    protected static GameObject Spot(GameObject parent, string name, float x, float y = 0f)
+    {
+        GameObject spot = GameBuilder.Child(parent, name);
+        At(spot, x, y);
+        return spot;
+    }
 
     protected static Npc Actor(GameObject parent, string name, float x)
     {
@@ -165,7 +170,7 @@ public class IntroTests : CutsceneTest
     {
         Sequence_LevelIntro intro = Title();
         Press(KeyCode.Return, 0);
-        Assert.Equal(new[] { "intro1-norbert", "intro2-emily" }, Talk(30f, () => Bubble.BubbleTextID.Id == "intro3-norbert").Take(2));
+        Assert.Equal(new[] { "intro1-norbert", "intro2-emily" }, Talk(30f, () => Bubble.BubbleTextID.Id == "intro3-norbert"));
         HoldToSkip();
         Talk(5f, () => !intro.Norbert.IsWalking && !intro.Emily.IsWalking);
         Assert.Equal("OpenState", intro.RobotStorageDoor.FiredTriggers.Last());

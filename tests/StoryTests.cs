@@ -10,25 +10,27 @@ public class StoryTests : CutsceneTest
 
     static string Music => (MusicJukebox.Get().NextMusicInstance != null ? MusicJukebox.Get().NextMusicInstance : MusicJukebox.Get().CurrentMusicInstance).name;
 
+    static void FirstAmbush(GameObject level)
+    {
+        var s = Part<Sequence_FirstAmbush>(level, "Ambush");
+        s.Norbert = Actor(level, "Norbert", 10f);
+        s.Emily = Actor(level, "Emily", 20f);
+        s.NorbertPosIntro1 = Spot(level, "N1", 30f);
+        s.NorbertPosIntro2 = Spot(level, "N2", 40f);
+        s.EmilyPosIntro2 = Spot(level, "E2", 35f);
+        s.NorbertPosIntro3 = Spot(level, "N3", 60f);
+        s.EmilyPosIntro3 = Spot(level, "E3", 55f);
+        s.TriggerShield = Sensor(level, "Shield");
+        s.TriggerEnterRoom = Spot(level, "RoomTrigger", 70f);
+        s.TriggerEnterRoom.SetActive(false);
+        GameBuilder.Fill(level);
+        Main.Get().Supporters.Credits = new[] { new SupportersList.CreditsGroup { Names = new[] { "Ann", "Bob" } } };
+    }
+
     [Fact]
     public void FirstAmbushPlaysTheSurpriseThenTheAlarmOnceThePlayerPassesTheShield()
     {
-        Play("LevelFirstAssault", level =>
-        {
-            var s = Part<Sequence_FirstAmbush>(level, "Ambush");
-            s.Norbert = Actor(level, "Norbert", 10f);
-            s.Emily = Actor(level, "Emily", 20f);
-            s.NorbertPosIntro1 = Spot(level, "N1", 30f);
-            s.NorbertPosIntro2 = Spot(level, "N2", 40f);
-            s.EmilyPosIntro2 = Spot(level, "E2", 35f);
-            s.NorbertPosIntro3 = Spot(level, "N3", 60f);
-            s.EmilyPosIntro3 = Spot(level, "E3", 55f);
-            s.TriggerShield = Sensor(level, "Shield");
-            s.TriggerEnterRoom = Spot(level, "RoomTrigger", 70f);
-            s.TriggerEnterRoom.SetActive(false);
-            GameBuilder.Fill(level);
-            Main.Get().Supporters.Credits = new[] { new SupportersList.CreditsGroup { Names = new[] { "Ann", "Bob" } } };
-        });
+        Play("LevelFirstAssault", FirstAmbush);
         var ambush = Live<Sequence_FirstAmbush>();
         Assert.Equal(Ids("ambush", "1-norbert", "2-emily", "3-norbert", "3b-norbert", "4-emily"), Talk(30f));
         Assert.True(P.FreezedTimer);
@@ -45,6 +47,18 @@ public class StoryTests : CutsceneTest
         Assert.Equal(4, ambush.TvAnimator.FiredTriggers.Count(t => t == "NextPhaseAmbush"));
         Assert.Equal((60f, 55f), (ambush.Norbert.transform.position.x, ambush.Emily.transform.position.x));
         Assert.Same(ambush.CameraFollowObject, Main.Get().MainCamera.ObjectToFollow);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PassingTheShieldMidSurpriseCutsTheSurpriseShortForTheAlarm()
+    {
+        Play("LevelFirstAssault", FirstAmbush);
+        Assert.Equal(Ids("ambush", "1-norbert", "2-emily"), Talk(8f));
+        Assert.True(P.FreezedTimer);
+        WalkInto("Shield");
+        Assert.Equal(Ids("ambush", "5-norbert", "6-emilyTV", "7-emilyTV", "8-emilyTV"), Talk(20f));
+        Assert.False(P.FreezedTimer);
         Assert.Empty(Host.Exceptions);
     }
 

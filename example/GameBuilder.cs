@@ -320,8 +320,8 @@ public static class GameBuilder
     {
         var root = new GameObject("MusicJukebox", typeof(MusicJukebox));
         var jukebox = root.GetComponent<MusicJukebox>();
-        // Tracks 0..20 (20 is the credits' song, whose clip length times the scrolling).
-        jukebox.MusicArray = Enumerable.Range(0, 21).Select(i => new GameObject("Track" + i, typeof(AudioSource)).GetComponent<AudioSource>()).ToArray();
+        // Tracks 0..23, the highest id the code plays (20 is the credits' song, whose clip length times the scrolling).
+        jukebox.MusicArray = Enumerable.Range(0, 24).Select(i => new GameObject("Track" + i, typeof(AudioSource)).GetComponent<AudioSource>()).ToArray();
         foreach (AudioSource track in jukebox.MusicArray) track.clip = new AudioClip { name = track.name, length = 120f };
         jukebox.MainMixer = new AudioMixer();
         jukebox.TransitionSpeed = 1f;

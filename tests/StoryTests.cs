@@ -282,8 +282,6 @@ public class StoryTests : CutsceneTest
         s.EnemiesToShow = Spot(level, "Enemies", 50f);
         s.EnemiesToShow.SetActive(false);
         GameBuilder.Fill(level);
-        MusicJukebox jukebox = MusicJukebox.Get();
-        jukebox.MusicArray = jukebox.MusicArray.Concat(Enumerable.Range(21, 3).Select(i => new GameObject("Track" + i).AddComponent<AudioSource>())).ToArray();
     }
 
     static void AssertMoonEnd(Sequence_MoonIntro s)

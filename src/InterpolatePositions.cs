@@ -142,14 +142,14 @@ public class InterpolatePositions : MonoBehaviour
         {
             Positions[i].InWeight = Positions[i].ActualWeight;
 
-            if (newPosIndex == -1) //to origin pos
-            {
-                Positions[i].OutWeight = Positions[i].ActualWeight;
-            }
             // The +1 skips the ZeroPos entry at index 0.
-            else if ((newPosIndex + 1) == i)
+            if ((newPosIndex + 1) == i)
             {
                 Positions[i].OutWeight = 1;
+            }
+            else if (newPosIndex == -1) //to origin pos
+            {
+                Positions[i].OutWeight = Positions[i].ActualWeight;
             }
             else
             {

@@ -26,8 +26,10 @@ public class RandomShaking : MonoBehaviour
         ActualTime += Time.deltaTime;
         if (ActualTime >= Frequency)
         {
-            // Subtracting keeps the leftover time, so a new target comes every Frequency seconds.
-            ActualTime -= Frequency;
+            // Resetting to -Frequency keeps the lerp fraction negative, which Lerp clamps to 0,
+            // for one period. So each new target is held back for Frequency seconds, then eased in
+            // over the next.
+            ActualTime = -Frequency;
             NewPos = new Vector2(Random.Range(-Amplitude, Amplitude), Random.Range(-Amplitude, Amplitude));
 
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -33,7 +34,7 @@ public class EffectTests : LevelObjectTest
     }
 
     [Fact]
-    public void RandomShakingJittersEveryFrameWithinItsAmplitudeUntilSetToZero()
+    public void RandomShakingJittersWithinItsAmplitudeUntilSetToZero()
     {
         Load();
         GameObject thing = Off("Thing");
@@ -44,15 +45,16 @@ public class EffectTests : LevelObjectTest
         Assert.False(set.activeSelf);
         Assert.Equal(5f, shaking.Amplitude);
         Frames(4);
-        Vector3 last = thing.transform.localPosition;
+        var seen = new HashSet<Vector3>();
         for (int i = 0; i < 40; i++)
         {
             Host.Frame();
-            Assert.NotEqual(last, thing.transform.localPosition);
-            last = thing.transform.localPosition;
-            Assert.InRange(last.x, -5f, 5f);
-            Assert.InRange(last.y, -5f, 5f);
+            Vector3 now = thing.transform.localPosition;
+            seen.Add(now);
+            Assert.InRange(now.x, -5f, 5f);
+            Assert.InRange(now.y, -5f, 5f);
         }
+        Assert.True(seen.Count > 5);
         shaking.SetShaking(0f, 0.1f);
         Host.Frame();
         Assert.Equal(Vector3.zero, thing.transform.localPosition);

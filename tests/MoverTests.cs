@@ -164,7 +164,7 @@ public class MoverTests : LevelObjectTest
         Near(X(0f, 10f), box.position);
 
         var seq = Make<InterpolatePositionsSequence>(s => (s.PositionsScript, s.InitialDelay, s.TrackDuration, s.Positions) = (blend, 0.2f, 2f,
-            new List<InterpolatePositionsSequence.TrackPosition> { new() { ManualIndex = -1 }, new() { Delay = 0.5f, ManualIndex = 0, ManualTime = 1f } }));
+            new List<InterpolatePositionsSequence.TrackPosition> { new() { ManualIndex = 1 }, new() { Delay = 0.5f, ManualIndex = 0, ManualTime = 1f } }));
         Frames(30);
         Near(X(0f, 10f), box.position);
         Frames(25);

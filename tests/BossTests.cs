@@ -4,6 +4,11 @@ using Xunit;
 
 public class BossTests : CutsceneTest
 {
+    static void Keys(params KeyCode[] keys)
+    {
+        foreach (KeyCode key in keys) Press(key, 3);
+    }
+
     /// <summary>A floor tile of the arena: a destructible prop on the DestructibleProp layer, its top at y 64.</summary>
     static DestructibleProp Tile(GameObject level, float x)
     {
@@ -84,6 +89,31 @@ public class BossTests : CutsceneTest
         WalkInto("Exit");
         Assert.Equal(new[] { "hammerOutro1-emily" }, Run(5.3f));
         Assert.False(Bubble.TextShown);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void HammerJumpsToTheLowestFloorBesideThePlayerKeptOffTheEdgesAndNotAtAllFromOutsideTheArena()
+    {
+        Play("LevelBossMCHammer", level => Hammer(level));
+        var s = Live<Sequence_McHammer>();
+        Live<DestructibleProp>("Tile1152").transform.position += Vector3.down * 32f;
+        P.transform.position = new Vector3(1120f, 64f, 0f);
+        s.StartCoroutine(s.Jump());
+        Run(2.9f);
+        Assert.Equal(new Vector3(1120f, 0f, 0f), s.BossAnimator.transform.position);
+
+        Press(KeyCode.LeftArrow, 0);
+        P.transform.position = new Vector3(1024f, 64f, 0f);
+        s.StartCoroutine(s.Jump());
+        Run(2.9f);
+        Assert.Equal(new Vector3(1056f, 32f, 0f), s.BossAnimator.transform.position);
+
+        P.transform.position = new Vector3(1340f, 64f, 0f);
+        s.StartCoroutine(s.Jump());
+        Run(0.5f);
+        Assert.Equal(new Vector3(1056f, 32f, 0f), s.BossAnimator.transform.position);
+        Assert.Equal(2, s.BossAnimator.FiredTriggers.Count(t => t == "Jump"));
         Assert.Empty(Host.Exceptions);
     }
 
@@ -174,5 +204,23 @@ public class BossTests : CutsceneTest
         HoldToSkip();
         Run(1f);
         AssertSpeedEnd(s);
+    }
+
+    [Fact]
+    public void RestartingTheSpeedBossLevelPlaysTheShortIntroToTheSameStart()
+    {
+        Play("LevelBossSpeedB", level => Speed(level));
+        Talk(5f, () => Bubble.TextShown);
+        HoldToSkip();
+        LevelDefinition old = P.LevelDefinitionScript;
+        Keys(KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return);
+        for (int i = 0; i < 300 && P.LevelDefinitionScript == old; i++) Host.Frame();
+        var s = Live<Sequence_SpeedBoss>();
+        Run(1.1f);
+        Assert.False(P.Cutscene || P.FreezedTimer || Bubble.TextShown);
+        Assert.Equal((30f, 300f), (P.transform.position.x, s.Norbert.transform.position.x));
+        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
+        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
     }
 }

@@ -75,7 +75,7 @@ public class OutroTests : CutsceneTest
     {
         Play("LevelMoonBossFight", Final);
         var s = Live<Sequence_Outro>();
-        Assert.Equal(new[] { "FF1-Avatari" }, Run(6.2f));
+        Assert.Equal(new[] { "FF1-Avatari", "FF2-Avatari" }, Run(6.2f));
         Assert.False(P.Cutscene);
         Assert.Equal(50f, P.transform.position.x, 1f);
         Assert.Equal(new[] { "Show" }, s.BossDeffenders[0].DefennderAnimator.FiredTriggers);
@@ -85,7 +85,7 @@ public class OutroTests : CutsceneTest
         Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Paths(s));
         Step(3);
         Run(16.2f);
-        Assert.Equal(new[] { "Show", "Hit" }, s.AvatariPhaseA.FiredTriggers.Take(1).Append("Hit").ToArray());
+        Assert.Equal(new[] { "Hit" }, s.AvatariPhaseA.FiredTriggers);
         Assert.Equal(9, s.BossDeffenders[3].FiringGunAnimator.FiredTriggers.Count);
         Assert.True(s.BottomPlatforms[2].HideAnimation.activeSelf);
 
@@ -103,15 +103,82 @@ public class OutroTests : CutsceneTest
         Assert.Equal("Dead", s.ZXCatched.FiredTriggers.Last());
 
         Touch("Phase2");
+        Assert.False(s.MachineGuns.activeSelf || s.LaserPhasesParent.activeSelf);
         Touch("Phase2", "OnTriggerExit2D");
         Assert.True(s.MachineGuns.activeSelf && s.LaserPhasesParent.activeSelf);
+        Run(5f, () => Bubble.TextShown);
+        Assert.Equal("FF4-Emily", Bubble.BubbleTextID.Id);
+        Run(1f);
         Touch("Fill");
-        Run(9.2f);
+        Run(9.3f);
         Assert.True(s.LaserPhases[1].DangerZones.All(z => z.VisibleForEnergy));
-        Run(3.4f, () => Main.Get().NextLevelInstance.gameObject.activeSelf);
+        Run(3.7f, () => Main.Get().NextLevelInstance.gameObject.activeSelf);
         Assert.False(s.BossStageTwoObjects.activeSelf || s.MachineGuns.activeSelf);
         Assert.Contains(SaveManager.Instance.State.Slots[0].LevelStates, l => l.LevelName == "LevelMoonBossFight");
-        Assert.Equal("endlevel_end", Main.Get().NextLevelInstance.NextText.text);
+        Assert.Equal(Localization.Instance.GetText("endlevel_end"), Main.Get().NextLevelInstance.NextText.text);
+
+        Press(KeyCode.Return, 5);
+        Assert.False(Main.Get().NextLevelInstance.gameObject.activeSelf);
+        Assert.True(s.Distortion.activeSelf && P.Cutscene && Bubble.CanBeSkipped);
+        HoldToSkip();
+        Assert.Equal("Opened", s.BigDoorAnimator.FiredTriggers.Last());
+        AssertOutroEnd(s);
+    }
+
+    static void AssertOutroEnd(Sequence_Outro s)
+    {
+        Assert.True(Main.Get().CreditsInstance.gameObject.activeSelf);
+        Assert.True(s.StarsParticle.activeSelf && s.MoveCameraScript.activeSelf);
+        Assert.False(s.Distortion.activeSelf || s.EnergyAnimator.gameObject.activeSelf);
+        Assert.False(Bubble.TextShown || Bubble.CanBeSkipped || Bubble.ButtonInfoDisplayed);
+        Assert.Equal("Track17(Clone)", (MusicJukebox.Get().NextMusicInstance ?? MusicJukebox.Get().CurrentMusicInstance).name);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void OutroFromItsTriggerPlaysTheEndingDialogueAndTheCreditsReturnToTheLevelSelect()
+    {
+        Play("LevelMoonBossFight", Final);
+        var s = Live<Sequence_Outro>();
+        Run(6.2f);
+        WalkInto("C");
+        Assert.True(Bubble.CanBeSkipped);
+        var ids = Run(60f, () => Main.Get().CreditsInstance.gameObject.activeSelf);
+        Assert.Equal(new[] { "FF2-Avatari" }.Concat(Enumerable.Range(1, 11).Select(i => "End" + i + (new[] { 3, 4 }.Contains(i) ? "-Norbert" : new[] { 5, 7, 8, 9, 10 }.Contains(i) ? "-Badbert" : "-Emily"))), ids);
+        Assert.Equal(new[] { "GoDown" }, s.EnergyAnimator.FiredTriggers);
+        Assert.Equal("Open", s.BigDoorAnimator.FiredTriggers.Last());
+        Assert.Equal("Laugh", s.BadbertInTVAnimator.FiredTriggers.Last());
+        AssertOutroEnd(s);
+
+        Input.Press(KeyCode.Space);
+        Seconds(6.5f);
+        Input.Release(KeyCode.Space);
+        Assert.False(Main.Get().CreditsInstance.gameObject.activeSelf);
+        Assert.Equal(Localization.Instance.GetText("conf7"), Main.Get().LevelSelectInstance.ButtonCancelText.text);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AButtonPhaseEndsOnlyWhenAllItsButtonsArePressedAtOnceWhileThePathsFollowTheButtons()
+    {
+        Play("LevelMoonBossFight", Final);
+        var s = Live<Sequence_Outro>();
+        Run(6.2f);
+        Step(0);
+        Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Paths(s));
+        Run(2.1f);
+        Assert.Equal(new int[6], Paths(s));
+        Step(3);
+        Run(0.5f);
+        Assert.Empty(s.AvatariPhaseA.FiredTriggers);
+        Assert.Equal(new[] { 0, 0, 0, 1, 0, 0 }, Paths(s));
+        Step(0);
+        Run(2.6f);
+        Assert.Equal(new[] { 1, 0, 0, 1, 0, 0 }, Paths(s));
+        Assert.False(s.BossPlatforms[0].IsButtonPressed() || s.BossPlatforms[3].IsButtonPressed());
+        Run(1f);
+        Assert.Equal(new[] { "Hit" }, s.AvatariPhaseA.FiredTriggers);
+        Assert.Equal(new int[6], Paths(s));
         Assert.Empty(Host.Exceptions);
     }
 }

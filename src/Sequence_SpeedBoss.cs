@@ -669,6 +669,7 @@ public class Sequence_SpeedBoss : MonoBehaviour {
         Main.Get().MainCamera.ExactPosition = false;
         Main.Get().MainCamera.UseCameraBoundingBox = true;
         Player.Get().ShowPlayer(true);
+        Norbert.StopWalking();
         Norbert.transform.position = NorbertOutroPos.transform.position;
         Player.Get().TeleportPlayerToNewPos(ZXIntroPosA.transform.position);
 

@@ -1,8 +1,15 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class BossTests : CutsceneTest
+public abstract class BossTest : CutsceneTest
+{
+    /// <summary>Talk for the given seconds of game time (levels run at a time scale of 1.2).</summary>
+    protected static List<string> Run(float seconds, System.Func<bool> until = null) => Talk(seconds / Time.timeScale, until);
+}
+
+public class BossTests : BossTest
 {
     static void Keys(params KeyCode[] keys)
     {
@@ -51,9 +58,6 @@ public class BossTests : CutsceneTest
         foreach (var e in P.LevelDefinitionScript.GetComponentsInChildren<EnemyContact>().Where(e => e.name.StartsWith("Explosion")))
             foreach (var t in tiles.Where(t => t.bounds.Contains(e.transform.position))) e.SendMessage("OnTriggerEnter2D", t);
     }
-
-    /// <summary>Talk for the given seconds of game time (levels run at 1.2).</summary>
-    static System.Collections.Generic.List<string> Run(float seconds) => Talk(seconds / Time.timeScale);
 
     [Fact]
     public void HammerBossFightsInRoundsUntilItCrashesIntoAHoleThenTheOutroAndExitTalk()
@@ -126,7 +130,7 @@ public class BossTests : CutsceneTest
         s.TriggerOutro = Sensor(level, "Outro");
         s.Norbert = Actor(level, "Norbert", 0f);
         s.NorbertStart = Spot(level, "NStart", 10f);
-        s.NorbertLever = Spot(level, "NLever", 40f);
+        s.NorbertLever = Spot(level, "NLever", 200f);
         s.NorbertOutroPos = Spot(level, "NOutro", 300f);
         s.NorbertOutroTeleportPos = Spot(level, "NTeleport", 320f);
         s.ZXIntroPosA = Spot(level, "ZXIntro", 30f);
@@ -145,17 +149,24 @@ public class BossTests : CutsceneTest
         return s;
     }
 
+    /// <summary>Where the skipped and the replayed intro leave the level: the robot free at its spot, Norbert gone ahead, the door open.</summary>
+    static void AssertSpeedStart(Sequence_SpeedBoss s)
+    {
+        Assert.False(P.Cutscene || P.FreezedTimer || Bubble.TextShown);
+        Assert.Equal((30f, 300f), (P.transform.position.x, s.Norbert.transform.position.x));
+        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
+        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+    }
+
     static void AssertSpeedEnd(Sequence_SpeedBoss s)
     {
         Assert.True(Main.Get().NextLevelInstance.gameObject.activeSelf);
-        Assert.Contains(Slots(), l => l.LevelName == "LevelBossSpeedB");
+        Assert.Contains(SaveManager.Instance.State.Slots[0].LevelStates, l => l.LevelName == "LevelBossSpeedB");
         Assert.True(P.Cutscene);
         Assert.False(s.Norbert.gameObject.activeSelf);
         Assert.Equal(310f, P.transform.position.x, 0.5f);
         Assert.Empty(Host.Exceptions);
     }
-
-    static System.Collections.Generic.List<SaveState.LevelState> Slots() => SaveManager.Instance.State.Slots[0].LevelStates;
 
     [Fact]
     public void SpeedBossIntroFreesThePlayerTheStagesChaseAndTheOutroEndsTheLevel()
@@ -175,7 +186,8 @@ public class BossTests : CutsceneTest
         Assert.Equal("Show", s.BossEnergyGunAnimator.FiredTriggers.Last());
         Assert.True(s.BossMovementStages[1].gameObject.activeSelf);
         WalkInto("Stage2");
-        Run(12.8f);
+        Run(15.5f);
+        Assert.DoesNotContain("Stage2Appear", s.BossAnimator.FiredTriggers);
         Assert.All(s.BossMovementStages, m => Assert.False(m.gameObject.activeSelf));
         Assert.Equal(600f, s.BossMovementStages[5].ObjectToMove.transform.position.x);
         Assert.Equal(300f, s.Norbert.transform.position.x);
@@ -192,17 +204,15 @@ public class BossTests : CutsceneTest
     {
         Play("LevelBossSpeedB", level => Speed(level));
         var s = Live<Sequence_SpeedBoss>();
-        Talk(5f, () => Bubble.TextShown);
+        Talk(15f, () => Bubble.TextShown && Bubble.BubbleTextID.Id == "SpiderIntro2-Norbert");
+        Assert.True(s.Norbert.IsWalking);
         HoldToSkip();
-        Assert.False(P.Cutscene || P.FreezedTimer || Bubble.TextShown);
-        Assert.Equal((30f, 300f), (P.transform.position.x, s.Norbert.transform.position.x));
-        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
-        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+        AssertSpeedStart(s);
 
         WalkInto("Outro");
-        Talk(30f, () => Bubble.TextShown);
         HoldToSkip();
-        Run(1f);
+        Assert.True(P.GoToPositionIsSet());
+        Run(5f, () => !s.Norbert.gameObject.activeSelf);
         AssertSpeedEnd(s);
     }
 
@@ -217,10 +227,7 @@ public class BossTests : CutsceneTest
         for (int i = 0; i < 300 && P.LevelDefinitionScript == old; i++) Host.Frame();
         var s = Live<Sequence_SpeedBoss>();
         Run(1.1f);
-        Assert.False(P.Cutscene || P.FreezedTimer || Bubble.TextShown);
-        Assert.Equal((30f, 300f), (P.transform.position.x, s.Norbert.transform.position.x));
-        Assert.Equal("Open", s.PrisonDoorAnimator.FiredTriggers.Last());
-        Assert.True(s.TriggerBossStage1.gameObject.activeSelf && s.TriggerBossStage2.gameObject.activeSelf);
+        AssertSpeedStart(s);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -1,12 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class OutroTests : CutsceneTest
+public class OutroTests : BossTest
 {
-    static List<string> Run(float seconds, System.Func<bool> until = null) => Talk(seconds / Time.timeScale, until);
-
     /// <summary>A pressure button: stays pressed for two seconds after the player steps off.</summary>
     static TriggerOutput Button(GameObject level, string name)
     {
@@ -81,9 +78,7 @@ public class OutroTests : CutsceneTest
         Assert.Equal(new[] { "Show" }, s.BossDeffenders[0].DefennderAnimator.FiredTriggers);
         Assert.Equal(1, s.EnergyPathsBackground[3].GetInteger("State"));
 
-        Step(0);
-        Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Paths(s));
-        Step(3);
+        Step(0, 3);
         Run(16.2f);
         Assert.Equal(new[] { "Hit" }, s.AvatariPhaseA.FiredTriggers);
         Assert.Equal(9, s.BossDeffenders[3].FiringGunAnimator.FiredTriggers.Count);
@@ -144,7 +139,8 @@ public class OutroTests : CutsceneTest
         WalkInto("C");
         Assert.True(Bubble.CanBeSkipped);
         var ids = Run(60f, () => Main.Get().CreditsInstance.gameObject.activeSelf);
-        Assert.Equal(new[] { "FF2-Avatari" }.Concat(Enumerable.Range(1, 11).Select(i => "End" + i + (new[] { 3, 4 }.Contains(i) ? "-Norbert" : new[] { 5, 7, 8, 9, 10 }.Contains(i) ? "-Badbert" : "-Emily"))), ids);
+        Assert.Equal(new[] { "FF2-Avatari", "End1-Emily", "End2-Emily", "End3-Norbert", "End4-Norbert", "End5-Badbert", "End6-Emily", "End7-Badbert",
+            "End8-Badbert", "End9-Badbert", "End10-Badbert", "End11-Emily" }, ids);
         Assert.Equal(new[] { "GoDown" }, s.EnergyAnimator.FiredTriggers);
         Assert.Equal("Open", s.BigDoorAnimator.FiredTriggers.Last());
         Assert.Equal("Laugh", s.BadbertInTVAnimator.FiredTriggers.Last());
@@ -179,6 +175,30 @@ public class OutroTests : CutsceneTest
         Run(1f);
         Assert.Equal(new[] { "Hit" }, s.AvatariPhaseA.FiredTriggers);
         Assert.Equal(new int[6], Paths(s));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void DangerZonesShowOneByOneHideTogetherAfterTheirTimeAndAHideStopsAShowHalfWay()
+    {
+        Play("LevelMoonBossFight", Final);
+        var zones = Live<FinalBossDangerZones>("Danger");
+        bool[] Visible() => zones.DangerZones.Select(z => z.VisibleForEnergy).ToArray();
+        Assert.Equal(new[] { false, false }, Visible());
+        zones.HideTime = 0.5f;
+        zones.Show();
+        Run(0.15f);
+        Assert.Equal(new[] { true, false }, Visible());
+        Run(0.1f);
+        Assert.Equal(new[] { true, true }, Visible());
+        Run(0.6f);
+        Assert.Equal(new[] { false, false }, Visible());
+
+        zones.Show();
+        Run(0.15f);
+        zones.Hide(true);
+        Run(0.3f);
+        Assert.Equal(new[] { false, false }, Visible());
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -182,7 +182,7 @@ public class PropTests : EnemyStage
     }).GetComponentInChildren<EnemyCrushRaycast>();
 
     [Fact]
-    public void CrusherLeavesMarksOnTheGroundAndGoesWhereTheGroundEnds()
+    public void CrusherLeavesMarksOnTheGroundUntilTheGroundOrItsMarksRunOut()
     {
         LoadLevel();
         BoxCollider2D ground = New<BoxCollider2D>("Ground");
@@ -204,6 +204,10 @@ public class PropTests : EnemyStage
         parent.position = new Vector3(170f, 20f, 0f);
         Frames(2);
         Assert.True(parent == null);
+        Transform limited = Crusher(new Vector3(120f, 20f, 0f), 0).Parent.transform;
+        Frames(2);
+        Assert.True(limited == null);
+        Assert.Single(ground.transform.Cast<Transform>());
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -337,6 +337,9 @@ public static class GameBuilder
         player.PlayerRB = root.GetComponent<Rigidbody2D>();
         player.PlayerAnimator = Add<Animator>(root, "Graphics");
         player.PlayerSprite = player.PlayerAnimator.gameObject.AddComponent<SpriteRenderer>();
+        // A death throws the dead body's pieces and restarts at the first one.
+        player.DeadBodyPrefab_Mechanic = Asset<DeadBodyAnimation>("DeadBody");
+        player.DeadBodyPrefab_Mechanic.RigidBodies = new[] { Add<Rigidbody2D>(player.DeadBodyPrefab_Mechanic.gameObject, "Part") };
         player.GroundContact = Contact(root, "GroundContact", player);
         player.LadderContact = Contact(root, "LadderContact", player);
         player.WatterContact = Contact(root, "WaterContact", player);

@@ -210,6 +210,8 @@ public static class GameBuilder
         var slots = main.SaveSlotsInstance = Add<SlotsMenu>(root, "SaveSlots");
         slots.SlotButton = Column(slots.gameObject, "Slot", 3);
         slots.DeleteButton = Many<Button>(slots.gameObject, "Delete", 3);
+        // Each Delete sits right of its slot, so Right from a saved slot reaches it.
+        for (int i = 0; i < 3; i++) slots.DeleteButton[i].transform.localPosition = new Vector3(100f, -40f * i, 0f);
         slots.Caption = Texts(slots.SlotButton);
         slots.TextTime = Many<TextMeshProUGUI>(slots.gameObject, "Time", 3);
         slots.ButtonCancel = Add<Button>(slots.gameObject, "Cancel");
@@ -333,6 +335,8 @@ public static class GameBuilder
         var root = new GameObject("MainCharacter", typeof(Rigidbody2D), typeof(Player));
         root.layer = (int)PhysicsLayer.PLAYER;
         root.tag = "Player";
+        // The robot's body, which contacts, scanners and triggers receive.
+        root.AddComponent<BoxCollider2D>().size = new Vector2(8f, 16f);
         Player player = root.GetComponent<Player>();
         player.PlayerRB = root.GetComponent<Rigidbody2D>();
         player.PlayerAnimator = Add<Animator>(root, "Graphics");
@@ -363,6 +367,8 @@ public static class GameBuilder
         root.tag = "Energy";
         var energy = root.GetComponent<PlayerEnergyForm>();
         energy.PlayerRB = root.GetComponent<Rigidbody2D>();
+        energy.MovementSpeed = 100f;
+        root.AddComponent<BoxCollider2D>();
         return root;
     }
 
@@ -374,6 +380,8 @@ public static class GameBuilder
         level.TimeToFinish = 60f;
         level.CameraBoundingBox = Add<BoxCollider2D>(root, "CameraBox");
         ((BoxCollider2D)level.CameraBoundingBox).size = new Vector2(400f, 200f);
+        // Ignore Raycast: rays that start inside the camera box pass through it.
+        level.CameraBoundingBox.gameObject.layer = 2;
         Add<StartingPoint>(root, "StartingPoint");
         Add<EndLevel>(root, "EndLevel").transform.localPosition = new Vector3(20f, 0f, 0f);
         if (name == "LevelIntro") root.AddComponent<Sequence_LevelIntro>();
@@ -385,6 +393,11 @@ public static class GameBuilder
     static List<GameObject> BuildScene()
     {
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(CameraMovement)) { tag = "MainCamera" };
+        // The screen edges sit on layer 28, the one the code reads as the screen edge.
+        CameraMovement movement = camera.GetComponent<CameraMovement>();
+        movement.ScreenCollision = Add<BoxCollider2D>(camera, "ScreenCollision");
+        movement.ScreenProjectilesCollision = Add<BoxCollider2D>(camera, "ScreenProjectilesCollision");
+        movement.ScreenCollision.gameObject.layer = movement.ScreenProjectilesCollision.gameObject.layer = 28;
         var localization = new GameObject("Localization", typeof(Localization));
         localization.GetComponent<Localization>().csvFile = Resources.Load<TextAsset>("Localization");
         var cheats = new GameObject("Cheats", typeof(Cheats));

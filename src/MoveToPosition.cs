@@ -114,7 +114,7 @@ public class MoveToPosition : MonoBehaviour
         Vector3 moveThisFrame = remainingDistance.normalized * Speed * Time.deltaTime * ActualSpeedMultiplier * SpeedMultiplier;
         Vector3 RotationEnd = ObjectToMove.transform.localEulerAngles;
 
-        if (moveThisFrame.magnitude >= remainingDistance.magnitude)
+        if (Speed * Time.deltaTime * ActualSpeedMultiplier * SpeedMultiplier >= remainingDistance.magnitude)
         {   // Arrived
             ObjectToMove.transform.position = Destination.transform.position;
             // Stops only once the remaining angle fits in one frame's rotation; until then it
@@ -151,7 +151,7 @@ public class MoveToPosition : MonoBehaviour
         Vector3 remainingDistance = Destination.transform.position - ObjectToMove.transform.position;
         Vector3 moveThisFrame = remainingDistance.normalized * Speed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier;
 
-        if (moveThisFrame.magnitude > remainingDistance.magnitude)
+        if (Speed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier > remainingDistance.magnitude)
         {   // Arrived
             if (Vector2.Angle(ObjectToMove.transform.up, Destination.transform.up) <= Mathf.Abs(RotationSpeed * Time.deltaTime))
             {

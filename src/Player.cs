@@ -1927,12 +1927,14 @@ public class Player : MonoBehaviour
         {
             ActualVanishTime = 1;
             AdditionalForcePriority = -1;
+            DashProtected = false;
+            JumpProtected = false;
         }
 
         // The ratio is vanish progress divided by the vanish rate, not a share of the vanish time.
         // With a vanish of 2, dash protection clears once ActualVanishTime reaches 0.6 and jump
-        // protection once it reaches 0.8. With a rate of 30 neither clears before progress stops
-        // at 1.
+        // protection once it reaches 0.8. Above a rate of 2.5 both clear only when the force has
+        // fully vanished.
         if ((ActualVanishTime / AdditionalForceVanish) >= 0.3f)
         {
             DashProtected = false;
@@ -1969,7 +1971,8 @@ public class Player : MonoBehaviour
 
     void Update()
     {
-        if (ProtectedFromDeath && PlayerVisible)
+        // In the other forms their own DeathProtection counts the time.
+        if (ProtectedFromDeath && PlayerVisible && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot)
         {
             ActualProtectedTime += Time.deltaTime;
             // sin(t·50) changes sign about every 0.063 s, so the hero blinks around eight times

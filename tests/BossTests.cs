@@ -11,11 +11,6 @@ public abstract class BossTest : CutsceneTest
 
 public class BossTests : BossTest
 {
-    static void Keys(params KeyCode[] keys)
-    {
-        foreach (KeyCode key in keys) Press(key, 3);
-    }
-
     /// <summary>A floor tile of the arena: a destructible prop on the DestructibleProp layer, its top at y 64.</summary>
     static DestructibleProp Tile(GameObject level, float x)
     {
@@ -62,7 +57,7 @@ public class BossTests : BossTest
     [Fact]
     public void HammerBossFightsInRoundsUntilItCrashesIntoAHoleThenTheOutroAndExitTalk()
     {
-        Play("LevelBossMCHammer", level => Hammer(level));
+        Load("LevelBossMCHammer", level => Hammer(level));
         var s = Live<Sequence_McHammer>();
         P.transform.position = new Vector3(1184f, 64f, 0f);
         Assert.Equal(new[] { "hammerIntro1-emily" }, Run(2.1f));
@@ -99,7 +94,7 @@ public class BossTests : BossTest
     [Fact]
     public void HammerJumpsToTheLowestFloorBesideThePlayerKeptOffTheEdgesAndNotAtAllFromOutsideTheArena()
     {
-        Play("LevelBossMCHammer", level => Hammer(level));
+        Load("LevelBossMCHammer", level => Hammer(level));
         var s = Live<Sequence_McHammer>();
         Live<DestructibleProp>("Tile1152").transform.position += Vector3.down * 32f;
         P.transform.position = new Vector3(1120f, 64f, 0f);
@@ -171,7 +166,7 @@ public class BossTests : BossTest
     [Fact]
     public void SpeedBossIntroFreesThePlayerTheStagesChaseAndTheOutroEndsTheLevel()
     {
-        Play("LevelBossSpeedB", level => Speed(level));
+        Load("LevelBossSpeedB", level => Speed(level));
         var s = Live<Sequence_SpeedBoss>();
         Assert.Equal(new[] { "SpiderIntro1-Norbert", "SpiderIntro2-Norbert" }, Talk(30f, () => !P.Cutscene));
         Assert.True(s.PrisonButton.ActualSwitch && s.DoorButton.ActualSwitch);
@@ -202,7 +197,7 @@ public class BossTests : BossTest
     [Fact]
     public void HoldingJumpSkipsTheSpeedBossIntroAndOutroToTheSameEnds()
     {
-        Play("LevelBossSpeedB", level => Speed(level));
+        Load("LevelBossSpeedB", level => Speed(level));
         var s = Live<Sequence_SpeedBoss>();
         Talk(15f, () => Bubble.TextShown && Bubble.BubbleTextID.Id == "SpiderIntro2-Norbert");
         Assert.True(s.Norbert.IsWalking);
@@ -219,7 +214,7 @@ public class BossTests : BossTest
     [Fact]
     public void RestartingTheSpeedBossLevelPlaysTheShortIntroToTheSameStart()
     {
-        Play("LevelBossSpeedB", level => Speed(level));
+        Load("LevelBossSpeedB", level => Speed(level));
         Talk(5f, () => Bubble.TextShown);
         HoldToSkip();
         LevelDefinition old = P.LevelDefinitionScript;

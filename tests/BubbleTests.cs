@@ -11,7 +11,7 @@ public class BubbleTests : LevelTest
     [Fact]
     public void BubbleTypesItsTextOverItsAnchorAndJumpCompletesThenHidesIt()
     {
-        Main main = BootInLevel(1);
+        Main main = Load("LevelTutorialJumping");
         BubbleManager bubble = main.BubbleManagerInstance;
         bubble.BubbleCanvasTransform.sizeDelta = main.CanvasRect.sizeDelta = new Vector2(384f, 216f);
         bubble.BubbleImage.sizeDelta = new Vector2(100f, 30f);
@@ -41,7 +41,7 @@ public class BubbleTests : LevelTest
     [Fact]
     public void HoldingJumpFillsTheSkipBarAndReportsSkipAllPressed()
     {
-        Main main = BootInLevel(1);
+        Main main = Load("LevelTutorialJumping");
         BubbleManager bubble = main.BubbleManagerInstance;
         bubble.SkipParent.sizeDelta = new Vector2(50f, 4f);
         bubble.InitSkip();

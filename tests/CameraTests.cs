@@ -22,7 +22,7 @@ public class CameraTests : LevelObjectTest
     [Fact]
     public void CameraTrailsThePlayerPastItsDeadZoneWithinTheRegion()
     {
-        Load();
+        Play();
         Transform player = Player.Get().transform, cam = Camera.main.transform;
         Assert.False(Main.Get().MainCamera.ExactPosition);
         Near(V(0f, 0f, -100f), cam.position);
@@ -46,7 +46,7 @@ public class CameraTests : LevelObjectTest
     [Fact]
     public void NewTargetsBlendInOverTheirTimeOrSnapWithExactPosition()
     {
-        Load();
+        Play();
         CameraMovement camera = BigRegion();
         GameObject lamp = Off("Lamp"), door = Off("Door");
         lamp.transform.position = V(100f, 50f);
@@ -70,7 +70,7 @@ public class CameraTests : LevelObjectTest
     [InlineData(300, 150f)]
     public void PixelSizeIsTheLargestWholeScaleOfThreeHundredSixtyRows(int height, float size)
     {
-        Load();
+        Play();
         CameraMovement camera = Main.Get().MainCamera;
         Screen.SetResolution(height * 16 / 9, height, FullScreenMode.Windowed);
         camera.FindBestCameraSize();
@@ -84,10 +84,10 @@ public class CameraTests : LevelObjectTest
     [Fact]
     public void LevelStartSetsUpTheCamerasPixelatedLayersAndPresets()
     {
-        Load(1, () =>
+        Play(_ =>
         {
             Camera.main.gameObject.AddComponent<CameraShaderColoring>();
-            Main.Get().MainCamera.CameraMiddle.gameObject.AddComponent<CameraShaderColoring>();
+            Camera.main.GetComponent<CameraMovement>().CameraMiddle.gameObject.AddComponent<CameraShaderColoring>();
         });
         CameraMovement camera = Main.Get().MainCamera;
         Assert.Equal(180f, Camera.main.orthographicSize);
@@ -126,7 +126,7 @@ public class CameraTests : LevelObjectTest
     [Fact]
     public void CameraShakeShakesByWholePixelsAndRumblesUntilItDiesDown()
     {
-        Load();
+        Play();
         Vector3 still = Camera.main.transform.position;
         GameObject go = Off("Shake", typeof(CameraShake));
         Activate(go);
@@ -155,7 +155,7 @@ public class CameraTests : LevelObjectTest
     [Fact]
     public void BackgroundsAndPixelPerfectObjectsFollowTheCamera()
     {
-        Load();
+        Play();
         Camera.main.GetComponent<CameraMovement>().enabled = false;
         Camera.main.transform.position = V(100.4f, 40.6f, -100f);
         GameObject go = Off("Backdrop", typeof(Paralax), typeof(ParalaxInEditMode), typeof(PerspectiveScalePixelPerfect));

@@ -16,6 +16,7 @@ public class CollectibleTests : RocketStageTest
     public void RobotPicksAScrewUpAndARestartRestoresIt()
     {
         Load("LevelTutorialJumping", Screws);
+        Resume();
         LevelDefinition level = P.LevelDefinitionScript;
         CollectibleScrew screw = Get<CollectibleScrew>("Screw1");
         Land();
@@ -39,7 +40,8 @@ public class CollectibleTests : RocketStageTest
     [InlineData("energy")]
     public void ScrewIsLeftWhen(string situation)
     {
-        Load("LevelTutorialJumping", level => { Screws(level); Part<StorageRobot>(level, "DoorA"); }, frames: situation == "cutscene" ? 0 : 90);
+        Load("LevelTutorialJumping", level => { Screws(level); Part<StorageRobot>(level, "DoorA"); });
+        if (situation != "cutscene") Resume();
         CollectibleScrew screw = Get<CollectibleScrew>("Screw1");
         if (situation == "energy") EnterDoor();
         Touch(screw, situation == "crate" ? new GameObject("Crate").transform : P);
@@ -52,6 +54,7 @@ public class CollectibleTests : RocketStageTest
     public void TestLevelRestartPutsPickedScrewsBackToBePickedAgain()
     {
         Load("LevelTutorialJumping", Screws);
+        Resume();
         // A level placed in the scene is a test level, restarted in place.
         M.TestLevel = true;
         LevelDefinition level = P.LevelDefinitionScript;
@@ -71,7 +74,8 @@ public class CollectibleTests : RocketStageTest
     [Fact]
     public void ShipPullsANearScrewInAndPicksItUp()
     {
-        Load("LevelRocket", level => { RocketStage(level); Part<CollectibleScrew>(level, "Near", 40f, 20f); }, frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); Part<CollectibleScrew>(level, "Near", 40f, 20f); });
+        Frames(5);
         PlayerRocket ship = Skip();
         CollectibleScrew screw = Get<CollectibleScrew>("Near");
         Assert.StartsWith("Screw_", screw.transform.parent.name);
@@ -95,7 +99,7 @@ public class CollectibleTests : RocketStageTest
                 screw.TimeToStopMovement = 0.6f;
                 screw.MaxAmplitude = 4f;
             }
-        }, frames: 0);
+        });
         Frames(10);
         InitialImpulseScrew thrown = Get<InitialImpulseScrew>("Thrown");
         float x = thrown.ObjectToMove.transform.localPosition.x;

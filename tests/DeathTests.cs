@@ -11,7 +11,7 @@ public class DeathTests : PlayLevelTest
     [Fact]
     public void ADeathLeavesTheBodyAndReloadsTheLevelWithThePlayerAtTheStart()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         EnemyContact spikes = Spikes();
         spikes.transform.position = new Vector3(34f, 8f, 0f);
         p.transform.position = new Vector3(30f, 8f, 0f);
@@ -36,7 +36,7 @@ public class DeathTests : PlayLevelTest
     [Fact]
     public void OnEasyAHitCostsAHeartAndBlinksProtectedAndTheLastHeartKills()
     {
-        Player p = Play(2, -1);
+        Player p = Play("LevelW1S2", -1);
         EnemyContact spikes = Spikes();
         TakeOff();
         Hit(spikes);
@@ -68,7 +68,7 @@ public class DeathTests : PlayLevelTest
     [Fact]
     public void OnHardEachDeathCostsAHeartKeptInTheSlotAndTheLastShowsGameOver()
     {
-        Player p = Play(2, 1, () => SaveManager.Instance.State.Slots[0].KilledTimes = 5);
+        Player p = Play("LevelW1S2", 1, _ => SaveManager.Instance.State.Slots[0].KilledTimes = 5);
         Assert.Equal(2, Hearts);
         Hit(Spikes());
         Assert.Equal(6, Slot.KilledTimes);
@@ -87,7 +87,7 @@ public class DeathTests : PlayLevelTest
     [Fact]
     public void TheImmortalityCheatTurnsHitsIntoBouncesButNotFalls()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         Cheats.Instance.CheatsSequences = new[] { new Cheats.CheatStruct { CheatType = Cheats.Cheat.Immortality, KeySequence = new System.Collections.Generic.List<Cheats.Key>(new Cheats.Key[11]) } };
         for (int i = 0; i < 11; i++) Press(KeyCode.UpArrow, 1);
         Frames(2);
@@ -107,7 +107,7 @@ public class DeathTests : PlayLevelTest
     [Fact]
     public void TheRestartKeyExplodesThePlayerAndReloadsTheLevel()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         LevelDefinition level = p.LevelDefinitionScript;
         Press(KeyCode.R, 1);
         Assert.True(p.Cutscene);
@@ -131,7 +131,6 @@ public class DeathTests : PlayLevelTest
         WaitForControl(2);
         Assert.True(main.TestLevel);
         Player p = P;
-        Body = p.gameObject.AddComponent<BoxCollider2D>();
         screw.SendMessage("OnTriggerEnter2D", Body);
         Assert.Equal(1, main.IngameBarInstance.ActualScrews);
         p.transform.position = new Vector3(30f, 8f, 0f);

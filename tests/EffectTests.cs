@@ -8,7 +8,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void TimedTransformsFollowTheirCurves()
     {
-        Load();
+        Play();
         Holder = Off("Holder");
         var sinus = Make<SinusMovement>();
         var swing = Make<SwingInTime>(s => { s.LoopTime = 1f; s.LimitAngle = 30f; s.InitialRotation = 10f; });
@@ -36,7 +36,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void RandomShakingJittersWithinItsAmplitudeUntilSetToZero()
     {
-        Load();
+        Play();
         GameObject thing = Off("Thing");
         var shaking = Make<RandomShaking>(r => r.ObjectToShake = thing);
         var set = Off("Set", typeof(SetRandomShaking));
@@ -64,7 +64,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void HideShowAndResetActInTime()
     {
-        Load();
+        Play();
         Holder = Off("Holder");
         var hide = Make<HideInTime>(h => h.HideTime = 0.5f);
         var destroy = Make<HideInTime>(h => { h.HideTime = 0.5f; h.DestroyInsteadOfHide = true; });
@@ -99,7 +99,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void AnimatorGlueFiresTriggersFromEnablesAndAnimationEvents()
     {
-        Load();
+        Play();
         Animator anim = Make<Animator>();
         GameObject shown = Off("Shown");
         var play = Make<PlayAnimationTrigger>(p => { p.AnimatorToPlay = anim; p.TriggerName = "Open"; p.IntName = "Variant"; p.IntValue = 3; p.ObjectToShow = shown; });
@@ -140,7 +140,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void AnimatorVariablesRunOnTimeAndLaunchOnContact()
     {
-        Load();
+        Play();
         Holder = Off("Holder");
         Animator anim = Make<Animator>();
         var loop = Make<AnimatorVariableLoop>(l => { l.AnimatorToSet = anim; l.LoopTime = 0.5f; l.RelativeTimeShift = 0.5f; });
@@ -166,7 +166,7 @@ public class EffectTests : LevelObjectTest
     [Fact]
     public void LoadTimeObjectsPickHideOrDestroyThemselvesAndKeepTheirWorldPose()
     {
-        Load();
+        Play();
         Random.InitState(3);
         int pick = Random.Range(0, 3);
         bool flip = Random.Range(0, 2) == 0;

@@ -3,26 +3,16 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Loads level 1 through Main's flow and places objects in it as the level prefab holds them.</summary>
+/// <summary>Plays the first stage and places objects in it as the level prefab holds them.</summary>
 public abstract class EnemyStage : GameTest
 {
     protected Transform Level;
 
     protected void LoadLevel()
     {
-        Main main = Boot();
-        main.ActualLevelId = 0;
-        main.StartNextLevel(Player.Get().transform);
-        for (int i = 0; i < 900 && (Player.Get().LevelDefinitionScript.name != "LevelTutorialJumping(Clone)" || Player.Get().Cutscene); i++) Host.Frame();
-        Assert.False(Player.Get().Cutscene);
-        Level = Player.Get().LevelDefinitionScript.transform;
-        // The blank camera box and screen colliders sit on Default, where every ray from inside them stops.
-        CameraMovement cam = Camera.main.GetComponent<CameraMovement>();
-        foreach (Component c in new Component[] { cam.ScreenCollision, cam.ScreenProjectilesCollision, Player.Get().LevelDefinitionScript.CameraBoundingBox })
-            c.gameObject.layer = 2;
-        Player.Get().gameObject.AddComponent<BoxCollider2D>().size = new Vector2(8f, 16f);
-        DeadBodyAnimation dead = Player.Get().DeadBodyPrefab_Mechanic;
-        dead.RigidBodies = new[] { GameBuilder.Add<Rigidbody2D>(dead.gameObject, "Part") };
+        Load("LevelTutorialJumping");
+        Level = P.LevelDefinitionScript.transform;
+        Resume();
     }
 
     protected static T Asset<T>(Func<T> build)
@@ -70,7 +60,7 @@ public abstract class EnemyStage : GameTest
         if (form == PlayerStates.Type.Energy)
         {
             PlayerStates.Instance.ShowForm(form, Player.Get().transform.position);
-            return PlayerStates.Instance.GetEnergyObject().gameObject.AddComponent<BoxCollider2D>();
+            return PlayerStates.Instance.GetEnergyObject().GetComponent<Collider2D>();
         }
         ProjectileImpactAnim blast = Asset(() => New<ProjectileImpactAnim>("Blast"));
         GameObject hit = Asset(() => Obj("Hit"));

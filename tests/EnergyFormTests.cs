@@ -4,29 +4,10 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Plays a level loaded through the slots menu and Main's flow, with the job's objects built into the level as its scene holds them.</summary>
+/// <summary>Plays a level with the job's objects built into it as its scene holds them.</summary>
 public abstract class StageTest : GameTest
 {
-    protected static Player P => Player.Get();
     protected static Main M => Main.Get();
-
-    /// <summary>Builds the job's objects into the level's prefab (build fills what it adds), picks saved slot 0 and plays the level.</summary>
-    protected static void Load(string level, Action<GameObject> build, int difficulty = 0, int frames = 90)
-    {
-        GameBuilder.Boot();
-        Frames(120);
-        SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
-        slots[0].IsSaved = true;
-        slots[0].Difficulty = difficulty;
-        slots[0].HighestLevel = level;
-        GameObject.AssetMode = true;
-        try { build(Resources.Load<GameObject>("Levels/" + level)); }
-        finally { GameObject.AssetMode = false; }
-        Press(KeyCode.Return);
-        Press(KeyCode.Return, 0);
-        for (int i = 0; i < 600 && P.LevelDefinitionScript.name != level + "(Clone)"; i++) Frames(1);
-        Frames(frames);
-    }
 
     protected static T Add<T>(GameObject parent, string name, float x = 0f, float y = 0f, int layer = 0) where T : Component
     {
@@ -55,13 +36,6 @@ public abstract class StageTest : GameTest
         Frames(3);
     }
 
-    protected static void Hold(KeyCode key, int frames)
-    {
-        Input.Press(key);
-        Frames(frames);
-        Input.Release(key);
-    }
-
     /// <summary>The robot stands at door A (x 0, where it starts) and enters it with Up.</summary>
     protected static PlayerEnergyForm EnterDoor()
     {
@@ -70,10 +44,6 @@ public abstract class StageTest : GameTest
         Press(KeyCode.UpArrow, 90);
         return PlayerStates.Instance.GetEnergyObject();
     }
-
-    /// <summary>The energy prefab's body collider, which contacts need (the builder's prefab has none).</summary>
-    protected static Collider2D EnergyBody() =>
-        Resources.Load<GameObject>("Prefabs/Controllable/MainCharacterEnergy").AddComponent<BoxCollider2D>();
 }
 
 public class EnergyFormTests : StageTest
@@ -94,8 +64,8 @@ public class EnergyFormTests : StageTest
             anim.LoopTime = anim.HideMomentTime = 100f;
             Part<FromTopCollisionDisabler>(level, "Platform", 0f, 30f).gameObject.AddComponent<BoxCollider2D>();
             Part<LinkToActivePlayer>(level, "Link");
-            EnergyBody().GetComponent<PlayerEnergyForm>().MovementSpeed = 100f;
         });
+        Resume();
         StorageRobot doorA = Get<StorageRobot>("DoorA"), doorB = Get<StorageRobot>("DoorB");
         Animator robotOnly = Get<TimedAnimTwoStates>("RobotOnly").spriteAnimator;
         Collider2D platform = Get<FromTopCollisionDisabler>("Platform").GetComponent<Collider2D>();
@@ -146,8 +116,8 @@ public class EnergyFormTests : StageTest
         {
             Part<StorageRobot>(level, "DoorA");
             Part<EnemyContact>(level, "Hazard").KillingEnergy = true;
-            EnergyBody();
         }, difficulty: -1);
+        Resume();
         LevelDefinition level = P.LevelDefinitionScript;
         EnemyContact hazard = Get<EnemyContact>("Hazard");
         PlayerEnergyForm energy = EnterDoor();
@@ -157,9 +127,11 @@ public class EnergyFormTests : StageTest
             Touch(hazard, energy, "OnTriggerStay2D");
             Assert.Equal(hearts, M.IngameBarInstance.GetHeats());
             bool blinked = false;
+            float hit = Time.time;
             for (int i = 0; i < 90 && P.ProtectedFromDeath; i++, Frames(1)) blinked |= !energy.PlayerSprite.enabled;
             Assert.True(blinked);
             Assert.False(P.ProtectedFromDeath);
+            Assert.Equal(P.ProtectedTime, Time.time - hit, 0.05f);
             Assert.True(energy.PlayerSprite.enabled);
         }
         Touch(hazard, energy, "OnTriggerStay2D");
@@ -182,6 +154,7 @@ public class EnergyFormTests : StageTest
     public void DoorIsEnteredOnlyOnTheGroundAtTheDoorWithUpFullyPressed(string situation, bool enters)
     {
         Load("LevelTutorialEnergy", level => Part<StorageRobot>(level, "DoorA"));
+        Resume();
         StorageRobot door = Get<StorageRobot>("DoorA");
         if (situation != "airborne") Land();
         Touch(door, situation == "other layer" ? new GameObject("Crate").transform : P);
@@ -214,7 +187,7 @@ public class EnergyFormTests : StageTest
                 anim.HideMomentTime = 2f;
                 anim.InitialTimeShift = shift;
             }
-        }, frames: 0);
+        });
         Frames(1);
         Animator At(float s) => Get<TimedAnimTwoStates>("At" + s).spriteAnimator;
         Assert.Equal(new[] { "Shown" }, At(1f).FiredTriggers);

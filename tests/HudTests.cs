@@ -5,12 +5,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-/// <summary>Plays the first stage picked from the slots menu and loaded by Main's level flow; its prefab holds the screws and time goal a scene would.</summary>
+/// <summary>Plays the first stage; its prefab holds the screws and time goal a scene would.</summary>
 public abstract class HudStage : GameTest
 {
     protected const string Stage = "LevelTutorialJumping";
     protected Main main;
-    protected static Player P => Player.Get();
     protected IngameBar Bar => main.IngameBarInstance;
     protected static SaveState.Slot Slot => SaveManager.Instance.State.Slots[0];
     protected CollectibleScrew[] Screws;
@@ -18,32 +17,18 @@ public abstract class HudStage : GameTest
 
     protected void Play(int screws = 0, float goal = 60f, int difficulty = 0, int killed = 0, params SaveState.LevelState[] done)
     {
-        main = GameBuilder.Boot();
-        var level = Resources.Load<LevelDefinition>("Levels/" + Stage);
-        level.TimeToFinish = goal;
-        GameObject.AssetMode = true;
-        for (int i = 0; i < screws; i++) GameBuilder.Child(level.gameObject, "Screw").AddComponent<CollectibleScrew>();
-        GameBuilder.Fill(level.gameObject);
-        GameObject.AssetMode = false;
-        Frames(120);
-        SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
-        slots[0].IsSaved = true;
-        slots[0].Difficulty = difficulty;
-        slots[0].KilledTimes = killed;
-        slots[0].HighestLevel = Stage;
-        slots[0].LevelStates.AddRange(done);
-        Press(KeyCode.Return);
-        Press(KeyCode.Return, 10);
+        Load(Stage, level =>
+        {
+            level.GetComponent<LevelDefinition>().TimeToFinish = goal;
+            for (int i = 0; i < screws; i++) GameBuilder.Child(level, "Screw").AddComponent<CollectibleScrew>();
+            GameBuilder.Fill(level);
+            SaveManager.Instance.State.Slots[0].KilledTimes = killed;
+        }, difficulty, done);
+        main = Main.Get();
         if (main.ConfirmationDialogInstance.gameObject.activeSelf) Press(KeyCode.Return, 0);
-        Body = P.gameObject.AddComponent<BoxCollider2D>();
+        Body = P.GetComponent<Collider2D>();
         Resume();
         Screws = P.LevelDefinitionScript.GetComponentsInChildren<CollectibleScrew>();
-    }
-
-    /// <summary>Runs until the loaded stage gives the player control.</summary>
-    protected static void Resume()
-    {
-        for (int i = 0; i < 400 && P.Cutscene; i++) Frames(1);
     }
 
     protected void Pick(int screw) => Screws[screw].SendMessage("OnTriggerEnter2D", Body);

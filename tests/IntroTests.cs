@@ -4,10 +4,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Boots the game, loads a level through Main's flow and plays a cutscene in it as a player does.</summary>
+/// <summary>Plays a cutscene in a loaded level as a player does.</summary>
 public abstract class CutsceneTest : GameTest
 {
-    protected static Player P => Player.Get();
     protected static BubbleManager Bubble => Main.Get().BubbleManagerInstance;
 
     /// <summary>Runs frames, pressing Jump through each bubble that may be skipped and moving the robot as the engine would while the cutscene walks it, for the seconds or until done holds; returns the ids of the bubbles in the order shown.</summary>
@@ -42,22 +41,6 @@ public abstract class CutsceneTest : GameTest
 
     protected static void At(Component c, float x, float y = 0f) => c.transform.localPosition = new Vector3(x, y, 0f);
     protected static void At(GameObject go, float x, float y = 0f) => go.transform.localPosition = new Vector3(x, y, 0f);
-
-    /// <summary>Boots, saves slot 1 at the level whose prefab build lays out as its scene holds it (build fills what it adds), plays the slot and runs until the level is in.</summary>
-    protected static LevelDefinition Play(string level, Action<GameObject> build)
-    {
-        GameBuilder.Boot();
-        Frames(120);
-        SaveManager.Instance.State.Slots[0].IsSaved = true;
-        SaveManager.Instance.State.Slots[0].HighestLevel = level;
-        GameObject.AssetMode = true;
-        try { build(Resources.Load<GameObject>("Levels/" + level)); }
-        finally { GameObject.AssetMode = false; }
-        Press(KeyCode.Return, 5);
-        Press(KeyCode.Return, 0);
-        for (int i = 0; i < 300 && P.LevelDefinitionScript.name != level + "(Clone)"; i++) Host.Frame();
-        return P.LevelDefinitionScript;
-    }
 
     protected static T Part<T>(GameObject parent, string name, float x = 0f, float y = 0f) where T : Component
     {
@@ -100,8 +83,7 @@ public abstract class CutsceneTest : GameTest
     /// <summary>Sends the player's contact to the trigger, as the physics engine does when the robot walks in.</summary>
     protected static void WalkInto(string trigger)
     {
-        Collider2D body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
-        Live<TriggerEnter>(trigger).SendMessage("OnTriggerEnter2D", body);
+        Live<TriggerEnter>(trigger).SendMessage("OnTriggerEnter2D", P.GetComponent<Collider2D>());
         Frames(5);
     }
 }

@@ -23,7 +23,7 @@ public class LevelEndTests : PlayLevelTest
     [Fact]
     public void ReachingTheExitDoorWalksThePlayerOutSavesTheLevelAndShowsTheReward()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         Seconds(1f);
         LevelDefinition level = WalkOut();
         Assert.Contains("Out", level.EndLevel.TeleportingPlayer.FiredTriggers);
@@ -53,7 +53,6 @@ public class LevelEndTests : PlayLevelTest
         Press(KeyCode.Return, 10);
         Hold(KeyCode.Space, 90);
         WaitForControl(0);
-        Body = P.gameObject.AddComponent<BoxCollider2D>();
         WalkOut();
         Assert.Equal("LevelTutorialJumping", Slot.HighestLevel);
         Assert.True(Slot.IsSaved);
@@ -66,7 +65,7 @@ public class LevelEndTests : PlayLevelTest
     [Fact]
     public void SaveLevelKeepsTheBestTimeScrewsFlawlessAndScoreOfEachRun()
     {
-        Player p = Play(2, 0, () =>
+        Player p = Play("LevelW1S2", 0, _ =>
         {
             var prefab = Resources.Load<LevelDefinition>("Levels/LevelW1S2");
             prefab.TimeToFinish = 2f;
@@ -96,11 +95,11 @@ public class LevelEndTests : PlayLevelTest
     }
 
     [Theory]
-    [InlineData(2, "LevelW1S4", "LevelW1S2")]
-    [InlineData(52, null, "LevelMoonBossFight")]
-    public void HighestLevelMovesOnOnlyFromTheHighestPlayedLevelAndStaysOnTheLast(int level, string played, string highest)
+    [InlineData("LevelW1S2", "LevelW1S4", "LevelW1S2")]
+    [InlineData("LevelMoonBossFight", null, "LevelMoonBossFight")]
+    public void HighestLevelMovesOnOnlyFromTheHighestPlayedLevelAndStaysOnTheLast(string level, string played, string highest)
     {
-        Play(level, 0, () =>
+        Play(level, 0, _ =>
         {
             if (played != null) SaveManager.Instance.State.Slots[0].LevelStates.Add(new SaveState.LevelState { LevelName = played, FinishedTime = 9f });
         });
@@ -114,7 +113,7 @@ public class LevelEndTests : PlayLevelTest
     [Fact]
     public void TheDoorIsIgnoredInACutsceneAndADeathOnTheWayOutStillCounts()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         EnemyContact spikes = Spikes();
         p.Cutscene = true;
         p.LevelDefinitionScript.EndLevel.DoorController.SendMessage("OnTriggerEnter2D", Body);

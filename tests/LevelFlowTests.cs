@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-/// <summary>Boots the game and plays save slot 1 from the main menu as a player does.</summary>
+/// <summary>Plays save slot 1 from the main menu as a player does.</summary>
 public abstract class SlotTest : GameTest
 {
     protected const int LevelLoad = 150;
@@ -14,24 +14,6 @@ public abstract class SlotTest : GameTest
 
     protected static SaveState.LevelState Done(string level, float time = 30f, int screws = 0, bool gold = false, bool silver = false) =>
         new SaveState.LevelState { LevelName = level, FinishedTime = time, CollectedItems = screws, FlawlessRun = gold, FlawlessSilver = silver };
-
-    /// <summary>Saves slot 1 at the given level, then Play and the slot: the level loads unless a dialog asks first.</summary>
-    protected Main Continue(string highest, int difficulty = 0, params SaveState.LevelState[] done)
-    {
-        Main main = Boot();
-        Slots[0].IsSaved = true;
-        Slots[0].HighestLevel = highest;
-        Slots[0].Difficulty = difficulty;
-        Slots[0].LevelStates.AddRange(done);
-        Press(KeyCode.Return, 5);
-        Press(KeyCode.Return, LevelLoad);
-        return main;
-    }
-
-    protected static void Keys(params KeyCode[] keys)
-    {
-        foreach (KeyCode key in keys) Press(key, 3);
-    }
 }
 
 public class LevelFlowTests : SlotTest
@@ -39,7 +21,7 @@ public class LevelFlowTests : SlotTest
     [Fact]
     public void ContinuingLoadsTheHighestLevelAndEachSwitchStepsOneSkippingEmpty()
     {
-        Main main = Continue("LevelW1S2");
+        Main main = Load("LevelW1S2");
         Assert.Equal(2, main.ActualLevelId);
         Assert.Equal("LevelW1S2(Clone)", Level);
         Assert.False(main.SaveSlotsInstance.gameObject.activeSelf);
@@ -68,7 +50,7 @@ public class LevelFlowTests : SlotTest
     [Fact]
     public void AnUnknownHighestLevelContinuesAtTheLastPlayedLevel()
     {
-        Main main = Continue("NoSuchLevel", 0, Done("LevelW1S9"), Done("LevelW1S2"));
+        Main main = Load("NoSuchLevel", null, 0, Done("LevelW1S9"), Done("LevelW1S2"));
         Assert.Equal(3, main.ActualLevelId);
         Assert.Equal("LevelW1S9(Clone)", Level);
         Assert.Empty(Host.Exceptions);
@@ -110,7 +92,8 @@ public class LevelFlowTests : SlotTest
     [Fact]
     public void EscapeInALevelPausesAndBackResumesOnlyFromInsideTheMenu()
     {
-        Main main = Continue("LevelW1S2");
+        Main main = Load("LevelW1S2");
+        Resume();
         Press(KeyCode.Backspace, 3);
         Assert.False(Dialog.gameObject.activeSelf);
 

@@ -86,7 +86,7 @@ public class MenuTests : SlotTest
     [InlineData(1, "LevelMoonBossFight", true)]
     public void ASavedSlotAsksToContinueTheStoryAfterTheFirstLevelOnEasierModesOrAfterTheLast(int difficulty, string finished, bool asks)
     {
-        Main main = Continue("LevelW1S2", difficulty, Done(finished));
+        Main main = Load("LevelW1S2", null, difficulty, Done(finished));
         Assert.Equal(asks, Dialog.gameObject.activeSelf && Dialog.ActualMenuId == MenuType.ID.ContinueStory);
         Assert.Equal(asks ? 0 : 2, main.ActualLevelId);
         Assert.Empty(Host.Exceptions);
@@ -100,7 +100,8 @@ public class MenuTests : SlotTest
     [InlineData("LevelW1S2", 1, new[] { "Resume", "Difficulty", "Settings", "Main menu" })]
     public void PauseShowsItsButtonsByDifficultyAndLevelAndSettingsAndMainMenuDoWhatTheySay(string level, int difficulty, string[] texts)
     {
-        Main main = Continue(level, difficulty);
+        Main main = Load(level, null, difficulty);
+        Resume();
         Press(KeyCode.Escape, 5);
         Assert.Equal("Paused", Dialog.TextQuestion.text);
         Assert.Equal(texts, Texts());
@@ -124,7 +125,7 @@ public class MenuTests : SlotTest
     [Fact]
     public void PauseRestartAndANewDifficultyReloadTheSameLevel()
     {
-        Main main = Continue("LevelW1S2");
+        Main main = Load("LevelW1S2");
         Press(KeyCode.Escape, 5);
         Keys(KeyCode.DownArrow);
         Press(KeyCode.Return, LevelLoad);
@@ -181,7 +182,7 @@ public class MenuTests : SlotTest
     [Fact]
     public void ContinueStoryGoesBackToTheSlotsToTheRewardLevelSelectOrOn()
     {
-        Main main = Continue("LevelW1S2", 0, Done("LevelTutorialJumping"));
+        Main main = Load("LevelW1S2", null, 0, Done("LevelTutorialJumping"));
         Assert.Equal("Continue your story?", Dialog.TextQuestion.text);
         Assert.Equal(new[] { "Continue", "Stage select", "Back" }, Texts());
         Press(KeyCode.Escape, 5);
@@ -262,7 +263,8 @@ public class MenuTests : SlotTest
     [Fact]
     public void LevelSelectLocksPastTheHighestLevelGoesBackToThePauseAndStartsTheChosenLevel()
     {
-        Main main = Continue("LevelW1S9");
+        Main main = Load("LevelW1S9");
+        Resume();
         Menu_LevelSelect select = OpenLevelSelect();
         Assert.True(select.gameObject.activeSelf);
         Assert.False(Dialog.gameObject.activeSelf);
@@ -293,7 +295,7 @@ public class MenuTests : SlotTest
     [Fact]
     public void LevelSelectShowsTrophiesStageInfoTotalsAndCyclesItsPanels()
     {
-        Main main = Continue("LevelW1S4", -1, Done("LevelTutorialJumping", gold: true), Done("LevelW1S2", 70f, silver: true),
+        Main main = Load("LevelW1S4", null, -1, Done("LevelTutorialJumping", gold: true), Done("LevelW1S2", 70f, silver: true),
             Done("LevelW1S9", 50f), Done("LevelW1S3", 70f, 3));
         main.ScrewGoals[4] = 5;
         Press(KeyCode.Return, LevelLoad);
@@ -333,7 +335,8 @@ public class MenuTests : SlotTest
     [Fact]
     public void UnlockAllOpensEveryLevelAndAbility()
     {
-        Main main = Continue("LevelW1S2");
+        Main main = Load("LevelW1S2");
+        Resume();
         Menu_LevelSelect select = OpenLevelSelect();
         select.UnlockAll();
         Frames(2);

@@ -22,7 +22,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void PathMovesItsEnemyAlongTheGridWithWaitsAndDropsItsEditorHelpers()
     {
-        Load();
+        Play();
         PathMovement path = Path(true, P(0), P(2, 1f));
         path.gameObject.AddComponent<PathMovementEditor>();
         var (mine, other) = Pair(X(0f), X(0f));
@@ -46,7 +46,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void PathAddsItsSineOffsetCropsItsTimeGivesItsPhaseAndRunsOnlyOnce()
     {
-        Load();
+        Play();
         PathMovement path = Path(false, P(0), P(4)).With(p => (p.NumberOfSinWaves, p.SinusAmplitude, p.SinType, p.OnlyOnce) = (1, X(0f, 4f), PathMovement.SinTypes.Down, true));
         Animator phase = Off("Phase", path.gameObject, typeof(GetPathSinusToAnimator), typeof(Animator)).GetComponent<Animator>();
         phase.GetComponent<GetPathSinusToAnimator>().With(g => (g.AnimatorToSet, g.AnimatorFloatName) = (phase, "Phase"));
@@ -68,7 +68,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void TimeMultiplierControllerEasesPathsAndMovesFromInToOutAfterItsDelay()
     {
-        Load();
+        Play();
         PathMovement path = Path(true, P(0), P(1));
         var move = Make<MoveToPosition>(m => m.gameObject.AddComponent<PathTimeMultiplierController>()
             .With(c => (c.Paths, c.Movements, c.OutMultiplier, c.Delay, c.TimeToReach) = (new[] { path }, new[] { m }, 2f, 0.5f, 1f)));
@@ -85,7 +85,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void LoopMovementPingPongsAtItsCycleTimeAndFacesItsWay()
     {
-        Load();
+        Play();
         var (a, b) = Pair(X(0f), X(16f));
         Transform box = Off("Box").transform;
         Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.StartingFromAToB, l.CycleTime, l.SwitchingXDirection) = (a, b, box.gameObject, true, 4f, true));
@@ -99,17 +99,17 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void MoveToPositionReachesItsDestinationInTimeTurnsAndBouncesAtTheEnd()
     {
-        Load();
+        Play();
         var (box, target) = Pair(X(0f), X(10f));
-        target.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
+        target.transform.localEulerAngles = new Vector3(0f, 0f, 60f);
         var bounce = Make<BounceMovement>(o => o.ObjectToShow = Off("Dust"));
-        var move = Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos, m.EndBounce) = (box, target, 1.01f, bounce));
+        var move = Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos, m.EndBounce) = (box, target, 1.5f, bounce));
         Frames(24);
-        Near(X(5f, 45f) / 1.01f, X(box.transform.position.x, box.transform.localEulerAngles.z), 0.1f);
-        Frames(30);
+        Near(X(10f, 60f) / 3f, X(box.transform.position.x, box.transform.localEulerAngles.z), 0.1f);
+        Frames(54);
         Assert.False(move.gameObject.activeSelf);
         Near(target.transform.position, box.transform.position);
-        Assert.Equal(90f, box.transform.localEulerAngles.z, 0.01f);
+        Assert.Equal(60f, box.transform.localEulerAngles.z, 0.01f);
         Assert.True(bounce.ObjectToShow.activeSelf);
         Assert.InRange(bounce.ActualTime, 9.85f, 10f);
         Assert.Empty(Host.Exceptions);
@@ -118,7 +118,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void MoveToPositionEasesInToItsSpeedAndNoFurther()
     {
-        Load();
+        Play();
         var (box, target) = Pair(X(0f), X(100f));
         Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.Speed, m.EaseInTime) = (box, target, 10f, 0.5f));
         Frames(99);
@@ -133,7 +133,7 @@ public class MoverTests : LevelObjectTest
     [InlineData(MoveToPositionInTimeLerp.Eases.Out, 0.7071f)]
     public void MoveInTimeLerpMovesTurnsAndScalesAlongItsEase(MoveToPositionInTimeLerp.Eases ease, float half)
     {
-        Load();
+        Play();
         var (box, target) = Pair(X(0f), X(10f));
         var move = Make<MoveToPositionInTimeLerp>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos, m.EaseInOut, m.EndRotation, m.EndScale, m.ResetRotationAtEnd)
             = (box, target, 1f, ease, 90f, new Vector2(3f, 3f), true));
@@ -149,7 +149,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void InterpolatePositionsBlendsTowardTheChosenPointAsSetNewAndSequencesChoose()
     {
-        Load();
+        Play();
         var (a, b) = Pair(X(10f), X(0f, 10f));
         Transform box = Off("Box").transform;
         var blend = Make<InterpolatePositions>(i => (i.ObjectToMove, i.TimeToReachPos, i.LerpMovement, i.Positions) = (box.gameObject, 1f, 0f,
@@ -178,7 +178,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void SequenceTimingsShareTheTrackDurationByLength()
     {
-        Load();
+        Play();
         var (a, b) = Pair(X(2f), X(8f));
         var blend = Off("Blend", typeof(InterpolatePositions)).GetComponent<InterpolatePositions>();
         blend.Positions = new List<InterpolatePositions.PositionObject> { new() { PosObj = a }, new() { PosObj = b } };
@@ -192,7 +192,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void FollowerReplaysItsTargetsPathAfterTheDelayAndGoesWhenItEnds()
     {
-        Load();
+        Play();
         GameObject prefab = Prefab("Ghost", typeof(Follower));
         prefab.GetComponent<Follower>().ObjectToMove = GameBuilder.Child(prefab, "Body");
         var runner = Make<SetFollower>(s => s.FollowerPrefab = prefab.GetComponent<Follower>());
@@ -210,7 +210,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void FollowersKeepTheirPlaceByThePlayerAndTheirParent()
     {
-        Load();
+        Play();
         Transform player = Player.Get().transform;
         player.position = X(30f, 50f);
         var (a, b) = Pair(X(0f), X(100f));
@@ -239,7 +239,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void MovingCrateDampsItsSlidingAndCapsItsSpeed()
     {
-        Load();
+        Play();
         var rb = Make<Rigidbody2D>(null, typeof(MovingCrate));
         rb.velocity = new Vector2(10f, 10f);
         float start = Time.fixedTime;
@@ -255,7 +255,7 @@ public class MoverTests : LevelObjectTest
     [Fact]
     public void RespawnerAndInstantiatorSpawnIntoTheLevel()
     {
-        Load();
+        Play();
         var sensor = Make<TriggerContactUniversal>();
         Make<Respawner>(r => (r.transform.position, r.PrefabToSpawn, r.TriggerToCheck) = (X(7f), Prefab("Crate"), sensor));
         GameObject first = Level.transform.Find("Crate(Clone)").gameObject;

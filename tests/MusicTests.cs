@@ -5,20 +5,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Loads a level through Main's own flow and builds level objects as a scene holds them.</summary>
+/// <summary>Builds objects in the loaded level as a scene holds them.</summary>
 public abstract class LevelTest : GameTest
 {
-    protected Main BootInLevel(int n)
-    {
-        Main main = Boot();
-        main.MainMenuInstance.PlayGame();
-        SaveManager.Instance.ActualSaveSlot = 0;
-        main.ActualLevelId = n - 1;
-        main.StartNextLevel(Player.Get().transform);
-        Frames(70);
-        return main;
-    }
-
     /// <summary>An inactive object in the loaded level; Wake activates it as a scene load does.</summary>
     protected static GameObject Make(string name, params Type[] types)
     {

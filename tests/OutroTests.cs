@@ -55,8 +55,7 @@ public class OutroTests : BossTest
     static void Touch(string trigger, string message = "OnTriggerEnter2D")
     {
         Component who = PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy ? PlayerStates.Instance.GetEnergyObject() : P;
-        Collider2D body = who.GetComponent<Collider2D>() ?? who.gameObject.AddComponent<BoxCollider2D>();
-        Live<TriggerEnter>(trigger).SendMessage(message, body);
+        Live<TriggerEnter>(trigger).SendMessage(message, who.GetComponent<Collider2D>());
         Frames(2);
     }
 
@@ -70,7 +69,7 @@ public class OutroTests : BossTest
     [Fact]
     public void FinalBossFightsThroughTheButtonPhasesTheCatchAndTheLasersToTheLevelEnd()
     {
-        Play("LevelMoonBossFight", Final);
+        Load("LevelMoonBossFight", Final);
         var s = Live<Sequence_Outro>();
         Assert.Equal(new[] { "FF1-Avatari", "FF2-Avatari" }, Run(6.2f));
         Assert.False(P.Cutscene);
@@ -133,7 +132,7 @@ public class OutroTests : BossTest
     [Fact]
     public void OutroFromItsTriggerPlaysTheEndingDialogueAndTheCreditsReturnToTheLevelSelect()
     {
-        Play("LevelMoonBossFight", Final);
+        Load("LevelMoonBossFight", Final);
         var s = Live<Sequence_Outro>();
         Run(6.2f);
         WalkInto("C");
@@ -157,7 +156,7 @@ public class OutroTests : BossTest
     [Fact]
     public void AButtonPhaseEndsOnlyWhenAllItsButtonsArePressedAtOnceWhileThePathsFollowTheButtons()
     {
-        Play("LevelMoonBossFight", Final);
+        Load("LevelMoonBossFight", Final);
         var s = Live<Sequence_Outro>();
         Run(6.2f);
         Step(0);
@@ -181,7 +180,7 @@ public class OutroTests : BossTest
     [Fact]
     public void DangerZonesShowOneByOneHideTogetherAfterTheirTimeAndAHideStopsAShowHalfWay()
     {
-        Play("LevelMoonBossFight", Final);
+        Load("LevelMoonBossFight", Final);
         var zones = Live<FinalBossDangerZones>("Danger");
         bool[] Visible() => zones.DangerZones.Select(z => z.VisibleForEnergy).ToArray();
         Assert.Equal(new[] { false, false }, Visible());

@@ -2,27 +2,18 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Plays a level picked through the slots menu and loaded by Main's flow; its objects are made in it as a scene holds them.</summary>
+/// <summary>Plays a level with its objects made in it as a scene holds them.</summary>
 public abstract class PlayLevelTest : GameTest
 {
     protected Main main;
-    protected static Player P => Player.Get();
-    protected Collider2D Ground, Body;
+    protected Collider2D Ground;
+    protected static Collider2D Body => P.GetComponent<Collider2D>();
 
-    /// <summary>Boots (build edits the assets first), gives slot 0 a saved game at the level, picks the slot and runs until the player has control on the ground.</summary>
-    protected Player Play(int level, int difficulty = 0, Action build = null)
+    /// <summary>Plays the level (build edits the slot and assets first) and runs until the player has control on the ground.</summary>
+    protected Player Play(string level, int difficulty = 0, Action<GameObject> build = null)
     {
-        main = GameBuilder.Boot();
-        build?.Invoke();
-        Frames(70);
-        SaveState.Slot[] slots = SaveManager.Instance.State.Slots;
-        slots[0].IsSaved = true;
-        slots[0].Difficulty = difficulty;
-        slots[0].HighestLevel = main.LevelNames[level];
-        Press(KeyCode.Return, 10);
-        Press(KeyCode.Return, 0);
-        WaitForControl(level);
-        Body = P.GetComponent<Collider2D>() ?? P.gameObject.AddComponent<BoxCollider2D>();
+        main = Load(level, build, difficulty);
+        WaitForControl(main.GetLevelID(level));
         return P;
     }
 
@@ -66,27 +57,16 @@ public abstract class PlayLevelTest : GameTest
         Frames(3);
     }
 
-    /// <summary>A deadly contact in the level; the dead body prefab gets the part its art would hold.</summary>
-    protected static EnemyContact Spikes(PlayerStates.Kill kind = PlayerStates.Kill.Contact)
-    {
-        DeadBodyAnimation body = P.DeadBodyPrefab_Mechanic;
-        if (body.RigidBodies.Length == 0) body.RigidBodies = new[] { GameBuilder.Add<Rigidbody2D>(body.gameObject, "Part") };
-        return Make<EnemyContact>("Spikes", e => e.EnemyKillType = kind);
-    }
+    /// <summary>A deadly contact in the level.</summary>
+    protected static EnemyContact Spikes(PlayerStates.Kill kind = PlayerStates.Kill.Contact) =>
+        Make<EnemyContact>("Spikes", e => e.EnemyKillType = kind);
 
     protected void Hit(EnemyContact spikes) => spikes.SendMessage("OnTriggerStay2D", Body);
 
     protected void TakeOff() => P.GroundContact.SendMessage("OnTriggerExit2D", Ground);
 
     /// <summary>Abilities the slot has earned, as UpgradingDevice stores them.</summary>
-    protected static Action Earned(params string[] abilities) => () => { foreach (string a in abilities) SaveManager.Instance.SetCustomFlag(a, true); };
-
-    protected static void Hold(KeyCode key, int frames)
-    {
-        Input.Press(key);
-        Frames(frames);
-        Input.Release(key);
-    }
+    protected static Action<GameObject> Earned(params string[] abilities) => _ => { foreach (string a in abilities) SaveManager.Instance.SetCustomFlag(a, true); };
 }
 
 public class PlayerTests : PlayLevelTest
@@ -96,7 +76,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void RunsJumpsDoubleJumpsAndDashes()
     {
-        Player p = Play(2, 0, Earned("AbilityDoubleJump", "AbilityDash"));
+        Player p = Play("LevelW1S2", 0, Earned("AbilityDoubleJump", "AbilityDash"));
         Hold(KeyCode.RightArrow, 10);
         Assert.Equal(Player.AnimStates.Run, p.AnimState);
         Assert.Equal(1f, p.transform.localScale.x);
@@ -130,7 +110,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void WithoutTheAbilitiesASecondJumpAndDashDoNothing()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         Hold(KeyCode.Space, 3);
         TakeOff();
         Frames(30);
@@ -146,7 +126,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void LadderWallAndWaterSwitchToClimbingSlidingAndSwimming()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         TakeOff();
         var ladder = Solid("Ladder", 0, p.transform.position + Vector3.right * 2, "Ladder");
         p.LadderContact.SendMessage("OnTriggerEnter2D", ladder);
@@ -176,7 +156,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void RidingAPlatformFollowsItAndAJumpTakesHalfItsRise()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         p.GroundContact.LinkToParent = true;
         Collider2D platform = Solid("Platform", 17, Ground.transform.position);
         var body = platform.gameObject.AddComponent<Rigidbody2D>();
@@ -198,7 +178,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void InACutsceneKeysAreIgnoredAndGoToPositionWalksThePlayerThere()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         p.Cutscene = true;
         Hold(KeyCode.LeftArrow, 5);
         Assert.Equal(Vector2.zero, V);
@@ -217,7 +197,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void AnUpgradingDeviceGrantsItsAbilityForTheSlotAndLaterLevels()
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         var device = Make<UpgradingDevice>("Device", d => { d.UpgradeType = UpgradingDevice.UpgradeTypes.Dash; d.TriggerToCheck = d.gameObject.AddComponent<TriggerOutput>(); });
         device.transform.position = new Vector3(20f, 0f, 0f);
         Sensor(device.TriggerToCheck).SendMessage("OnTriggerEnter2D", Body);
@@ -234,7 +214,7 @@ public class PlayerTests : PlayLevelTest
         Assert.True(p.AbilityDash);
         Assert.True(SaveManager.Instance.GetCustomFlagBool("AbilityDash"));
 
-        p = Play(3);
+        p = Play("LevelW1S9");
         Assert.True(p.AbilityDash);
         Assert.False(p.AbilityDoubleJump);
         Hold(KeyCode.LeftShift, 3);
@@ -249,7 +229,7 @@ public class PlayerTests : PlayLevelTest
     [InlineData(ForceField.Impact.None, -30f, -40f)]
     public void AForceFieldPushesByItsImpactRuleAndPriority(ForceField.Impact impact, float vx, float vy)
     {
-        Player p = Play(2);
+        Player p = Play("LevelW1S2");
         TakeOff();
         ForceField Field(int priority, float strength) => Make<ForceField>("Field", f =>
             { f.TrampolineStrength = new Vector2(0f, strength); f.VanishStrength = 2f; f.ImpactBehavior = impact; f.Priority = priority; });
@@ -268,9 +248,22 @@ public class PlayerTests : PlayLevelTest
     }
 
     [Fact]
+    public void JumpingIsFreeAgainOnceAFastVanishingForceHasVanished()
+    {
+        Player p = Play("LevelW1S2");
+        Make<ForceField>("Field", f => { f.TrampolineStrength = new Vector2(0f, 50f); f.VanishStrength = 3f; f.ImpactBehavior = ForceField.Impact.Zeroing; })
+            .SendMessage("OnTriggerEnter2D", Body);
+        Seconds(1f);
+        Land();
+        Hold(KeyCode.Space, 3);
+        Assert.Equal(Player.AnimStates.Jump, p.AnimState);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void AnExtraJumpPointGivesAnotherDoubleJumpForItsTimeAndRearms()
     {
-        Player p = Play(2, 0, Earned("AbilityDoubleJump", "AbilityExtraJump"));
+        Player p = Play("LevelW1S2", 0, Earned("AbilityDoubleJump", "AbilityExtraJump"));
         var point = Make<ExtraJumpPoint>("Point", e => e.JumpingTrigger = e.gameObject.AddComponent<TriggerOutput>());
         TriggerEnter sensor = Sensor(point.JumpingTrigger);
         Seconds(2f);
@@ -305,7 +298,7 @@ public class PlayerTests : PlayLevelTest
     [Fact]
     public void AVelocityMagnetTurnsABodyTowardTheNearestMagnetInRange()
     {
-        Play(2);
+        Play("LevelW1S2");
         new GameObject("Far") { tag = "Magnet" }.transform.position = new Vector3(0f, -400f, 0f);
         new GameObject("Magnet") { tag = "Magnet" }.transform.position = new Vector3(100f, 100f, 0f);
         var body = Make<VelocityMagnet>("Bomb", m => { m.MagnetIntensity = 20f; m.gameObject.AddComponent<Rigidbody2D>().velocity = new Vector2(300f, 0f); }).GetComponent<Rigidbody2D>();

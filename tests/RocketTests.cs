@@ -81,7 +81,8 @@ public class RocketTests : RocketStageTest
     [Fact]
     public void SkippedIntroLeadsToTheShipWhichFliesFiresClearsASquadronAndEndsAtTheScrewGoal()
     {
-        Load("LevelRocket", level => { RocketStage(level); Part<LinkToActivePlayer>(level, "Link"); }, frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); Part<LinkToActivePlayer>(level, "Link"); });
+        Frames(5);
         Animator drill = Get<Sequence_RocketIntro>("Intro").DrillAnimator;
         Assert.True(P.Cutscene && P.FreezedTimer);
         PlayerRocket ship = Skip();
@@ -136,7 +137,8 @@ public class RocketTests : RocketStageTest
     [InlineData(true)]
     public void ShipDiesOnContactOrCrushAndTheStageRestartsWithoutTheIntro(bool crushed)
     {
-        Load("LevelRocket", level => { RocketStage(level); Part<EnemyContact>(level, "Spike"); }, frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); Part<EnemyContact>(level, "Spike"); });
+        Frames(5);
         LevelDefinition level = P.LevelDefinitionScript;
         PlayerRocket ship = Skip();
         if (crushed)
@@ -160,7 +162,8 @@ public class RocketTests : RocketStageTest
     [Fact]
     public void ShipLosesAHeartAndBlinksWhileProtected()
     {
-        Load("LevelRocket", level => { RocketStage(level); Part<EnemyContact>(level, "Spike"); }, difficulty: -1, frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); Part<EnemyContact>(level, "Spike"); }, difficulty: -1);
+        Frames(5);
         PlayerRocket ship = Skip();
         EnemyContact spike = Get<EnemyContact>("Spike");
         Touch(spike, ship.PlayerSprite, "OnTriggerStay2D");
@@ -178,7 +181,8 @@ public class RocketTests : RocketStageTest
     [Fact]
     public void StageEndsWhenItsTimeRunsOut()
     {
-        Load("LevelRocket", level => { RocketStage(level); level.GetComponent<LevelDefinition>().TimeToFinish = 2f; }, frames: 5);
+        Load("LevelRocket", level => { RocketStage(level); level.GetComponent<LevelDefinition>().TimeToFinish = 2f; });
+        Frames(5);
         PlayerRocket ship = Skip();
         Assert.False(P.Cutscene);
         Seconds(2f);
@@ -197,7 +201,8 @@ public class RocketTests : RocketStageTest
             path.GetComponentInParent<Squadron>().Path = path;
             path.TrackTime = 1f;
             path.Positions = new[] { new PathMovement.IntPosition(), new PathMovement.IntPosition { x = -50 } };
-        }, frames: 5);
+        });
+        Frames(5);
         Skip();
         Squadron squadron = Get<Squadron>("Squadron");
         Touch(squadron, Get<Sequence_Rocket>("Flight").ScrollingPosition.GetComponentInChildren<Collider2D>());

@@ -30,7 +30,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void FirstAmbushPlaysTheSurpriseThenTheAlarmOnceThePlayerPassesTheShield()
     {
-        Play("LevelFirstAssault", FirstAmbush);
+        Load("LevelFirstAssault", FirstAmbush);
         var ambush = Live<Sequence_FirstAmbush>();
         Assert.Equal(Ids("ambush", "1-norbert", "2-emily", "3-norbert", "3b-norbert", "4-emily"), Talk(30f));
         Assert.True(P.FreezedTimer);
@@ -53,7 +53,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void PassingTheShieldMidSurpriseCutsTheSurpriseShortForTheAlarm()
     {
-        Play("LevelFirstAssault", FirstAmbush);
+        Load("LevelFirstAssault", FirstAmbush);
         Assert.Equal(Ids("ambush", "1-norbert", "2-emily"), Talk(8f));
         Assert.True(P.FreezedTimer);
         WalkInto("Shield");
@@ -65,7 +65,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void AmbushWithMovingPlatformArmsItsTriggerOnceThePlatformRunsPastTheNewLimit()
     {
-        Play("LevelAmbushWithMovingPlatform", level =>
+        Load("LevelAmbushWithMovingPlatform", level =>
         {
             var s = Part<Sequence_AmbushWithMovingPlatform>(level, "Ambush");
             var path = s.PathToCheck = Part<PathMovement>(level, "Platform");
@@ -133,7 +133,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void BadbertIntroductionPlaysTheVillainsArrivalAndReleasesThePlayer()
     {
-        Play("LevelBadbertIntroduction", level => Badbert(level));
+        Load("LevelBadbertIntroduction", level => Badbert(level));
         var s = Live<Sequence_BadbertIntroduction>();
         Assert.Equal(Ids("ba", "1-Badbert", "2-Emily", "3-Norbert", "3b-Norbert", "4-Badbert", "5-Badbert", "6-Badbert", "7-Emily", "8-Norbert",
             "9-Badbert", "10-Badbert", "11-Emily", "12-Norbert", "13-Badbert", "14-Badbert", "15-Badbert")
@@ -147,7 +147,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void HoldingJumpSkipsBadbertsArrivalToTheSameEnd()
     {
-        Play("LevelBadbertIntroduction", level => Badbert(level));
+        Load("LevelBadbertIntroduction", level => Badbert(level));
         var s = Live<Sequence_BadbertIntroduction>();
         Talk(20f, () => Bubble.TextShown);
         HoldToSkip();
@@ -160,7 +160,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void CollectingScrewsEndsTheLevelWithTheRobotFallingIntoTheNewRegion()
     {
-        Play("LevelCollectingScrewsB", level =>
+        Load("LevelCollectingScrewsB", level =>
         {
             var s = Part<Sequence_CollectingScrews>(level, "Outro");
             s.ExitTrigger = Sensor(level, "Exit");
@@ -191,7 +191,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void EndLevelRunAwayEndsTheLevelAndRunsTheRobotOff()
     {
-        Play("LevelExplodingLemmings", level =>
+        Load("LevelExplodingLemmings", level =>
         {
             var s = Part<Sequence_EndLevelRunAway>(level, "RunAway");
             s.ExitTrigger = Sensor(level, "Exit");
@@ -238,7 +238,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void EvilPlanWalksTheRobotToTheScreensAndPlaysTheBroadcast()
     {
-        Play("LevelMoonEvilPlan", EvilPlan);
+        Load("LevelMoonEvilPlan", EvilPlan);
         var s = Live<Sequence_EvilPlan>();
         Seconds(2f);
         Land();
@@ -255,7 +255,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void HoldingJumpSkipsTheEvilPlanToTheSameEnd()
     {
-        Play("LevelMoonEvilPlan", EvilPlan);
+        Load("LevelMoonEvilPlan", EvilPlan);
         var s = Live<Sequence_EvilPlan>();
         Seconds(2f);
         Land();
@@ -300,7 +300,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void MoonIntroPlaysBadbertsWelcomeAndTeleportsTheRobotIn()
     {
-        Play("LevelMoonIntro", MoonIntro);
+        Load("LevelMoonIntro", MoonIntro);
         var s = Live<Sequence_MoonIntro>();
         Assert.Equal(Ids("moonintro", "1-Norbert", "2-Emily", "3-Babert", "4-Badbert", "5-Badbert", "6-Norbert", "7-Emily", "8-Badbert",
             "9-Norbert", "10-Badbert", "11-Badbert", "12-Emily", "13-Emily"), Talk(90f, () => s.EnemiesToShow.activeSelf));
@@ -313,7 +313,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void HoldingJumpSkipsTheMoonIntroToTheSameEnd()
     {
-        Play("LevelMoonIntro", MoonIntro);
+        Load("LevelMoonIntro", MoonIntro);
         var s = Live<Sequence_MoonIntro>();
         Talk(10f, () => Bubble.TextShown);
         HoldToSkip();
@@ -323,7 +323,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void ShutDownSystemTalksThroughThePowerFailureThatStopsTheMachines()
     {
-        Play("LevelSystemFailure", level =>
+        Load("LevelSystemFailure", level =>
         {
             var s = Part<Sequence_ShutDownSystem>(level, "Failure");
             s.Norbert = Actor(level, "Norbert", 0f);
@@ -358,7 +358,7 @@ public class StoryTests : CutsceneTest
     [InlineData(true, "WithoutTutorial")]
     public void TutorialTeleportPlaysTheTutorialOnlyToARobotWithoutTheEnergyForm(bool energy, string played)
     {
-        Play("LevelTutorialEnergy", level =>
+        Load("LevelTutorialEnergy", level =>
         {
             var s = Part<Sequence_TutorialTeleport>(level, "Teleport");
             s.SequenceWithTutorial = Spot(level, "WithTutorial", 0f);
@@ -394,7 +394,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void TVDeadPlaysTheCompanionsLastWordsAndLeavesTheDeadTV()
     {
-        Play("LevelScannersComplexB", TVDead);
+        Load("LevelScannersComplexB", TVDead);
         var s = Live<Sequence_TVDead>();
         Assert.False(s.DeadTV.activeSelf);
         Assert.Equal(new[] { "BigTVEmily1", "BigTVEmily2", "BigTVEmily3", "BigTVEmily3", "BigTVEmily4", "BigTVEmily3", "BigTVEmily5", "BigTVEmily3",
@@ -411,7 +411,7 @@ public class StoryTests : CutsceneTest
     [Fact]
     public void UndergroundIntroTalksThenMovesTheTVToTheEndAndSpeaksAtTheExit()
     {
-        Play("LevelJungleFirstSwim", level =>
+        Load("LevelJungleFirstSwim", level =>
         {
             var s = Part<Sequence_UndergroundIntro>(level, "Underground");
             s.TalkativeTV = Part<TalkativeActor>(level, "TV", 10f, 20f);
@@ -450,7 +450,7 @@ public class StoryTests : CutsceneTest
     public void RestartingTheStageAfterItsCutsceneDoesNotReplayIt(string level)
     {
         bool tv = level == "LevelScannersComplexB", evil = level == "LevelMoonEvilPlan";
-        Play(level, Scenes[level]);
+        Load(level, Scenes[level]);
         for (int run = 0; run < 2; run++)
         {
             Seconds(2f);

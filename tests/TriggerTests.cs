@@ -4,23 +4,18 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-/// <summary>Loads a level through Main's flow and makes objects in it as a scene holds them: fields set, then active.</summary>
+/// <summary>Plays a level and makes objects in it as a scene holds them: fields set, then active.</summary>
 public abstract class LevelObjectTest : GameTest
 {
     protected LevelDefinition Level;
     protected GameObject Holder;
 
-    /// <summary>Boots, lets the scene be changed, loads level id through Main's flow and runs until its intro is over (a frame is 0.02 s of game time).</summary>
-    protected LevelDefinition Load(int id = 1, Action beforeLevel = null)
+    /// <summary>Plays the first stage (build edits the scene and assets first) and runs until its intro is over (a frame is 0.02 s of game time).</summary>
+    protected LevelDefinition Play(Action<GameObject> build = null)
     {
-        Main main = Boot();
-        beforeLevel?.Invoke();
-        SaveManager.Instance.ActualSaveSlot = 0;
-        main.ActualLevelId = id - 1;
-        main.StartNextLevel(Player.Get().transform);
-        for (int i = 0; i < 600 && (Player.Get().Cutscene || Player.Get().LevelDefinitionScript.name != main.LevelNames[id] + "(Clone)"); i++) Host.Frame();
-        Assert.False(Player.Get().Cutscene);
-        return Level = Player.Get().LevelDefinitionScript;
+        Load("LevelTutorialJumping", build);
+        Resume();
+        return Level = P.LevelDefinitionScript;
     }
 
     /// <summary>An object in the level (or under parent), inactive until Activate'd, with the components.</summary>
@@ -95,7 +90,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void RobotEnteringSendsEnterValueAndLeavingSendsExitValueAfterTheTimeout()
     {
-        Load();
+        Play();
         TriggerOutput output = EnterTrigger(0.5f, false).Trigger;
         Enter(output, Robot);
         Frames(1);
@@ -122,7 +117,7 @@ public class TriggerTests : LevelObjectTest
     [InlineData(10, "Untagged", PlayerStates.Type.Robot, false, 0)]
     public void OnlyTheRobotTheEnergyFormOrAPropCounts(int layer, string tag, PlayerStates.Type form, bool forThem, int counted)
     {
-        Load();
+        Play();
         TriggerEnter enter = EnterTrigger(0f, false);
         enter.ForRobot = enter.ForEnergy = enter.ForProps = forThem;
         PlayerStates.Instance.ActualForm = form;
@@ -138,7 +133,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void OnlyOnceSendsTheEnterValueOnceUntilEnabledAgain()
     {
-        Load();
+        Play();
         TriggerEnter enter = EnterTrigger(0f, true);
         GameObject prop = Body("Crate", 10);
         Enter(enter, prop);
@@ -158,7 +153,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void CombinerSetsItsFinalStateWhileEveryTriggerHoldsAndAnimatorStatesFollow()
     {
-        Load();
+        Play();
         TriggerOutput a = Output(), b = Output(), door = Output();
         var states = Make<TriggerAnimatorStates>(s =>
         {
@@ -183,7 +178,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void StayFillerFillsOnlyWhileTheTriggerHoldsItsValue()
     {
-        Load();
+        Play();
         TriggerOutput pad = Output(1);
         var filler = Make<TriggerStayFiller>(f => { (f.TriggerToCheck, f.TimeToFill, f.AnimatorToSetValue) = (pad, 1f, f.gameObject.AddComponent<Animator>()); GameBuilder.Fill(f.gameObject); });
         Frames(24);
@@ -205,7 +200,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void AnimatorSequencePlaysItsStepsOnLaunchAndLoopsTheGivenNumberOfTimes()
     {
-        Load();
+        Play();
         TriggerOutput lever = Output();
         GameObject lamp = Off("Lamp");
         var seq = Make<TriggerAnimatorSequence>(s => (s.TriggerToCheck, s.LaunchingTriggerValue, s.Looped, s.NumberOfLoops, s.Sequence) = (lever, 1, true, 2, new[] {
@@ -225,7 +220,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void EnterExitAnimShowsAndHidesWithProtectionTime()
     {
-        Load();
+        Play();
         var spikes = Make<TriggerEnterExitAnim>(t => t.AnimatorToLaunch = t.gameObject.AddComponent<Animator>());
         Enter(spikes, Robot);
         Frames(1);
@@ -246,7 +241,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void TrackMultiplierEasesThePathAndAnimatorControlFollowsTheTriggerTimer()
     {
-        Load();
+        Play();
         PathMovement track = Off("Track", typeof(PathMovement)).GetComponent<PathMovement>().With(p => p.Positions = new[] { new PathMovement.IntPosition(), new PathMovement.IntPosition { x = 4 } });
         GameObject go = Off("Control", track.gameObject, typeof(TriggerTrackMultiplierControl), typeof(TriggerOutput), typeof(TriggerEnter), typeof(AnimatorTriggerControl), typeof(Animator));
         (track.TimeMultiplier, go.GetComponent<TriggerOutput>().TriggerAnimator) = (0f, new Animator[0]);
@@ -275,7 +270,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void LeverAnimatesItsSwitchAndSecretAreaFadesWhileOccupied()
     {
-        Load();
+        Play();
         var lever = Make<LeverController>(l => l.LeverAnimator = l.GetComponent<Animator>(), typeof(Animator), typeof(Tilemap), typeof(SecretArea));
         lever.SwitchLever();
         lever.SwitchLever();
@@ -302,7 +297,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void TriggerContactCountsEachObjectOnceAndCarriesThePlayerOnMovingGround()
     {
-        Load();
+        Play();
         var contact = Make<TriggerContact>(t => (t.ContactLayers, t.LinkToParent, t.PlayerScript) = (new() { 17 }, true, Player.Get()));
         GameObject platform = Body("Platform", 17), other = Body("Other", 17);
         platform.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
@@ -322,7 +317,7 @@ public class TriggerTests : LevelObjectTest
     [Fact]
     public void ContactUniversalCountsSolidCollidersOnItsLayersAndRestartsWhenEnabled()
     {
-        Load();
+        Play();
         var sensor = Make<TriggerContactUniversal>(u => (u.LayerToCheck, u.SecondaryLayerToCheck) = (10, 17));
         GameObject crate = Body("Crate", 10), ground = Body("Ground", 17);
         foreach (GameObject o in new[] { crate, ground, Body("Zone", 10, true), Body("P", 9) }) Enter(sensor, o);

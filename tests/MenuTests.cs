@@ -65,8 +65,7 @@ public class MenuTests : SlotTest
         Assert.True(Slots[1].IsSaved);
         Assert.Same(slots.SlotButton[1].gameObject, Focus);
 
-        slots.DeleteButton[1].Press();
-        Keys(KeyCode.DownArrow);
+        Keys(KeyCode.RightArrow, KeyCode.Return, KeyCode.DownArrow);
         Press(KeyCode.Return, 5);
         Assert.False(Slots[1].IsSaved);
         Assert.Empty(Slots[1].LevelStates);

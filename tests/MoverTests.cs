@@ -116,6 +116,24 @@ public class MoverTests : LevelObjectTest
     }
 
     [Fact]
+    public void MoveToPositionArrivesWithABodyOnItsLastPhysicsStep()
+    {
+        Play();
+        var (_, target) = Pair(X(0f), X(10f));
+        var move = Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos) = (m.gameObject, target, 1f), typeof(Rigidbody2D));
+        Rigidbody2D body = move.GetComponent<Rigidbody2D>();
+        for (int i = 0; i < 60 && move.gameObject.activeSelf; i++)
+        {
+            Host.Frame();
+            // The physics engine's step after FixedUpdate, while the mover drives the body.
+            if (move.gameObject.activeSelf) body.position += body.velocity * Time.fixedDeltaTime;
+        }
+        Assert.False(move.gameObject.activeSelf);
+        Near(target.transform.position, move.transform.position);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void MoveToPositionEasesInToItsSpeedAndNoFurther()
     {
         Play();

@@ -65,13 +65,10 @@ public class LevelEndTests : PlayLevelTest
     [Fact]
     public void SaveLevelKeepsTheBestTimeScrewsFlawlessAndScoreOfEachRun()
     {
-        Player p = Play("LevelW1S2", 0, _ =>
+        Player p = Play("LevelW1S2", 0, level =>
         {
-            var prefab = Resources.Load<LevelDefinition>("Levels/LevelW1S2");
-            prefab.TimeToFinish = 2f;
-            GameObject.AssetMode = true;
-            GameBuilder.Fill(GameBuilder.Add<CollectibleScrew>(prefab.gameObject, "Screw").gameObject);
-            GameObject.AssetMode = false;
+            level.GetComponent<LevelDefinition>().TimeToFinish = 2f;
+            GameBuilder.Fill(GameBuilder.Add<CollectibleScrew>(level, "Screw").gameObject);
         });
         WalkOut();
         SaveState.LevelState first = Slot.LevelStates.Single();

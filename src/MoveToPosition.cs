@@ -111,10 +111,11 @@ public class MoveToPosition : MonoBehaviour
             return;
 
         Vector3 remainingDistance = Destination.transform.position - ObjectToMove.transform.position;
-        Vector3 moveThisFrame = remainingDistance.normalized * Speed * Time.deltaTime * ActualSpeedMultiplier * SpeedMultiplier;
+        float stepLength = Speed * Time.deltaTime * ActualSpeedMultiplier * SpeedMultiplier;
+        Vector3 moveThisFrame = remainingDistance.normalized * stepLength;
         Vector3 RotationEnd = ObjectToMove.transform.localEulerAngles;
 
-        if (Speed * Time.deltaTime * ActualSpeedMultiplier * SpeedMultiplier >= remainingDistance.magnitude)
+        if (stepLength >= remainingDistance.magnitude)
         {   // Arrived
             ObjectToMove.transform.position = Destination.transform.position;
             // Stops only once the remaining angle fits in one frame's rotation; until then it
@@ -149,9 +150,10 @@ public class MoveToPosition : MonoBehaviour
             return;
          
         Vector3 remainingDistance = Destination.transform.position - ObjectToMove.transform.position;
-        Vector3 moveThisFrame = remainingDistance.normalized * Speed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier;
+        float stepLength = Speed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier;
+        Vector3 moveThisFrame = remainingDistance.normalized * stepLength;
 
-        if (Speed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier > remainingDistance.magnitude)
+        if (stepLength > remainingDistance.magnitude)
         {   // Arrived
             if (Vector2.Angle(ObjectToMove.transform.up, Destination.transform.up) <= Mathf.Abs(RotationSpeed * Time.deltaTime))
             {

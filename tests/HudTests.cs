@@ -17,14 +17,13 @@ public abstract class HudStage : GameTest
 
     protected void Play(int screws = 0, float goal = 60f, int difficulty = 0, int killed = 0, params SaveState.LevelState[] done)
     {
-        Load(Stage, level =>
+        main = Load(Stage, level =>
         {
             level.GetComponent<LevelDefinition>().TimeToFinish = goal;
             for (int i = 0; i < screws; i++) GameBuilder.Child(level, "Screw").AddComponent<CollectibleScrew>();
             GameBuilder.Fill(level);
             SaveManager.Instance.State.Slots[0].KilledTimes = killed;
         }, difficulty, done);
-        main = Main.Get();
         if (main.ConfirmationDialogInstance.gameObject.activeSelf) Press(KeyCode.Return, 0);
         Body = P.GetComponent<Collider2D>();
         Resume();

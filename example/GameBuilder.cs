@@ -273,7 +273,7 @@ public static class GameBuilder
 
         var select = main.LevelSelectInstance = Add<Menu_LevelSelect>(root, "LevelSelect");
         select.LevelButtonPrefab = LevelButton();
-        // Four full rows of 13: one button per stage after LevelIntro (SetNavigation needs whole rows).
+        // Four full rows of 13: one button per stage after LevelIntro.
         select.NumberOfColumns = 13;
         select.MaxLevels = 52;
         Button[] selectButtons = Column(select.gameObject, "Button", 2);

@@ -114,7 +114,11 @@ public static class Achievements
     public static void IncreaseStat(Stat type, int value)
     {
         // Only these six stats are handled; any other Stat is ignored. Example: base 40 deaths,
-        // then two calls with 1 pass 41 and then 42.
+        // then two calls with 1 pass 41 and then 42. The bases are read first, so the init that
+        // SetStat would run cannot reset a session counter that was just raised.
+        if (!Loaded)
+            InitAchievements();
+
         if (type == Stat.STAT_DEATHS)
         {
             SessionDeaths += value;

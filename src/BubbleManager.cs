@@ -296,9 +296,12 @@ public class BubbleManager : MonoBehaviour
 			Player.Get().PressedJump = false;
 			Player.Get().CanPressJumpAgain = false;
 		}
-		// Alpha stays at or below zero until the hold passes SkipTime²/16; e.g. SkipTime 2: alpha
-		// = t/0.25 - 1, visible after 0.25 s and fully opaque at 0.5 s.
-		this.SkipCanvas.alpha = this.actualSkipTime / (this.SkipTime / 8f) - this.SkipTime / 2f;
+		else
+		{
+			// Alpha stays at or below zero until the hold passes SkipTime²/16; e.g. SkipTime 2:
+			// alpha = t/0.25 - 1, visible after 0.25 s and fully opaque at 0.5 s.
+			this.SkipCanvas.alpha = this.actualSkipTime / (this.SkipTime / 8f) - this.SkipTime / 2f;
+		}
 		Vector2 sizeDelta = this.SkipFill.sizeDelta;
 		// Fill width is the hold fraction of the parent width, minus 2 units of inset.
 		sizeDelta.x = this.actualSkipTime / this.SkipTime * this.SkipParent.sizeDelta.x - 2f;

@@ -114,8 +114,10 @@ public class CameraMovement : MonoBehaviour {
 		// The follow target may sit up to shift.x / shift.y from the camera before it moves;
 		// beyond that the camera trails the target by exactly the shift, e.g. distance.x 35 with
 		// shift.x 20 gives target.x + 20.
-		Vector3 distanceFromObjectToFollow = CamPos - GetActivePositionOffset(ObjectToFollow.transform);
-		Vector3 curObjectPos = GetActivePositionOffset(ObjectToFollow.transform);
+		// The offset is read once a frame, so the camera shift eases at CameraRegionLerpSpeed.
+		Vector3 followPos = GetActivePositionOffset(ObjectToFollow.transform);
+		Vector3 distanceFromObjectToFollow = CamPos - followPos;
+		Vector3 curObjectPos = followPos;
 		curObjectPos.z = -100;
 
 		bool shiftingX = false;
@@ -123,21 +125,21 @@ public class CameraMovement : MonoBehaviour {
 		
 		if (distanceFromObjectToFollow.x > shift.x) {
 			shiftingX = true;
-			curObjectPos.x = GetActivePositionOffset(ObjectToFollow.transform).x+distanceFromObjectToFollow.x-(distanceFromObjectToFollow.x-shift.x);
+			curObjectPos.x = followPos.x+distanceFromObjectToFollow.x-(distanceFromObjectToFollow.x-shift.x);
 		}
 		else if (distanceFromObjectToFollow.x < -shift.x) {
 			shiftingX = true;
-			curObjectPos.x = GetActivePositionOffset(ObjectToFollow.transform).x+distanceFromObjectToFollow.x-(distanceFromObjectToFollow.x+shift.x);
+			curObjectPos.x = followPos.x+distanceFromObjectToFollow.x-(distanceFromObjectToFollow.x+shift.x);
 		}
 		
 		
 		if (distanceFromObjectToFollow.y > shift.y) {
 			shiftingY = true;
-			curObjectPos.y = GetActivePositionOffset(ObjectToFollow.transform).y+distanceFromObjectToFollow.y-(distanceFromObjectToFollow.y-shift.y);
+			curObjectPos.y = followPos.y+distanceFromObjectToFollow.y-(distanceFromObjectToFollow.y-shift.y);
 		}
 		else if (distanceFromObjectToFollow.y < -shift.y) {
 			shiftingY = true;
-			curObjectPos.y = GetActivePositionOffset(ObjectToFollow.transform).y+distanceFromObjectToFollow.y-(distanceFromObjectToFollow.y+shift.y);
+			curObjectPos.y = followPos.y+distanceFromObjectToFollow.y-(distanceFromObjectToFollow.y+shift.y);
 		}
 		
 		// Axes inside the dead zone keep the previous camera coordinate, so small moves cause no
@@ -151,9 +153,8 @@ public class CameraMovement : MonoBehaviour {
         ShakeUpdate(Time.unscaledDeltaTime);
 
 		// ActualTransitionTime counts from 1 down to 0 over TransitionTime seconds, blending from
-		// OldPosition to the live position; TransitionTime of zero gives an infinite step, which
-		// the clamp below turns into an instant cut.
-		ActualTransitionTime -= Time.deltaTime/TransitionTime;
+		// OldPosition to the live position; TransitionTime of zero is an instant cut.
+		ActualTransitionTime = TransitionTime > 0 ? ActualTransitionTime - Time.deltaTime/TransitionTime : 0;
 		if (ActualTransitionTime < 0) {
 			ActualTransitionTime = 0;
 		}
@@ -276,8 +277,9 @@ public class CameraMovement : MonoBehaviour {
 		}
 		if (CameraBack3d != null) {
 			// Picks a field of view at which a plane 2000 units away shows the same height as the
-			// orthographic cameras; 57.29578 converts radians to degrees.
-			CameraBack3d.fieldOfView = Mathf.Atan2(defaultCamSize*2.0f, 2000.0f) * 57.29578f*2;
+			// orthographic cameras, whose size is half that height; 57.29578 converts radians to
+			// degrees.
+			CameraBack3d.fieldOfView = Mathf.Atan2(defaultCamSize, 2000.0f) * 57.29578f*2;
 			PixelBoy3d.h = Mathf.RoundToInt(defaultCamSize*Camera.main.aspect*2);
 		}
 	}

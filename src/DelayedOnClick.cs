@@ -23,6 +23,7 @@ public class DelayedOnClick : MonoBehaviour, ISelectHandler
     private WaitForSecondsRealtime delayTimer;
     public AudioSource[] ButtonClickSound;
     public bool CloseButton = false;
+    private bool clickPending = false;
 
     public float GetDelay()
     {
@@ -82,6 +83,7 @@ public class DelayedOnClick : MonoBehaviour, ISelectHandler
         // Set before the wait, so clicks on any button during the delay are dropped by the check
         // above.
         Main.Get().ButtonClicked = true;
+        clickPending = true;
 
         if(!CloseButton)
         {
@@ -102,11 +104,25 @@ public class DelayedOnClick : MonoBehaviour, ISelectHandler
         // Delay  
         yield return this.delayTimer;
 
-        this.onClick.Invoke();
+        // The flag is cleared even if onClick throws; OnDisable clears it when the wait is cut.
+        try
+        {
+            this.onClick.Invoke();
+        }
+        finally
+        {
+            clickPending = false;
+            Main.Get().ButtonClicked = false;
+        }
+    }
 
-        // If onClick throws or this object is disabled during the wait, this line never runs and
-        // the shared flag stays set.
-        Main.Get().ButtonClicked = false;
+    void OnDisable()
+    {
+        if (clickPending)
+        {
+            clickPending = false;
+            Main.Get().ButtonClicked = false;
+        }
     }
 
     public void OnSelect(BaseEventData eventData)

@@ -136,7 +136,7 @@ public class DestructibleProp : MonoBehaviour
             Counted = true;
             EnemiesCounter.AddEnemy();
         }
-        else
+        else if (!Counted)
         {
             EnemiesCounter.StartCounter();
             CouterActivateTime -= Time.deltaTime;
@@ -196,6 +196,11 @@ public class DestructibleProp : MonoBehaviour
             return false;
         }
         if(this.gameObject.activeInHierarchy == false)
+        {
+            return false;
+        }
+        // A prop that has exploded stays destroyed, even while this object is still active.
+        if (ActualLives <= 0)
         {
             return false;
         }

@@ -39,7 +39,7 @@ public class EnemyCheckFloor : MonoBehaviour
 
         if(Floored)
         {
-            ActualTime += Time.fixedDeltaTime;
+            ActualTime += Time.deltaTime;
             SetActive(ObjectToShowWhenFalling, false);
             if(ActualTime >= DelayAfterContact)
             {

@@ -48,7 +48,7 @@ public class EnemyContact : MonoBehaviour
         DestructibleProp DestructibleScipt = go.GetComponent<DestructibleProp>();
         if (DestructibleScipt != null)
         {
-            WasHit = DestructibleScipt.RemoveLives(transform.position, Damage);
+            WasHit |= DestructibleScipt.RemoveLives(transform.position, Damage);
 
             if (DestroyObjectAfterHit != null)
             {

@@ -86,7 +86,7 @@ public class EnemyGunSequencer : MonoBehaviour
             {
                 this.GunSequences[i].Launched = 0;
             }
-            else if (ActualTime >= GunSequences[i].Time + GunSequences[i].Launched*GunSequences[i].BurstDeltaTime && GunSequences[i].BurstDone == false)
+            else while (ActualTime >= GunSequences[i].Time + GunSequences[i].Launched*GunSequences[i].BurstDeltaTime && GunSequences[i].BurstDone == false)
             {
                 if (animate)
                 {

@@ -7,7 +7,7 @@ public class GrassInteractive : MonoBehaviour
     public float BendSpeed = 5;
     float InteractionBend;
     float LastDirection;
-    bool InContact;
+    int InContact;
     public int PhaseShiftIndex;
 
     public float SpringSpeed = 0.2f;
@@ -40,7 +40,7 @@ public class GrassInteractive : MonoBehaviour
     {
         // On release, Spring decays from 1 to 0 and the bend eases back; while touched, the bend
         // grows and Spring stays at 0.
-        if (!InContact)
+        if (InContact <= 0)
         {
             Spring -= SpringSpeed * Time.fixedDeltaTime;
             Spring = Mathf.Clamp(Spring, 0, 1);
@@ -82,7 +82,7 @@ public class GrassInteractive : MonoBehaviour
         // Bends away from the collider: positive when the grass is right of it.
         LastDirection = Mathf.Sign(transform.position.x - col.transform.position.x);
         Helper.Log("Grass exit parent: " + col.gameObject.name);
-        InContact = true;
+        InContact++;
     }
 
     void OnTriggerExit2D(Collider2D col)
@@ -91,8 +91,12 @@ public class GrassInteractive : MonoBehaviour
         {
             return;
         }
-        InContact = false;
-        // Release starts the spring-back oscillation at full strength.
-        Spring = 1.0f;
+        InContact--;
+        // The last body's release starts the spring-back oscillation at full strength.
+        if (InContact <= 0)
+        {
+            InContact = 0;
+            Spring = 1.0f;
+        }
     }
 }

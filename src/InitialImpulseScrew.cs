@@ -26,11 +26,10 @@ public class InitialImpulseScrew : MonoBehaviour
     void Update()
     {
         ActualTime += Time.deltaTime;
-        // Time is capped at 1 s, so a TimeToStopMovement above 1 never reaches full distance or
-        // amplitude.
-        if (ActualTime > 1.0f)
+        // Time is capped at TimeToStopMovement, where full distance and amplitude are reached.
+        if (ActualTime > TimeToStopMovement)
         {
-            ActualTime = 1.0f;
+            ActualTime = TimeToStopMovement;
         }
         if (SinusObject != null)
         {

@@ -18,6 +18,8 @@ public class LevelTitleAnimation : MonoBehaviour
 
     public void DisplayLevelName(string name)
     {
+        // An earlier caption still animating stops, so it never reaches the new letters.
+        StopAllCoroutines();
         if (LetterInstance != null)
         {
             for (int i = 0; i < LetterInstance.Length; i++)

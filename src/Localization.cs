@@ -24,7 +24,7 @@ public class Localization : MonoBehaviour
 
     public static string[,] getCSVGrid(string csvText)
     {
-        // Only newlines split rows, so a trailing "\r" stays on the last cell of each row.
+        // Only newlines split rows; a trailing "\r" is trimmed from each cell below.
         string[] lines = csvText.Split("\n"[0]);
         int width = 0;
         for (int i = 0; i < lines.Length; i++)
@@ -33,8 +33,7 @@ public class Localization : MonoBehaviour
             width = Mathf.Max(width, row.Length);
         }
 
-        // The extra row and column leave some cells null; missing cells do not compare equal to
-        // "".
+        // The extra row and column leave some cells null, as are the cells a short row lacks.
         string[,] grid = new string[width + 1, lines.Length + 1];
 
         for (int y = 0; y < lines.Length; y++)
@@ -42,7 +41,7 @@ public class Localization : MonoBehaviour
             string[] row = lines[y].Split('\t');
             for (int x = 0; x < row.Length; x++)
             {
-                grid[x, y] = row[x];
+                grid[x, y] = row[x].TrimEnd('\r');
             }
         }
 
@@ -60,7 +59,7 @@ public class Localization : MonoBehaviour
                 // Column 1 is the fallback used when the selected language cell is empty.
                 desired = grid[Main.Get().SettingsInstance.LanguageID + 1, i];
 
-                if (desired == "")
+                if (string.IsNullOrEmpty(desired))
                 {
                     desired = grid[1, i];
                 }

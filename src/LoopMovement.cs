@@ -98,6 +98,8 @@ public class LoopMovement : MonoBehaviour
                 {
                     Translation = -Translation; // Trans * -1
                     ActualPosition = PointA.transform.position;
+                    // A body is moved by velocity, so it is carried back to the start here.
+                    if (RbToMove != null) { RbToMove.position = ActualPosition; }
                 }
             }
             else
@@ -111,6 +113,7 @@ public class LoopMovement : MonoBehaviour
                 {
                     Translation = -Translation; // Trans * -1
                     ActualPosition = PointB.transform.position;
+                    if (RbToMove != null) { RbToMove.position = ActualPosition; }
                 }
             }
 

@@ -37,9 +37,8 @@ public class LoopedTileAnimation : MonoBehaviour
         }
         if (RandomStart)
         {
-            // The upper bound is exclusive for ints, so the last sprite is never chosen as the
-            // start.
-            actualSpriteIndex = Random.Range(0, MySprites.Length - 1);
+            // The upper bound is exclusive for ints, so any sprite can be the start.
+            actualSpriteIndex = Random.Range(0, MySprites.Length);
         }
         else
         {

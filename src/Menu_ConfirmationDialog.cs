@@ -313,8 +313,9 @@ public class Menu_ConfirmationDialog : MonoBehaviour
         {
             if (buttonOrder == 0)
             {
-                Main.Get().ConfirmationDialogInstance.ShowDialog(MenuType.ID.GamePause);
+                // This dialog is reused for the pause menu, so it is closed before it reopens.
                 gameObject.SetActive(false);
+                Main.Get().ConfirmationDialogInstance.ShowDialog(MenuType.ID.GamePause);
 				Main.Get ().CloseButtonSound ();
             }
             else if (buttonOrder == 1)

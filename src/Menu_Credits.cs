@@ -54,7 +54,8 @@ public class Menu_Credits : MonoBehaviour
         TextSize.y = Subtitles.preferredHeight;
         SubtitlesRect.sizeDelta = TextSize;
 
-        // Uses the position reached by the previous run, not zero, until Update recalculates it.
+        // Each run starts from the bottom, not from where the previous run ended.
+        SubtitlesPosition = Vector2.zero;
         SubtitlesRect.anchoredPosition = SubtitlesPosition + SubtitlesInitialShift;
         ActualTime = 0f;
         Pause = true;

@@ -186,9 +186,8 @@ public class Menu_LevelSelect : MonoBehaviour
         // Only a change of focus refreshes the panel. LastSelected is updated only when the new
         // object carries a highlight component, so the Cancel or Unlock button keeps the last
         // stage's info.
-        if (CurrentSelected != LastSelected)
+        if (CurrentSelected != null && CurrentSelected != LastSelected)
         {
-            // CurrentSelected can be null when nothing has focus; GetComponent would then throw.
             Menu_LevelSelectButtonHighlight Highlighter = CurrentSelected.GetComponent<Menu_LevelSelectButtonHighlight>();
             if (Highlighter != null)
             {
@@ -393,7 +392,7 @@ public class Menu_LevelSelect : MonoBehaviour
         for (int I = 0; I < MaxLevels; I++)
         {
             //Right: see if the next level is still in the row
-            if (GetRow(I) == GetRow(I + 1) && LevelButtonInstances[I + 1].LevelButton.gameObject.activeSelf == true)
+            if (I + 1 < MaxLevels && GetRow(I) == GetRow(I + 1) && LevelButtonInstances[I + 1].LevelButton.gameObject.activeSelf == true)
             {
                 Nav.selectOnRight = LevelButtonInstances[I + 1].LevelButton;
             }

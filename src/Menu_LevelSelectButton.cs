@@ -62,17 +62,17 @@ public class Menu_LevelSelectButton : MonoBehaviour
             EmptyFrame.SetActive(true);
         }
 
-        // Empty slots keep whatever trophy markers the prefab had; only real slots reset them.
-        if (state == 0)
-        {
-            return;
-        }
-
         //Show TimeDones, ScrewsDone
         TimeGoal.SetActive(false);
         ScrewsGoal.SetActive(false);
         Flawless.gameObject.SetActive(false);
         FlawlessSilver.SetActive(false);
+
+        // Empty slots show no trophy markers.
+        if (state == 0)
+        {
+            return;
+        }
 
         if (id < Main.Get().LevelNames.Count)
         {

@@ -332,10 +332,12 @@ public class Menu_Settings : MonoBehaviour
     /// </summary>
     public void CancelSettings()
     {
-        showGUI = true;
+        // As in ShowSettings, the callbacks fired while the UI is filled apply nothing.
+        showGUI = false;
 
         SaveSettingsManager.Instance.Load();
         LoadSettings();
+        showGUI = true;
 
         MusicJukebox.Get().SetGlobalMusicVolume(MusicVolume);
         MusicJukebox.Get().SetGlobalSoundVolume(SoundVolume);

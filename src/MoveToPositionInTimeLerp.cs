@@ -98,6 +98,12 @@ public class MoveToPositionInTimeLerp : MonoBehaviour
             else
                 SetPos(Destination.transform.position);
 
+            // The end rotation and scale are set as the end position is.
+            if (EndRotation != 0)
+                ObjectToMove.transform.localEulerAngles = new Vector3(0, 0, InitialRotation + EndRotation);
+            if (EndScale != Vector2.one)
+                ObjectToMove.transform.localScale = EndScale;
+
             if (ResetRotationAtEnd)
                 ObjectToMove.transform.localEulerAngles = Vector3.zero;
 

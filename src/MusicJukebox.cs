@@ -98,6 +98,15 @@ public class MusicJukebox : MonoBehaviour {
                 Debug.Log("Destroying Undestroyed Music!!!");
                 Destroy(NextMusicInstance.gameObject);
             }
+            // The track still playing is kept and faded back up; one already faded out is
+            // queued afresh.
+            if (id == CurrentMusicId) {
+                if (CurrentMusicInstance != null) {
+                    NextMusicId = id;
+                    return;
+                }
+                CurrentMusicId = -1;
+            }
             // An out-of-range id queues silence, so the current track fades out and nothing
             // replaces it.
             if (id >= 0 && id < MusicArray.Length) {

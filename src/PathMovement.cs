@@ -111,8 +111,9 @@ public class PathMovement : MonoBehaviour {
     }
 
     public void InitTrack() {
-        // Needs at least two points and a positive time; otherwise the track is left as it was.
+        // Needs at least two points and a positive time; otherwise the track is left empty.
         if (TrackTime <= 0 || Positions.Length < 2) {
+            Track = new List<TrackSegment>();
             return;
         }
 
@@ -291,6 +292,10 @@ public class PathMovement : MonoBehaviour {
         InitEnemy();
 
         ActualTime = TimeShift;
+
+        // An empty track leaves the object still.
+        if (Track.Count < 1)
+            return;
 
         ActualPosition = GetPointOnTrackInTime(ActualTime);
         if (EnemyInstance != null) {

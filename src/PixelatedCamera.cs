@@ -43,11 +43,12 @@ public class PixelatedCamera : MonoBehaviour
 
     public void SetPixelCamera(string name, int sizeX, int sizeY, int sorting, int mask, bool useDepth,int layer)
     {
-        // Releases the previous texture before a new one is made, so calling this again does not
-        // keep the old one in memory.
+        // Releases and destroys the previous texture before a new one is made, so calling this
+        // again does not keep the old one in memory.
         if (PixCam.targetTexture != null)
         {
             PixCam.targetTexture.Release();
+            Destroy(PixCam.targetTexture);
         }
         gameObject.name = name;
         // PixelExtension adds a margin on both axes, e.g. 320x180 with 4 becomes 324x184.

@@ -379,7 +379,7 @@ public class Player : MonoBehaviour
         {
             var newStateLevel = new SaveState.LevelState();
             // Each field keeps the better of the stored and current value: more items, lower time,
-            // higher score. Flawless gold is never lost once earned.
+            // higher score. Flawless gold and silver are never lost once earned.
             if (Main.Get().IngameBarInstance.ActualScrews > SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].CollectedItems)
             {
                 newStateLevel.CollectedItems = Main.Get().IngameBarInstance.ActualScrews;
@@ -400,14 +400,13 @@ public class Player : MonoBehaviour
             }
 
             newStateLevel.FlawlessRun = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FlawlessRun;
+            newStateLevel.FlawlessSilver = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FlawlessSilver;
             if (flawlessState == 2)
             {
                 newStateLevel.FlawlessRun = true;
             }
             else if (flawlessState == 1)
             {
-                // FlawlessSilver is not copied from the stored record, so it stays set only if
-                // this run earned it.
                 newStateLevel.FlawlessSilver = true;
             }
             newStateLevel.LevelName = Main.Get().LevelNames[Main.Get().ActualLevelId];
@@ -491,7 +490,7 @@ public class Player : MonoBehaviour
             LevelDefinitionScript.EndLevel.TeleportingPlayer.SetTrigger("Out");
         }
 
-        if (Main.Get().LevelNames[Main.Get().ActualLevelId] == "LevelDemoEndPreview" || Main.Get().LevelNames[Main.Get().ActualLevelId] == "LevelDemoEnd2")
+        if (Main.Get().ActualLevelId >= 0 && (Main.Get().LevelNames[Main.Get().ActualLevelId] == "LevelDemoEndPreview" || Main.Get().LevelNames[Main.Get().ActualLevelId] == "LevelDemoEnd2"))
         {
             yield return new WaitForSeconds(1.2f);
             Achievements.CheckStatAchievements();
@@ -1301,8 +1300,8 @@ public class Player : MonoBehaviour
         Vector2 AddVelocity = PlayerRB.velocity;
         //discard vertical velocity but allow transferring a little bit of the platform velocities
         //  before jump so as to allow (little) adjustments to the platform mechanics
-        // Parents tagged DisableJumpBoost pass on no velocity.
-        if (LastParentVelocity.y > 0 && transform.parent.tag != "DisableJumpBoost")
+        // Parents tagged DisableJumpBoost pass on no velocity, nor does a parent that was just left.
+        if (LastParentVelocity.y > 0 && transform.parent != null && transform.parent.tag != "DisableJumpBoost")
         {
             // Half of the platform's upward speed carries into the jump. A lift rising at 80 adds
             // 40 on top of the 230 * intensity launch.

@@ -144,7 +144,7 @@ public class Projectile : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (!RB || SpeedVector == Vector3.zero) return;
+        if (!RB || (SpeedVector == Vector3.zero && ActualGravity == Vector3.zero)) return;
         Vector3 shotSpeed = SpeedVector * Time.fixedDeltaTime * TimeMultiplier + ActualGravity * Time.fixedDeltaTime;
         RB.MovePosition(transform.position + shotSpeed);
         RotateMissile(Time.deltaTime * TimeMultiplier);
@@ -311,7 +311,11 @@ public class Projectile : MonoBehaviour
         }
         if (!SurvivesWallCollision)
         {
-            ShowImpact(col.GetContact(0).point);
+            // Hide shows the impact itself when ShowImpactOnHide is set.
+            if (!ShowImpactOnHide)
+            {
+                ShowImpact(col.GetContact(0).point);
+            }
             
             Hide(ExplodeAfterHit,col.gameObject);
         }

@@ -39,7 +39,8 @@ public class RayGunCollision : MonoBehaviour
         if (info.collider != null||FireAtObject!=null)
         {
             Vector3 target = Vector3.zero;
-            if (FireAtObject!=null)
+            // A fixed target is used unless the ray hits something nearer on the way.
+            if (FireAtObject!=null && (info.collider == null || info.distance > Vector2.Distance(FireAtObject.transform.position, transform.position)))
             {
                 target = FireAtObject.transform.position;
             }

@@ -15,13 +15,13 @@ public class ScaleInTime : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Progress is normalized to 0–1. A TimeToReach of 0 makes it infinite, so the scale stays
-        // at its initial value.
+        // Progress is normalized to 0–1. A TimeToReach of 0 makes it infinite, so the end scale is
+        // set at once.
         ActualTime += Time.deltaTime / TimeToReach;
-        // Once progress reaches 1 the last lerp value is kept, which can fall slightly short of
-        // EndScale.
+        // Once progress reaches 1 the scale is EndScale.
         if (ActualTime >= 1)
         {
+            transform.localScale = Vector3.one * EndScale;
             return;
         }
         transform.localScale = Vector3.Lerp( Vector3.one * InitialScale, Vector3.one * EndScale, ActualTime);

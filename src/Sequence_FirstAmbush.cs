@@ -96,7 +96,7 @@ public class Sequence_FirstAmbush: MonoBehaviour
         Player.Get().FreezedTimer = false;
 
         Main.Get().BubbleManagerInstance.HideBubble();
-        Main.Get().BubbleManagerInstance.ShowBubbleID("ambush6-emilyTV", Norbert.transform, true);
+        Main.Get().BubbleManagerInstance.ShowBubbleID("ambush6-emilyTV", TVBubblePos.transform, true);
 
         TvAnimator.SetTrigger("NextPhaseAmbush");
 

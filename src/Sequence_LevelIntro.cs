@@ -398,6 +398,7 @@ public class Sequence_LevelIntro : MonoBehaviour
         Player.Get().PlayAnimTriggers(Player.AnimStates.Idle, true);
         Arrows.SetTrigger("Off");
         EnergyTransfer.SetTrigger("Hide");
+        Energy.gameObject.SetActive(false);
         Teleport.SetTrigger("Active");
         Player.Get().Cutscene = false;
         Main.Get().BubbleManagerInstance.InitSkip(false);

@@ -281,8 +281,7 @@ public class Sequence_RocketIntro : MonoBehaviour
         Main.Get().BubbleManagerInstance.HideBubble();
 
         RocketFlightObject.gameObject.SetActive(true);
-        // This follows the rocket object itself, not its ScrollingPosition as the full intro does.
-        Main.Get().MainCamera.SetObjectToFollow(RocketFlightObject.gameObject, 0.0f);
+        Main.Get().MainCamera.SetObjectToFollow(RocketFlightObject.ScrollingPosition.gameObject, 0.0f);
 
 
 

@@ -35,7 +35,10 @@ public class Squadron : MonoBehaviour
         ActualTime = -Delay;
         ColectibleWasShown = false;
         ActualNumberOfDeadEnemies = 0;
-        CollectibleToShow.SetActive(false);
+        if (CollectibleToShow != null)
+        {
+            CollectibleToShow.SetActive(false);
+        }
 
         Enemies = new List<ShmupEnemy>();
     }

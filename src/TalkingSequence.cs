@@ -58,9 +58,7 @@ public class TalkingSequence : MonoBehaviour
                 {
                     Main.Get().BubbleManagerInstance.HideBubble();
                 }
-                // This is the one action that does not check CharacterId, so a WalkTo with id -1
-                // would index out of range.
-                if (this.Sequence[i].WalkTo != null)
+                if (this.Sequence[i].WalkTo != null && this.Sequence[i].CharacterId >= 0)
                 {
                     this.NpcCharacter[this.Sequence[i].CharacterId].WalkToPosition(
                         this.Sequence[i].WalkTo.transform.position

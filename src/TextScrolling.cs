@@ -29,7 +29,7 @@ public class TextScrolling : MonoBehaviour
         {
             this.ActualTime -= this.ScrollingTime;
         }
-        Vector2 pos = this.Subtitles.transform.position;
+        Vector3 pos = this.Subtitles.transform.position;
         // Runs from InitialPosition + ScreenSizeShift to InitialPosition - TextLength - EndSpace.
         // For example, with shift 100, width 300 and end space 50, it travels 450 units.
         pos.x = this.ScreenSizeShift + this.InitialPosition - Mathf.Lerp(0f, this.TextLength + this.ScreenSizeShift + this.EndSpace, this.ActualTime / this.ScrollingTime);

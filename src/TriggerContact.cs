@@ -20,6 +20,7 @@ public class TriggerContact : MonoBehaviour
     private void OnEnable()
     {
         this.ContactList = new List<GameObject>();
+        this.InContact = 0;
     }
 
     private int IsInContactList(GameObject go)

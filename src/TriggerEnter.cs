@@ -119,12 +119,14 @@ public class TriggerEnter : MonoBehaviour
     {
         if ((OnlyOnce && Visited) || (Trigger == null)) return;
 
-        if (col.gameObject.layer == 9 && col.gameObject.tag == "Player" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && ForRobot)
+        // An exit counts whatever the form is now, so a body that entered before a form change
+        // still leaves.
+        if (col.gameObject.layer == 9 && col.gameObject.tag == "Player" && ForRobot)
         {
             IsInTrigger--;
         }
 
-        if (col.gameObject.layer == 13 && col.gameObject.tag == "Energy" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy && ForEnergy)
+        if (col.gameObject.layer == 13 && col.gameObject.tag == "Energy" && ForEnergy)
         {
             IsInTrigger--;
         }
@@ -136,8 +138,8 @@ public class TriggerEnter : MonoBehaviour
         }
 
 
-        // Exits can outnumber counted enters, for example after the player changes form while
-        // inside, so the count is floored at zero.
+        // Exits can outnumber counted enters, for example when a body entered in the other form,
+        // so the count is floored at zero.
         if (IsInTrigger < 0) IsInTrigger = 0;
     }
 }

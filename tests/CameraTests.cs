@@ -92,7 +92,7 @@ public class CameraTests : LevelObjectTest
         CameraMovement camera = Main.Get().MainCamera;
         Assert.Equal(180f, Camera.main.orthographicSize);
         Assert.Equal(180f, camera.CameraFront.orthographicSize);
-        Assert.Equal(Mathf.Atan2(360f, 2000f) * Mathf.Rad2Deg * 2f, camera.CameraBack3d.fieldOfView, 0.01f);
+        Assert.Equal(Mathf.Atan2(180f, 2000f) * Mathf.Rad2Deg * 2f, camera.CameraBack3d.fieldOfView, 0.01f);
         Assert.Equal(640, camera.PixelBoy3d.h);
         Assert.Equal(3f, Main.Get().BubbleCanvas.scaleFactor);
         Near(new Vector2(660f, 380f), camera.ScreenCollision.size);

@@ -61,6 +61,9 @@ public class CameraTests : LevelObjectTest
         camera.SetObjectToFollow(door, 1f);
         Frames(1);
         Near(V(-200f, 0f, -100f), Camera.main.transform.position);
+        camera.SetObjectToFollow(lamp, 0f);
+        Press(KeyCode.Escape, 5);
+        Near(V(100f, 50f, -100f), Camera.main.transform.position);
         Assert.Empty(Host.Exceptions);
     }
 

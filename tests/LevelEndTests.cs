@@ -80,6 +80,9 @@ public class LevelEndTests : PlayLevelTest
         Seconds(1.5f);
         Press(KeyCode.R, 0);
         WaitForControl(2);
+        SaveState.LevelState silver = Slot.LevelStates[0];
+        silver.FlawlessSilver = true;
+        Slot.LevelStates[0] = silver;
         p.LevelDefinitionScript.GetComponentInChildren<CollectibleScrew>().SendMessage("OnTriggerEnter2D", Body);
         Seconds(2.5f);
         WalkOut();
@@ -88,6 +91,20 @@ public class LevelEndTests : PlayLevelTest
         Assert.Equal(first.FinishedTime, best.FinishedTime);
         Assert.Equal(first.BestLevelScore, best.BestLevelScore);
         Assert.False(best.FlawlessRun);
+        Assert.True(best.FlawlessSilver);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ALevelPlacedInTheSceneEndsUnsavedAndGoesOnToTheIntro()
+    {
+        main = GameBuilder.Boot();
+        Object.Instantiate(Resources.Load<GameObject>("Levels/LevelW1S2")).name = "TestChamber";
+        WaitForControl(-1);
+        WalkOut();
+        Seconds(3f);
+        Assert.Empty(Slot.LevelStates);
+        Assert.Equal("LevelIntro(Clone)", P.LevelDefinitionScript.name);
         Assert.Empty(Host.Exceptions);
     }
 

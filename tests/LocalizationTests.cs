@@ -38,7 +38,7 @@ public class LocalizationTests : GameTest
         Main main = Boot();
         var table = new GameObject("Localization");
         table.SetActive(false);
-        table.AddComponent<Localization>().csvFile = new TextAsset("m2\tSettings\tNastavenia\no8\tBack\t\n");
+        table.AddComponent<Localization>().csvFile = new TextAsset("m2\tSettings\tNastavenia\no8\tBack\t\no9\tYes\r\no10\tNo\t\r\n");
         table.SetActive(true);
         main.ConfirmationDialogInstance.gameObject.SetActive(false);
         TextMeshProUGUI hidden = Text<TextMeshProUGUI>(main.ConfirmationDialogInstance.transform, "m2");
@@ -50,6 +50,7 @@ public class LocalizationTests : GameTest
         Assert.Equal(1, main.SettingsInstance.LanguageID);
         Assert.Equal(("Nastavenia", "Nastavenia"), (hidden.text, sign.text));
         Assert.Equal(("Back", ""), (Localization.Instance.GetText("o8"), Localization.Instance.GetText("conf4")));
+        Assert.Equal(("Yes", "No"), (Localization.Instance.GetText("o9"), Localization.Instance.GetText("o10")));
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class MenuTests : SlotTest
@@ -38,6 +39,21 @@ public class MenuTests : SlotTest
         Press(KeyCode.Return, 5);
         Assert.True(main.CreditsInstance.gameObject.activeSelf);
         Assert.False(menu.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AClickCutShortByItsMenuClosingLeavesTheButtonsWorking()
+    {
+        Main main = Boot();
+        Input.Press(KeyCode.Return);
+        Host.Frame();
+        Input.Release(KeyCode.Return);
+        main.MainMenuInstance.gameObject.SetActive(false);
+        Frames(1);
+        main.MainMenuInstance.ShowMenu(MenuType.ID.MainMenuDefault);
+        Press(KeyCode.Return, 5);
+        Assert.True(main.SaveSlotsInstance.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -240,6 +256,7 @@ public class MenuTests : SlotTest
         Assert.Equal(new[] { "No", "Yes" }, Texts());
         Press(KeyCode.Return, 5);
         Assert.Equal(MenuType.ID.GamePause, Dialog.ActualMenuId);
+        Assert.True(Dialog.gameObject.activeSelf);
         Assert.False(Application.QuitRequested);
 
         Dialog.ShowDialog(MenuType.ID.QuitGameInside);
@@ -328,6 +345,22 @@ public class MenuTests : SlotTest
         Assert.Equal(1, Slots[0].DisplayedStats);
         Assert.True(select.Leaderboards.activeSelf);
         Assert.False(select.TrophiesCompletionHeader.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void LevelSelectWrapsAShortLastRowAndBearsLosingFocus()
+    {
+        Load("LevelW1S2");
+        Resume();
+        Main.Get().LevelSelectInstance.MaxLevels = 51;
+        Menu_LevelSelect select = OpenLevelSelect();
+        select.UnlockAll();
+        Frames(2);
+        Menu_LevelSelectButton[] buttons = LevelButtons(select);
+        Assert.Same(buttons[39].LevelButton, buttons[50].LevelButton.navigation.selectOnRight);
+        EventSystem.current.SetSelectedGameObject(null);
+        Frames(2);
         Assert.Empty(Host.Exceptions);
     }
 

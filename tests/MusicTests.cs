@@ -62,6 +62,31 @@ public class MusicTests : LevelTest
     }
 
     [Fact]
+    public void AskingForThePlayingTrackAgainDropsTheQueuedOneAndKeepsOrRestartsIt()
+    {
+        Boot();
+        MusicJukebox jukebox = Settled();
+        AudioSource playing = jukebox.CurrentMusicInstance;
+        jukebox.PlayMusic(5);
+        Frames(15);
+        AudioSource five = jukebox.NextMusicInstance;
+        jukebox.PlayMusic(0);
+        Seconds(1f);
+        Assert.True(five == null && jukebox.NextMusicInstance == null);
+        Assert.Same(playing, jukebox.CurrentMusicInstance);
+        Assert.InRange(playing.volume, 0.99f, 1.02f);
+
+        jukebox.PlayMusic(5, 3f);
+        Seconds(1.5f);
+        Assert.True(playing == null);
+        jukebox.PlayMusic(0);
+        Seconds(1.5f);
+        Assert.Equal("Track0(Clone)", jukebox.CurrentMusicInstance.name);
+        Assert.Equal(1f, jukebox.CurrentMusicInstance.volume);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void PlayMusicOutOfRangeFadesThePlayingTrackToSilence()
     {
         Boot();

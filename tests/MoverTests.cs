@@ -44,6 +44,17 @@ public class MoverTests : LevelObjectTest
     }
 
     [Fact]
+    public void PathsWithNoTimeLeftToTravelOrOnePointStayStill()
+    {
+        Play();
+        PathMovement[] paths = { Path(true, P(0), P(2, 4f)), Path(true, P(0)) };
+        foreach (PathMovement p in paths) Activate(p.gameObject);
+        Frames(5);
+        Assert.All(paths, p => Assert.True(p.Track.Count == 0 && p.EnemyInstance == null));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void PathAddsItsSineOffsetCropsItsTimeGivesItsPhaseAndRunsOnlyOnce()
     {
         Play();
@@ -87,11 +98,16 @@ public class MoverTests : LevelObjectTest
     {
         Play();
         var (a, b) = Pair(X(0f), X(16f));
+        var (c, d) = Pair(X(0f), X(3f));
         Transform box = Off("Box").transform;
+        Rigidbody2D cart = Off("Cart", typeof(Rigidbody2D)).GetComponent<Rigidbody2D>();
+        Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.RbToMove, l.StartingFromAToB, l.CycleTime, l.PingPong) = (c, d, cart.gameObject, cart, true, 0.75f, false));
         Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.StartingFromAToB, l.CycleTime, l.SwitchingXDirection) = (a, b, box.gameObject, true, 4f, true));
-        Frames(49);
+        void Run(int frames) { for (int i = 0; i < frames; i++) { Host.Frame(); cart.position += cart.velocity * Time.deltaTime; } }
+        Run(49);
         Near(X(8f, -1f), X(box.position.x, box.localScale.x));
-        Frames(75);
+        Near(X(51 * 0.08f - 3f), cart.position);
+        Run(75);
         Near(X(12f, 1f), X(box.position.x, box.localScale.x));
         Assert.Empty(Host.Exceptions);
     }
@@ -120,9 +136,10 @@ public class MoverTests : LevelObjectTest
     {
         Play();
         var (_, target) = Pair(X(0f), X(10f));
+        target.transform.localEulerAngles = new Vector3(0f, 0f, 60f);
         var move = Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos) = (m.gameObject, target, 1f), typeof(Rigidbody2D));
         Rigidbody2D body = move.GetComponent<Rigidbody2D>();
-        for (int i = 0; i < 60 && move.gameObject.activeSelf; i++)
+        for (int i = 0; i < 400 && move.gameObject.activeSelf; i++)
         {
             Host.Frame();
             // The physics engine's step after FixedUpdate, while the mover drives the body.
@@ -130,6 +147,7 @@ public class MoverTests : LevelObjectTest
         }
         Assert.False(move.gameObject.activeSelf);
         Near(target.transform.position, move.transform.position);
+        Assert.Equal(60f, move.transform.eulerAngles.z, 1.5f);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -172,6 +172,10 @@ public class PlayerTests : PlayLevelTest
         Hold(KeyCode.Space, 2);
         Assert.Equal(Player.AnimStates.Jump, p.AnimState);
         Assert.Equal(40f + 230f, V.y, 0.1f);
+        p.GroundContact.SendMessage("OnCollisionExit2D", new Collision2D(platform));
+        p.WatterContact.SendMessage("OnTriggerEnter2D", Solid("Water", 0, p.transform.position, "Water"));
+        Hold(KeyCode.Space, 3);
+        Assert.Equal(115f, V.y, 0.1f);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -97,6 +97,8 @@ public class PropTests : EnemyStage
         Send(contact, "OnTriggerEnter2D", crate);
         Seconds(0.2f);
         Send(contact, "OnTriggerEnter2D", crate);
+        Seconds(0.2f);
+        Send(contact, "OnTriggerEnter2D", crate);
         Assert.False(prop.ObjectToHideAfterExplosion.activeSelf);
         Assert.All(prop.Debris, d => Assert.True(d.gameObject.activeSelf && d.velocity.y > 0f && d.transform.childCount == 1));
         Assert.Single(Level.Cast<Transform>(), t => t.name == "Blast(Clone)");

@@ -81,7 +81,13 @@ public class RocketTests : RocketStageTest
     [Fact]
     public void SkippedIntroLeadsToTheShipWhichFliesFiresClearsASquadronAndEndsAtTheScrewGoal()
     {
-        Load("LevelRocket", level => { RocketStage(level); Part<LinkToActivePlayer>(level, "Link"); });
+        Load("LevelRocket", level =>
+        {
+            RocketStage(level);
+            Part<LinkToActivePlayer>(level, "Link");
+            level.transform.Find("Flight/Scroll").localPosition = new Vector3(0f, 40f, 0f);
+            ((BoxCollider2D)level.GetComponent<LevelDefinition>().CameraBoundingBox).size = new Vector2(400f, 1000f);
+        });
         Frames(5);
         Animator drill = Get<Sequence_RocketIntro>("Intro").DrillAnimator;
         Assert.True(P.Cutscene && P.FreezedTimer);
@@ -92,6 +98,7 @@ public class RocketTests : RocketStageTest
         Assert.False(P.gameObject.activeSelf);
         Assert.Equal(PlayerStates.Type.Rocket, PlayerStates.Instance.ActualForm);
         Assert.Same(flight.ScrollingPosition.gameObject, M.MainCamera.ObjectToFollow);
+        Assert.Equal(40f, M.MainCamera.OldPosition.y);
         Assert.True(squadron.gameObject.activeInHierarchy);
         Assert.False(ship.LerpMovementScript.gameObject.activeSelf);
         Vector3 camera = M.MainCamera.transform.position;
@@ -189,6 +196,19 @@ public class RocketTests : RocketStageTest
         Assert.True(M.NextLevelInstance.gameObject.activeSelf);
         Assert.Equal(2f, M.IngameBarInstance.ActualTime);
         Assert.True(ship.LerpMovementScript.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void SquadronWithoutARewardSendsItsEnemies()
+    {
+        Load("LevelRocket", level => RocketStage(level).CollectibleToShow = null);
+        Frames(5);
+        Skip();
+        Squadron squadron = Get<Squadron>("Squadron");
+        Touch(squadron, Get<Sequence_Rocket>("Flight").ScrollingPosition.GetComponentInChildren<Collider2D>());
+        Seconds(0.6f);
+        Assert.Equal(2, squadron.GetComponentsInChildren<ShmupEnemy>().Length);
         Assert.Empty(Host.Exceptions);
     }
 

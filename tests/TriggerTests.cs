@@ -98,6 +98,7 @@ public class TriggerTests : LevelObjectTest
         Assert.True(output.ObjectToShow.activeSelf);
         Assert.False(output.ObjectBToShow.activeSelf);
         Assert.Equal(new[] { "On" }, output.TriggerAnimator[0].FiredTriggers);
+        PlayerStates.Instance.ActualForm = PlayerStates.Type.Energy;
         Exit(output, Robot);
         Frames(20);
         Assert.Equal(1, output.TriggerState);

@@ -227,22 +227,23 @@ public class WeaponTests : EnemyStage
         Assert.Empty(Host.Exceptions);
     }
 
+    static RayGunCollision Ray(bool hit) => Asset(() =>
+    {
+        var r = New<RayGunCollision>("Ray");
+        r.CollideWithPlayer = hit;
+        r.RaySprite = New<TiledSpriteCollision>("Sprite", r, 2);
+        r.RaySprite.UpdateEveryFrame = true;
+        r.RaySprite.ParentSprite = r.RaySprite.gameObject.AddComponent<SpriteRenderer>();
+        r.RaySprite.ParentSprite.sprite = new Sprite { pivot = new Vector2(0.5f, 0f) };
+        r.RaySprite.BoxColliderToScale = r.RaySprite.gameObject.AddComponent<BoxCollider2D>();
+        r.RaySprite.BoxColliderToScale.isTrigger = true;
+        if (hit) r.RaySprite.gameObject.AddComponent<EnemyContact>();
+        r.HitObject = Obj("Spark", r);
+        return r;
+    });
+
     EnemyScanner Scanner()
     {
-        RayGunCollision Ray(bool hit) => Asset(() =>
-        {
-            var r = New<RayGunCollision>("Ray");
-            r.CollideWithPlayer = hit;
-            r.RaySprite = New<TiledSpriteCollision>("Sprite", r, 2);
-            r.RaySprite.UpdateEveryFrame = true;
-            r.RaySprite.ParentSprite = r.RaySprite.gameObject.AddComponent<SpriteRenderer>();
-            r.RaySprite.ParentSprite.sprite = new Sprite { pivot = new Vector2(0.5f, 0f) };
-            r.RaySprite.BoxColliderToScale = r.RaySprite.gameObject.AddComponent<BoxCollider2D>();
-            r.RaySprite.BoxColliderToScale.isTrigger = true;
-            if (hit) r.RaySprite.gameObject.AddComponent<EnemyContact>();
-            r.HitObject = Obj("Spark", r);
-            return r;
-        });
         RayGunCollision scanRay = Ray(false), hitRay = Ray(true);
         return Place(() =>
         {
@@ -278,6 +279,21 @@ public class WeaponTests : EnemyStage
         Assert.False(Killed);
         Send(ray.RaySprite, "OnTriggerStay2D", body);
         Assert.True(Killed);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void RayAimedAtItsTargetStopsAtAWallOnTheWay()
+    {
+        LoadLevel();
+        Vector3 at = Player.Get().transform.position + new Vector3(30f, 40f, 0f);
+        RayGunCollision ray = Place(() => Ray(false));
+        (ray.transform.position, ray.FireAtObject) = (at, Obj("Target", Level));
+        ray.FireAtObject.transform.position = at + new Vector3(40f, 0f, 0f);
+        Solid(0).transform.position = at + new Vector3(20f, 0f, 0f);
+        Frames(1);
+        Assert.Equal(at.x + 19.5f, ray.HitObject.transform.position.x, 2);
+        Assert.Equal(19.5f, ray.RaySprite.ParentSprite.size.y, 2);
         Assert.Empty(Host.Exceptions);
     }
 

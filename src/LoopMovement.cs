@@ -80,9 +80,10 @@ public class LoopMovement : MonoBehaviour
         // world units. Zero TimeForOneTile makes the speed infinite.
         Translation = Distance.normalized * 8 * (1 / TimeForOneTile) * Time.deltaTime; //time is framerate indepedent //= local * scalar
 
-        // Overshoot this frame: the leftover distance is carried past the endpoint, back the other
-        // way for PingPong or from the opposite marker when looping.
-        if (Translation.magnitude > Distance.magnitude)
+        // Overshoot or arrival this frame: the leftover distance is carried past the endpoint, back
+        // the other way for PingPong or from the opposite marker when looping. An object standing
+        // on the endpoint it heads for turns or wraps here too, since it has no step left to take.
+        if (Translation.magnitude >= Distance.magnitude)
         {
             //Correct displacement around 
             if (Direction > 0)

@@ -168,8 +168,8 @@ public class MoveToPosition : MonoBehaviour
 
 
         CorrectPos += moveThisFrame;
-        // The body turns as the Update path turns the object, so the angle test above can pass.
-        MovingRB.MoveRotation(ObjectToMove.transform.eulerAngles.z + RotationSpeed * Time.fixedDeltaTime);
+        // The body turns in step with its move, so it faces the destination's way on arrival.
+        MovingRB.MoveRotation(ObjectToMove.transform.eulerAngles.z + RotationSpeed * Time.fixedDeltaTime * ActualSpeedMultiplier * SpeedMultiplier);
         // Velocity chosen to land exactly on the target in one physics step; e.g. 0.1 units off
         // with a 0.02 s step gives 5 units per second.
         MovingRB.velocity = (CorrectPos + NoisePos - (Vector3)MovingRB.position)/Time.fixedDeltaTime;

@@ -101,12 +101,12 @@ public class MoverTests : LevelObjectTest
         var (c, d) = Pair(X(0f), X(3f));
         Transform box = Off("Box").transform;
         Rigidbody2D cart = Off("Cart", typeof(Rigidbody2D)).GetComponent<Rigidbody2D>();
-        Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.RbToMove, l.StartingFromAToB, l.CycleTime, l.PingPong) = (c, d, cart.gameObject, cart, true, 0.75f, false));
+        Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.RbToMove, l.StartingFromAToB, l.CycleTime, l.PingPong) = (c, d, cart.gameObject, cart, false, 0.75f, false));
         Make<LoopMovement>(l => (l.PointA, l.PointB, l.ObjectToMove, l.StartingFromAToB, l.CycleTime, l.SwitchingXDirection) = (a, b, box.gameObject, true, 4f, true));
         void Run(int frames) { for (int i = 0; i < frames; i++) { Host.Frame(); cart.position += cart.velocity * Time.deltaTime; } }
         Run(49);
         Near(X(8f, -1f), X(box.position.x, box.localScale.x));
-        Near(X(51 * 0.08f - 3f), cart.position);
+        Near(X(3f - (50 * 0.08f - 3f)), cart.position);
         Run(75);
         Near(X(12f, 1f), X(box.position.x, box.localScale.x));
         Assert.Empty(Host.Exceptions);
@@ -139,7 +139,7 @@ public class MoverTests : LevelObjectTest
         target.transform.localEulerAngles = new Vector3(0f, 0f, 60f);
         var move = Make<MoveToPosition>(m => (m.ObjectToMove, m.Destination, m.TimeToReachPos) = (m.gameObject, target, 1f), typeof(Rigidbody2D));
         Rigidbody2D body = move.GetComponent<Rigidbody2D>();
-        for (int i = 0; i < 400 && move.gameObject.activeSelf; i++)
+        for (int i = 0; i < 60 && move.gameObject.activeSelf; i++)
         {
             Host.Frame();
             // The physics engine's step after FixedUpdate, while the mover drives the body.
@@ -147,7 +147,7 @@ public class MoverTests : LevelObjectTest
         }
         Assert.False(move.gameObject.activeSelf);
         Near(target.transform.position, move.transform.position);
-        Assert.Equal(60f, move.transform.eulerAngles.z, 1.5f);
+        Assert.Equal(60f, move.transform.eulerAngles.z, 0.01f);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -99,8 +99,6 @@ public class LoopMovement : MonoBehaviour
                 {
                     Translation = -Translation; // Trans * -1
                     ActualPosition = PointA.transform.position;
-                    // A body is moved by velocity, so it is carried back to the start here.
-                    if (RbToMove != null) { RbToMove.position = ActualPosition; }
                 }
             }
             else
@@ -114,7 +112,6 @@ public class LoopMovement : MonoBehaviour
                 {
                     Translation = -Translation; // Trans * -1
                     ActualPosition = PointB.transform.position;
-                    if (RbToMove != null) { RbToMove.position = ActualPosition; }
                 }
             }
 
@@ -122,6 +119,11 @@ public class LoopMovement : MonoBehaviour
             if (PingPong)
             {
                 Direction *= -1;
+            }
+            // A body is moved by velocity, so a wrap carries it to the start marker here.
+            else if (RbToMove != null)
+            {
+                RbToMove.position = ActualPosition;
             }
         }
 

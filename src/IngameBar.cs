@@ -132,19 +132,19 @@ public class IngameBar : MonoBehaviour
         {
             time = 5940.0f;
         }
-        int iMinutes = (int)time / 60;
-        int Seconds = (int)time % 60;
-        string Minutes = string.Format("{0:00}", iMinutes);
-        string Secondss = string.Format("{0:00}", Seconds);
+        int WholeMinutes = (int)time / 60;
+        int WholeSeconds = (int)time % 60;
+        string Minutes = string.Format("{0:00}", WholeMinutes);
+        string Seconds = string.Format("{0:00}", WholeSeconds);
         if (fractions == true)
         {
             // Hundredths of a second, e.g. 83.456 gives 8345.6 % 100 = 45.6, truncated to "45".
             string Fractions = string.Format("{0:00}", ((int)(time * 100 % 100)));
-            output = Minutes + ":" + Secondss + "." + Fractions;
+            output = Minutes + ":" + Seconds + "." + Fractions;
         }
         else
         {
-            output = Minutes + ":" + Secondss;
+            output = Minutes + ":" + Seconds;
         }
         return output;
     }

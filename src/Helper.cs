@@ -132,9 +132,9 @@ public static class Helper
         if (hit.collider != null)
         {
             Debug.DrawLine(from, hit.point);
-            // Only a first hit on layer 9 counts as visible; anything on Default in between blocks
-            // the line.
-            if (hit.collider.gameObject.layer == 9)
+            // Only a first hit on the player layer counts as visible; anything on Default in between
+            // blocks the line.
+            if (hit.collider.gameObject.layer == (int)PhysicsLayer.PLAYER)
             {
                 visible = true;
             }

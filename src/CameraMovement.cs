@@ -277,9 +277,8 @@ public class CameraMovement : MonoBehaviour {
 		}
 		if (CameraBack3d != null) {
 			// Picks a field of view at which a plane 2000 units away shows the same height as the
-			// orthographic cameras, whose size is half that height; 57.29578 converts radians to
-			// degrees.
-			CameraBack3d.fieldOfView = Mathf.Atan2(defaultCamSize, 2000.0f) * 57.29578f*2;
+			// orthographic cameras, whose size is half that height.
+			CameraBack3d.fieldOfView = Mathf.Atan2(defaultCamSize, 2000.0f) * Mathf.Rad2Deg*2;
 			PixelBoy3d.h = Mathf.RoundToInt(defaultCamSize*Camera.main.aspect*2);
 		}
 	}

@@ -269,7 +269,7 @@ public class BubbleManager : MonoBehaviour
 			{
 				this.ActualShakeTime = 0f;
 				// Random.Range with ints excludes the max, so each axis gets only -1 or 0.
-				this.ShakeVector = new Vector3((float)UnityEngine.Random.Range(-1, 1), (float)UnityEngine.Random.Range(-1, 1), 0f);
+				this.ShakeVector = new Vector3(UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1), 0f);
 			}
 			base.transform.localPosition += this.ShakeVector;
 		}
@@ -384,7 +384,7 @@ public class BubbleManager : MonoBehaviour
 		this.Shake = shake;
 		this.BubbleText.maxVisibleCharacters = this.ActualVisibleCharacters;
 		// Font size is the base size times an integer multiplier, e.g. 8 × 2 = 16.
-		this.BubbleText.fontSize = (float)(this.InitialBubbleFontSize * fontSizeMultiplier);
+		this.BubbleText.fontSize = this.InitialBubbleFontSize * fontSizeMultiplier;
 		if (show_animation)
 		{
 			this.BubbleAnimator.SetTrigger("Show");

@@ -408,12 +408,12 @@ public class Menu_ConfirmationDialog : MonoBehaviour
         {
             if (buttonOrder == 0)
             {
-                Main.Get().LeaderboardsInstance.UpdateScore(Mathf.FloorToInt((float)Helper.GetTotalScore()));
+                Main.Get().LeaderboardsInstance.UpdateScore(Mathf.FloorToInt(Helper.GetTotalScore()));
                 Main.Get().StartHighestLevel();
             }
             else if (buttonOrder == 1)
             {
-                Main.Get().LeaderboardsInstance.UpdateScore(Mathf.FloorToInt((float)Helper.GetTotalScore()));
+                Main.Get().LeaderboardsInstance.UpdateScore(Mathf.FloorToInt(Helper.GetTotalScore()));
                 Main.Get().LevelSelectInstance.ShowLevelSelect(MenuType.ID.levelSelectReward);
                 gameObject.SetActive(false);
             }

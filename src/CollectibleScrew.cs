@@ -35,11 +35,11 @@ public class CollectibleScrew : MonoBehaviour
 
         // Only layer 9 in default or rocket form, outside cutscenes, collects; PickedUp blocks a
         // second trigger before deactivation.
-        if (col.gameObject.layer == 9 && (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot) && !PickedUp && !Player.Get().Cutscene) {
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot) && !PickedUp && !Player.Get().Cutscene) {
             pickupConditions = true;
         }
 
-        if (col.gameObject.layer == 9 && (PlayerStates.Instance.ActualForm == PlayerStates.Type.Rocket) && !PickedUp && !Player.Get().Cutscene)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && (PlayerStates.Instance.ActualForm == PlayerStates.Type.Rocket) && !PickedUp && !Player.Get().Cutscene)
         {
             pickupConditions = true;
         }

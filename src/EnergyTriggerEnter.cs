@@ -60,7 +60,7 @@ public class EnergyTriggerEnter : MonoBehaviour
             yield return new WaitForSeconds(0.5f);
             // After the storage exit the human animator object goes to layer 9, the layer
             // ForceField checks.
-            Player.Get().PlayerAnimator.gameObject.layer = 9;
+            Player.Get().PlayerAnimator.gameObject.layer = (int)PhysicsLayer.PLAYER;
         }
 
         Destroy(energyForm.gameObject);

@@ -25,7 +25,7 @@ public class ForceField : MonoBehaviour
     /// </summary>
     private void OnTriggerEnter2D(Collider2D col)
     {
-        if (col.gameObject.layer == 9 && !col.isTrigger && !Continuous)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && !col.isTrigger && !Continuous)
         {
             Player.Get().AddForce(TrampolineStrength, VanishStrength, ImpactBehavior, Priority);
         }
@@ -33,7 +33,7 @@ public class ForceField : MonoBehaviour
         // The impact object spawns on every solid layer 9 entry, also in Continuous mode.
         if (ImpactObject != null)
         {
-            if (col.gameObject.layer == 9 && !col.isTrigger)
+            if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && !col.isTrigger)
             {
                 Destroy(Instantiate(ImpactObject, transform), ImpactObjectDestroyTime);
             }
@@ -43,7 +43,7 @@ public class ForceField : MonoBehaviour
     private void OnTriggerStay2D(Collider2D col)
     {
         // Continuous mode applies the force on every stay callback.
-        if (col.gameObject.layer == 9 && !col.isTrigger && Continuous)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && !col.isTrigger && Continuous)
         {
             Player.Get().AddForce(TrampolineStrength, VanishStrength, ImpactBehavior, Priority);
         }

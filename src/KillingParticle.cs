@@ -27,17 +27,17 @@ public class KillingParticle : MonoBehaviour
         {
             // Layer 9 is treated as the player body; its handling depends on whether the player is
             // a robot or a rocket.
-            if (col.gameObject.layer == 9 && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot)
+            if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot)
             {
                 Player.Get().KillPlayer(EnemyKillType, transform.position);
             }
-            else if (col.gameObject.layer == 9 && PlayerStates.Instance.ActualForm == PlayerStates.Type.Rocket)
+            else if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && PlayerStates.Instance.ActualForm == PlayerStates.Type.Rocket)
             {
                 Debug.Log("Player Ship - OUCH!");
                 // The rocket's controller sits on the parent of the collider object.
                 col.gameObject.transform.parent.GetComponent<PlayerRocket>().KillShip();
             }
-            else if (col.gameObject.layer == 13 && col.gameObject.tag == "Energy" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy)
+            else if (col.gameObject.layer == (int)PhysicsLayer.PLAYERDEBRIS && col.gameObject.tag == "Energy" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy)
             {
                 Helper.Log("hit Energy Player");
                 col.GetComponent<PlayerEnergyForm>().KillEnergyForm(EnemyKillType, transform.position);

@@ -1487,13 +1487,13 @@ public class Player : MonoBehaviour
             // While crouching on ground, collisions between layers 9 and 29 are switched off so
             // the hero can drop through. They are switched back on only once grounded again or
             // after gravity has grown past 1.3 while airborne.
-            Physics2D.IgnoreLayerCollision(9, 29, true);
+            Physics2D.IgnoreLayerCollision((int)PhysicsLayer.PLAYER, 29, true);
         }
         else
         {
             if (PlayerRB.gravityScale > 1.3f || GroundContact.InContact > 0)
             {
-                Physics2D.IgnoreLayerCollision(9, 29, false);
+                Physics2D.IgnoreLayerCollision((int)PhysicsLayer.PLAYER, 29, false);
             }
         }
 

@@ -84,7 +84,7 @@ public class PlayerStates : MonoBehaviour
 
             // Layers 9 and 25 stop colliding while in energy form and collide again when back in
             // robot form.
-            Physics2D.IgnoreLayerCollision(9, 25, true);
+            Physics2D.IgnoreLayerCollision((int)PhysicsLayer.PLAYER, 25, true);
         }
         if (type == Type.Robot)
         {
@@ -92,7 +92,7 @@ public class PlayerStates : MonoBehaviour
             Player.Get().transform.position = pos+Vector3.up *8;
             Camera.main.GetComponent<CameraMovement>().SetObjectToFollow(Player.Get().CameraFollowPlayer, 0.5f);
 
-            Physics2D.IgnoreLayerCollision(9, 25, false);
+            Physics2D.IgnoreLayerCollision((int)PhysicsLayer.PLAYER, 25, false);
         }
     }
 

@@ -257,7 +257,7 @@ public class Projectile : MonoBehaviour
 
         if (Contact != null && Contact.DestroyingProps && go!=null)
         {
-            if (go.layer == 23 || go.layer == 27)
+            if (go.layer == (int)PhysicsLayer.MOVINGGROUND || go.layer == (int)PhysicsLayer.DESTRUCTIBLES)
             {
                 Contact.HitDestructible(go);
             }
@@ -303,7 +303,7 @@ public class Projectile : MonoBehaviour
     {
         // Layer 28 acts as the screen edge. It is passed through unless CollideWithScreenEdge is
         // set, in which case it removes the shot with no impact effect.
-        if (Hidden || ((Player.Get().Cutscene && col.gameObject.layer == 9) ||  (col.gameObject.layer == 28 && !CollideWithScreenEdge))) return;
+        if (Hidden || ((Player.Get().Cutscene && col.gameObject.layer == (int)PhysicsLayer.PLAYER) ||  (col.gameObject.layer == 28 && !CollideWithScreenEdge))) return;
         if (col.gameObject.layer == 28 && CollideWithScreenEdge)
         {
             Destroy(this.gameObject);

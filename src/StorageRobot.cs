@@ -88,7 +88,7 @@ public class StorageRobot : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D col)
     {
-        if (col.gameObject.layer == 9)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER)
         {
             // Trigger changes during cutscenes are ignored so entering or leaving does not reset
             // state mid-sequence.
@@ -101,7 +101,7 @@ public class StorageRobot : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        if (col.gameObject.layer == 9)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER)
         {
             if (!Player.Get().Cutscene)
             {

@@ -108,7 +108,7 @@ public class EnemyContact : MonoBehaviour
     private void OnTriggerStay2D(Collider2D col)
     {
         // Only solid player colliders count; the player's own trigger volumes are excluded.
-        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && (int)PlayerStates.Instance.ActualForm == (int)Type.Robot && KillingRobot && !col.isTrigger)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && PlayerStates.Instance.ActualForm == Type.Robot && KillingRobot && !col.isTrigger)
         {
             if(ExplodingWithPlayer)
             {

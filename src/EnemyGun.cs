@@ -70,7 +70,7 @@ public class EnemyGun : MonoBehaviour
     public void AnimEventFire()
     {
         // The 500-unit distance from the camera stands in for being off-screen.
-        if((((Vector3)Camera.main.transform.position) - this.transform.position).magnitude > 500 && !CanShootOutsideScreen)
+        if((Camera.main.transform.position - this.transform.position).magnitude > 500 && !CanShootOutsideScreen)
         {
             return;
         }

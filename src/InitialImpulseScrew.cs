@@ -19,7 +19,7 @@ public class InitialImpulseScrew : MonoBehaviour
         ActualTime = 0.0f;
         // Direction comes from the offset to the parent; a zero offset gives a zero vector and
         // skips movement below.
-        Direction = (Vector2)(transform.position - transform.parent.transform.position);
+        Direction = transform.position - transform.parent.transform.position;
         Direction = Direction.normalized;
     }
 

@@ -86,8 +86,7 @@ public class PlayerRocket : MonoBehaviour {
     {
         // The true argument includes inactive screws, so the arrays keep one slot per screw for
         // the whole sequence.
-        var loadedObj = FindObjectsOfType(typeof(CollectibleScrew), true) as CollectibleScrew[];
-        return loadedObj;
+        return FindObjectsOfType(typeof(CollectibleScrew), true) as CollectibleScrew[];
     }
 
 	/// <summary>

@@ -36,7 +36,7 @@ public class EnemyJumpAway : MonoBehaviour
 
         if (SetToFrontLayer)
         {
-            Enemy.gameObject.layer = 0b1;
+            Enemy.gameObject.layer = 1;
             gameObject.layer = 0;
             foreach (Transform childObj in transform)
             {

@@ -352,11 +352,11 @@ public class Player : MonoBehaviour
         int flawlessState = Main.Get().IngameBarInstance.GetActualFlawlessState();
         int actualStageScore = Helper.GetStageScore(Main.Get().ActualLevelId, Main.Get().IngameBarInstance.ActualScrews, Main.Get().IngameBarInstance.GetRoundedActualTime(), flawlessState);
         Helper.Log("Stage Score: " + actualStageScore.ToString());
-        int canSave = SaveManager.Instance.FinishedLevelSaveId(Main.Get().LevelNames[Main.Get().ActualLevelId]);
+        int levelSaveId = SaveManager.Instance.FinishedLevelSaveId(Main.Get().LevelNames[Main.Get().ActualLevelId]);
         PersonalRecord = 0f;
-        // -1 means no record yet for this level in the current slot. Otherwise canSave is the
+        // -1 means no record yet for this level in the current slot. Otherwise levelSaveId is the
         // record's index.
-        if (canSave == -1)
+        if (levelSaveId == -1)
         {
             var newStateLevel = new SaveState.LevelState();
             newStateLevel.CollectedItems = Main.Get().IngameBarInstance.ActualScrews;
@@ -380,27 +380,27 @@ public class Player : MonoBehaviour
             var newStateLevel = new SaveState.LevelState();
             // Each field keeps the better of the stored and current value: more items, lower time,
             // higher score. Flawless gold and silver are never lost once earned.
-            if (Main.Get().IngameBarInstance.ActualScrews > SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].CollectedItems)
+            if (Main.Get().IngameBarInstance.ActualScrews > SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].CollectedItems)
             {
                 newStateLevel.CollectedItems = Main.Get().IngameBarInstance.ActualScrews;
             }
             else
             {
-                newStateLevel.CollectedItems = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].CollectedItems;
+                newStateLevel.CollectedItems = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].CollectedItems;
             }
             // PersonalRecord is the stored time before this run. It stays 0 on a first finish.
-            PersonalRecord = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FinishedTime;
-            if (Main.Get().IngameBarInstance.GetRoundedActualTime() < SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FinishedTime)
+            PersonalRecord = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].FinishedTime;
+            if (Main.Get().IngameBarInstance.GetRoundedActualTime() < SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].FinishedTime)
             {
                 newStateLevel.FinishedTime = Main.Get().IngameBarInstance.GetRoundedActualTime();
             }
             else
             {
-                newStateLevel.FinishedTime = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FinishedTime;
+                newStateLevel.FinishedTime = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].FinishedTime;
             }
 
-            newStateLevel.FlawlessRun = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FlawlessRun;
-            newStateLevel.FlawlessSilver = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].FlawlessSilver;
+            newStateLevel.FlawlessRun = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].FlawlessRun;
+            newStateLevel.FlawlessSilver = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].FlawlessSilver;
             if (flawlessState == 2)
             {
                 newStateLevel.FlawlessRun = true;
@@ -410,18 +410,18 @@ public class Player : MonoBehaviour
                 newStateLevel.FlawlessSilver = true;
             }
             newStateLevel.LevelName = Main.Get().LevelNames[Main.Get().ActualLevelId];
-            if (actualStageScore > SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].BestLevelScore)
+            if (actualStageScore > SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].BestLevelScore)
             {
                 newStateLevel.BestLevelScore = actualStageScore;
             }
             else
             {
-                newStateLevel.BestLevelScore = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].BestLevelScore;
+                newStateLevel.BestLevelScore = SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].BestLevelScore;
             }
 
-            SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave] = newStateLevel;
+            SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId] = newStateLevel;
 
-            Helper.Log("Stage Score Best Time Saved Already:" + SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[canSave].BestLevelScore.ToString());
+            Helper.Log("Stage Score Best Time Saved Already:" + SaveManager.Instance.State.Slots[SaveManager.Instance.ActualSaveSlot].LevelStates[levelSaveId].BestLevelScore.ToString());
         }
         if (SaveManager.Instance.isHighest(Main.Get().LevelNames[Main.Get().ActualLevelId]))
         {
@@ -642,9 +642,9 @@ public class Player : MonoBehaviour
             if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && killedBy != PlayerStates.Kill.QuickRestart && killedBy != PlayerStates.Kill.FallDown)
             {
                 //play impact particle
-                GameObject particlePrefab = Instantiate(ImpactPrefab, transform);
-                Destroy(particlePrefab, 1);
-                particlePrefab.transform.position = transform.position;
+                GameObject impactParticle = Instantiate(ImpactPrefab, transform);
+                Destroy(impactParticle, 1);
+                impactParticle.transform.position = transform.position;
                 //play sound
                 MusicJukebox.Get().PlaySound(ContactSounds, transform.position);
             }
@@ -685,9 +685,9 @@ public class Player : MonoBehaviour
             if (PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && killedBy != PlayerStates.Kill.QuickRestart && killedBy != PlayerStates.Kill.FallDown)
             {
                 //play impact particle
-                GameObject particlePrefab = Instantiate(ImpactPrefab, transform);
-                Destroy(particlePrefab, 1);
-                particlePrefab.transform.position = transform.position;
+                GameObject impactParticle = Instantiate(ImpactPrefab, transform);
+                Destroy(impactParticle, 1);
+                impactParticle.transform.position = transform.position;
                 //play sound
                 MusicJukebox.Get().PlaySound(ContactSounds, transform.position);
             }

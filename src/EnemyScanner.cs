@@ -48,9 +48,9 @@ public class EnemyScanner : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        var vec = (Vector2)(Player.Get().transform.position - transform.position);
-        var player = Helper.IsPlayerVisible(transform.position);
-        if (player)
+        var aimDirection = (Vector2)(Player.Get().transform.position - transform.position);
+        var playerVisible = Helper.IsPlayerVisible(transform.position);
+        if (playerVisible)
         {
             ActualSpreadStrength += Time.deltaTime * NavigationSpeed;
         }
@@ -85,15 +85,15 @@ public class EnemyScanner : MonoBehaviour
         {
             ActualSpreadStrength = MaxClampTime - MaxLoopClampTime;
         }
-        vec = Vector2.Lerp(DisabledVector.normalized, vec.normalized, ActualSpreadStrength);
+        aimDirection = Vector2.Lerp(DisabledVector.normalized, aimDirection.normalized, ActualSpreadStrength);
         var spread = Mathf.Lerp(SpreadInactive, SpreadActive, ActualSpreadStrength);
 
         for (int i = 0; i < NumberOfScanningLines; i++)
         {
-            // Fans the lines evenly around vec. With 8 lines and a spread of 60 the step is 7.5
-            // degrees, giving offsets from -26.25 to +26.25.
+            // Fans the lines evenly around aimDirection. With 8 lines and a spread of 60 the step is
+            // 7.5 degrees, giving offsets from -26.25 to +26.25.
             RayGunScanningInstances[i].transform.localRotation = 
-                Helper.Get2DRotationFromVector(vec, 0) * 
+                Helper.Get2DRotationFromVector(aimDirection, 0) * 
                 Quaternion.Euler(Vector3.forward * spread / NumberOfScanningLines * (i - (NumberOfScanningLines - 1) / 2.0f));
         }
 
@@ -101,7 +101,7 @@ public class EnemyScanner : MonoBehaviour
         {
             // Phase runs from 0 at strength 1 to 1 at MaxClampTime; with a maximum of 8 a strength
             // of 4.5 gives 0.5.
-            if (ActualSpreadStrength > 1 & player)
+            if (ActualSpreadStrength > 1 & playerVisible)
             {
                 TargetAnimator.gameObject.SetActive(true);
                 TargetAnimator.SetFloat("Phase", (ActualSpreadStrength - 1) / (MaxClampTime - 1));
@@ -126,7 +126,7 @@ public class EnemyScanner : MonoBehaviour
                 RayGunHitInstance.gameObject.SetActive(false);
             }
             RayGunHitInstance.transform.localRotation =
-                Helper.Get2DRotationFromVector(vec, 0);
+                Helper.Get2DRotationFromVector(aimDirection, 0);
         }
     }
 }

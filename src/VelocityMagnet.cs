@@ -21,7 +21,7 @@ public class VelocityMagnet : MonoBehaviour
 
     GameObject GetClosestMagnet()
     {
-        GameObject ClosestEnemy = null;
+        GameObject ClosestMagnet = null;
         float MinimalDist = float.PositiveInfinity;
 
         // Searches the scene by tag on every call, so each frame sees magnets that were added or
@@ -34,12 +34,12 @@ public class VelocityMagnet : MonoBehaviour
             if (directionToTarget.magnitude < MinimalDist)
             {
                 MinimalDist = directionToTarget.magnitude;
-                ClosestEnemy = Magnets[i];
+                ClosestMagnet = Magnets[i];
             }
 
         }
 
-        return ClosestEnemy;
+        return ClosestMagnet;
     }
 
     // Update is called once per frame

@@ -169,12 +169,12 @@ public class DestructibleProp : MonoBehaviour
         {
             return;
         }
-        float Lives_p = ActualLives;
+        float clampedLives = ActualLives;
         // The clamp only decides whether a bar is created. SetLives still gets the unclamped
         // value, which can be negative.
-        Lives_p = Mathf.Clamp(Lives_p, 0, Lives);
+        clampedLives = Mathf.Clamp(clampedLives, 0, Lives);
 
-        if (HPBarInstance == null && Lives_p > 0)
+        if (HPBarInstance == null && clampedLives > 0)
         {
             HPBarInstance = Instantiate(Main.Get().HealthBarEnemyPrefab, Player.Get().LevelDefinitionScript.transform);
             HPBarInstance.Init(Lives, this.gameObject, this.HealthBarShift);

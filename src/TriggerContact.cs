@@ -150,7 +150,7 @@ public class TriggerContact : MonoBehaviour
             velocity = this.PlayerScript.PlayerRB.velocity;
         }
         // Relative vertical speed under about 0.01 counts as resting on the other object.
-        if ((double)Mathf.Abs(velocity.y) >= 0.0 && (double)Mathf.Abs(velocity.y) < 0.00999999977648258)
+        if (Mathf.Abs(velocity.y) >= 0f && Mathf.Abs(velocity.y) < 0.01f)
         {
             isVerticalSpeedZero = true;
         }

@@ -27,11 +27,11 @@ public class CloudsScrolling : MonoBehaviour
 
         if (X_Axis)
         {
-            transform.localPosition = new Vector2((float)ActualPosition, transform.localPosition.y);
+            transform.localPosition = new Vector2(ActualPosition, transform.localPosition.y);
         }
         else
         {
-            transform.localPosition = new Vector2(transform.localPosition.x, (float)ActualPosition);
+            transform.localPosition = new Vector2(transform.localPosition.x, ActualPosition);
         }
     }
 }

@@ -260,7 +260,7 @@ public class PathMovement : MonoBehaviour {
 
             if (EnemyPrefab != null) {
 
-                EnemyInstance = Instantiate(EnemyPrefab, transform) as GameObject;
+                EnemyInstance = Instantiate(EnemyPrefab, transform);
 
                 RbToMove = EnemyInstance.GetComponent<Rigidbody2D>();
 

@@ -33,11 +33,11 @@ public class SinusMovement : MonoBehaviour
 
         if (Rb == null)
         {
-            InitialPos = (Vector2)transform.localPosition;
+            InitialPos = transform.localPosition;
         }
         else
         {
-            InitialPos = (Vector2)transform.position;
+            InitialPos = transform.position;
         }
     }
 
@@ -56,7 +56,7 @@ public class SinusMovement : MonoBehaviour
             // Offset peaks at Amplitude along MovementVector; with defaults that is 10 units up at
             // phase 0.25.
             Vector2 Shift = Mathf.Sin(Mathf.PI * 2 * ActualTime) * MovementVector * Amplitude;
-            transform.localPosition = (Vector3)(InitialPos + Shift);
+            transform.localPosition = InitialPos + Shift;
         }
     }
 

@@ -99,12 +99,12 @@ public class TriggerEnter : MonoBehaviour
         // freezes.
         if ((OnlyOnce && Visited) || (Trigger == null)) return;
 
-        if (col.gameObject.layer == 9 && col.gameObject.tag == "Player" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && ForRobot)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && col.gameObject.tag == "Player" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Robot && ForRobot)
         {
             IsInTrigger++;
         }
 
-        if (col.gameObject.layer == 13 && col.gameObject.tag == "Energy" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy && ForEnergy)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYERDEBRIS && col.gameObject.tag == "Energy" && PlayerStates.Instance.ActualForm == PlayerStates.Type.Energy && ForEnergy)
         {
             IsInTrigger++;
         }
@@ -121,12 +121,12 @@ public class TriggerEnter : MonoBehaviour
 
         // An exit counts whatever the form is now, so a body that entered before a form change
         // still leaves.
-        if (col.gameObject.layer == 9 && col.gameObject.tag == "Player" && ForRobot)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYER && col.gameObject.tag == "Player" && ForRobot)
         {
             IsInTrigger--;
         }
 
-        if (col.gameObject.layer == 13 && col.gameObject.tag == "Energy" && ForEnergy)
+        if (col.gameObject.layer == (int)PhysicsLayer.PLAYERDEBRIS && col.gameObject.tag == "Energy" && ForEnergy)
         {
             IsInTrigger--;
         }

@@ -65,14 +65,14 @@ public class TriggerEnterExitAnim : MonoBehaviour
 
     void OnTriggerEnter2D(Collider2D col)
     {
-        if (col.gameObject.layer != 9) return;
+        if (col.gameObject.layer != (int)PhysicsLayer.PLAYER) return;
         
         InContact = true;
     }
 
     void OnTriggerExit2D(Collider2D col)
     {
-        if (col.gameObject.layer != 9) return;
+        if (col.gameObject.layer != (int)PhysicsLayer.PLAYER) return;
 
         InContact = false;
     }

@@ -24,10 +24,10 @@ public class ChainConnection : MonoBehaviour
     {
         // Splits the gap into NumberOfChains + 1 steps so links sit between the ends, never on
         // them.
-        Vector3 totalLength = (ObjectB.transform.position - ObjectA.transform.position)/(NumberOfChains+1);
+        Vector3 linkSpacing = (ObjectB.transform.position - ObjectA.transform.position)/(NumberOfChains+1);
         for (int i = 0; i < NumberOfChains; i++)
         {
-            ChainInstances[i].transform.position = ObjectA.transform.position + totalLength * (i + 1);
+            ChainInstances[i].transform.position = ObjectA.transform.position + linkSpacing * (i + 1);
         }
     }
 

@@ -91,8 +91,8 @@ public class PathMovement : MonoBehaviour {
     public void DestroyHelpers() {
         // Removes the point helpers that belong to this object by folder name, then resizes the
         // helper array to one slot per position.
-        var hLen = GameObject.FindGameObjectsWithTag("Helpers");
-        foreach (var g in hLen) {
+        var helperFolders = GameObject.FindGameObjectsWithTag("Helpers");
+        foreach (var g in helperFolders) {
             HelperFolder hf = g.GetComponent<HelperFolder>();
             if (hf != null && hf.Name == gameObject.name + "_TrackPoints") {
                 DestroyImmediate(g);

@@ -110,16 +110,16 @@ public class InterpolatePositionsSequence : MonoBehaviour
             TrackLength += Positions[i].Length;
         }
 
-        float t2 = 0;
+        float delay = 0;
         for (int i = 0; i < Positions.Count; i++)
         {
-            Positions[i].Delay = t2;
+            Positions[i].Delay = delay;
             // Zero-length segments add no time and keep their previous ManualTime.
             if (Positions[i].Length != 0)
             {
                 // Each segment gets a share of TrackDuration equal to its share of the length.
                 // Segments of 2 and 6 with a duration of 4 get 1 and 3 seconds.
-                t2 += (Positions[i].Length) / TrackLength * TrackDuration;
+                delay += (Positions[i].Length) / TrackLength * TrackDuration;
                 Positions[i].ManualTime = (Positions[i].Length) / TrackLength * TrackDuration;
             }
         }

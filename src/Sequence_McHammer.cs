@@ -211,13 +211,13 @@ public class Sequence_McHammer : MonoBehaviour
     /// </summary>
     private Vector3 RaycastPlayerPos(float x)
     {
-        int layer1 = LayerMask.GetMask("DestructibleProp");
+        int layerMask = LayerMask.GetMask("DestructibleProp");
         var pos = new Vector3(x, 100, 0);
-        RaycastHit2D hit1 = Physics2D.Raycast(pos, Vector3.down, Mathf.Infinity, layer1);
-        if (hit1.collider != null)
+        RaycastHit2D hit = Physics2D.Raycast(pos, Vector3.down, Mathf.Infinity, layerMask);
+        if (hit.collider != null)
         {
-            Debug.DrawLine(pos, hit1.point);
-            return hit1.point;
+            Debug.DrawLine(pos, hit.point);
+            return hit.point;
         }
         else
             return Vector3.zero;
@@ -300,8 +300,8 @@ public class Sequence_McHammer : MonoBehaviour
         Destroy(clone.gameObject, 3f);
 
         yield return new WaitForSeconds(1.5f);
-        var clone1 = Instantiate(ExplosionPrefab, position, Quaternion.identity);
-        clone1.transform.parent = Player.Get().LevelDefinitionScript.transform;
+        var explosion = Instantiate(ExplosionPrefab, position, Quaternion.identity);
+        explosion.transform.parent = Player.Get().LevelDefinitionScript.transform;
     }
 
     /// <summary>
